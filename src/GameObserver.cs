@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class GameObserver : MonoBehaviour
+{
+	/// <summary>
+	/// Counts one play at startup and one each time the app resumes from pause.
+	/// </summary>
+	void Start()
+	{
+		OnGameRun();
+	}
+	
+	void OnApplicationPause(bool _pause)
+	{
+		if (_pause == false)
+		{
+			OnGameRun();
+		}
+	}
+	
+	private void OnGameRun()
+	{
+		// A new version resets the play count and rating flag, so the first run of each version
+		// counts as zero.
+		if (AppSettings.Version != Settings.LastVersion)
+		{
+			Settings.LastVersion = AppSettings.Version;
+			Settings.PlayedCount = 0;
+			Settings.Rated = 0;
+		}
+		else
+		{
+			++Settings.PlayedCount;
+		}
+	}
+}
