@@ -673,7 +673,7 @@ public class DynamicCamera : MainCamera
             outerLeftDist *= m_planeForceScale[kPlane * 2];
             outerRightDist *= m_planeForceScale[kPlane * 2 + 1];
             
-            float   pathSpring  = m_numVehicles >= 1 ? m_pathSpring : m_1pPathSpring;
+            float   pathSpring  = m_numVehicles > 1 ? m_pathSpring : m_1pPathSpring;
             // The force centres the path between opposite edges by pushing toward the side with
             // more slack.
             float   thisDelta = pathSpring * (outerLeftDist - outerRightDist) * Time.fixedDeltaTime;
@@ -1142,11 +1142,11 @@ public class DynamicCamera : MainCamera
                 {
                     allHumansMask |= m_touchInputManager.GetCornerMask(i);
                 }
-                if ((allHumansMask & TouchInputManager.CornerMask.Mask_LHS) != 0)
+                if ((allHumansMask & (TouchInputManager.CornerMask.BottomLeft | TouchInputManager.CornerMask.TopLeft)) != 0)
                 {
                     m_minLeftBorder = 1f;
                 }
-                if ((allHumansMask & TouchInputManager.CornerMask.Mask_RHS) != 0)
+                if ((allHumansMask & (TouchInputManager.CornerMask.BottomRight | TouchInputManager.CornerMask.TopRight)) != 0)
                 {
                     m_minRightBorder = 1f;
                 }

@@ -1056,7 +1056,7 @@ public class GameManager : MonoBehaviour
 				m_previousSaveState = m_saveData.GetSaveData(m_tour).Clone();
 			}
 			
-			m_unlocks = RaceCampaignSave.UnlockFlags.None;
+			m_unlocks = 0;
 			
 			m_nextScreen = ScreenType.RaceSelection;
 			StartCoroutine(RunSinglePlayerRaceEvent(_race, _quickStart));
@@ -1206,13 +1206,13 @@ public class GameManager : MonoBehaviour
 		RaceCampaignSave.AwardType award = saveData.Award;
 		
 		// All races complete.
-		if(award >= RaceCampaignSave.AwardType.Complete && m_tour.m_allCompleteAchievement != null)
+		if(award >= RaceCampaignSave.AwardType.Bronze && m_tour.m_allCompleteAchievement != null)
 		{
 			socialManager.UnlockAchievement(m_tour.m_allCompleteAchievement, false);
 		}
 		
 		// All races mastered.
-		if(award >= RaceCampaignSave.AwardType.Mastered && m_tour.m_allMasteredAchievement != null)
+		if(award >= RaceCampaignSave.AwardType.Gold && m_tour.m_allMasteredAchievement != null)
 		{
 			socialManager.UnlockAchievement(m_tour.m_allMasteredAchievement, false);
 		}
@@ -1231,7 +1231,7 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 		
-		m_saveManager.UpdateTotalNuts(_numNuts);
+		m_saveManager.AddTotalNuts(_numNuts);
 	} 
 	
 	public bool ReverseTrack

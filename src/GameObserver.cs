@@ -1,4 +1,5 @@
 using UnityEngine;
+using Singletonhood;
 
 public class GameObserver : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using TouchScript;
-using Localisation;
+using static Localisation;
 
 [AddComponentMenu("GUI/In Race Pause")]
 public class InRacePause : MonoBehaviour

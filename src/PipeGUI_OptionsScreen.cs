@@ -152,6 +152,7 @@ public class PipeGUI_OptionsScreen : MonoBehaviour
 	
 	private void OnUpdateCloudSyncToggle()
 	{
+		Settings.CloudSync = m_cloudSync.StateNum == 1;
 	}
 
 	private void OnUpdateInRaceMusicToggle()
@@ -175,10 +176,13 @@ public class PipeGUI_OptionsScreen : MonoBehaviour
 		
 		if (iapManager != null)
 		{
+			Platform.ShowActivity();
+			iapManager.RestoreCompletedTransactions(OnRestoreIAPComplete);
 		}
 	}
 	
 	private void OnRestoreIAPComplete(bool _success)
 	{
+		Platform.HideActivity();
 	}
 }

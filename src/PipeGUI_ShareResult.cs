@@ -11,7 +11,7 @@ using UnityEngine;
 public class PipeGUI_ShareResult : MonoBehaviour
 {
     private const string c_tempScreenshotPath = "ShareScreenshot.png";
-    private const string c_imageExtension = ".jpg";
+    private const string c_imageExtension = ".png";
     /// <summary>
     /// Quality 95 on the 0 to 100 JPEG scale.
     /// </summary>
@@ -239,7 +239,16 @@ public class PipeGUI_ShareResult : MonoBehaviour
 
     private IEnumerator CaptureScreenShotCoroutine(Texture2D _capture)
     {
-        yield break;
+        // the game carries on while the capture is saved.
+        TidyUpCapture();
+
+        string screenshotPath = GetScreenshotPath();
+        Directory.CreateDirectory(Path.GetDirectoryName(screenshotPath));
+        File.WriteAllBytes(screenshotPath, _capture.EncodeToPNG());
+        Destroy(_capture);
+
+        yield return StartCoroutine(WaitForRealSeconds(c_postButtonsDelay));
+        PrepareToPostScreenshot(screenshotPath);
     }
 
     /// <summary>
@@ -271,7 +280,19 @@ public class PipeGUI_ShareResult : MonoBehaviour
 
     private IEnumerator CaptureScreenShotFallback()
     {
-        yield break;
+        // the engine writes the screenshot under the persistent data path at the end of the frame.
+        string screenshotPath = Application.persistentDataPath + "/" + c_tempScreenshotPath;
+        if (File.Exists(screenshotPath))
+        {
+            File.Delete(screenshotPath);
+        }
+        Application.CaptureScreenshot(c_tempScreenshotPath);
+        yield return StartCoroutine(WaitForRealSeconds(c_captureDelay));
+
+        TidyUpCapture();
+
+        yield return StartCoroutine(WaitForRealSeconds(c_postButtonsDelay));
+        PrepareToPostScreenshot(screenshotPath);
     }
 
     private void DisplayPostButtons()

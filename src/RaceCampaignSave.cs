@@ -912,7 +912,10 @@ public class RaceCampaignSave : MonoBehaviour
     // ------------------------------------------------------------------------
     private LoadStatus Load(string _path, bool _additive)
     {
-        return LoadStatus.Failed;
+        using(FileStream file = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.Read))
+        {
+            return Load(file, _additive);
+        }
     }
     
     // ------------------------------------------------------------------------
@@ -1017,15 +1020,19 @@ public class RaceCampaignSave : MonoBehaviour
         {
             Save(mem);
             
-            byte[] buf = mem.GetBuffer();
-            // GetBuffer returns the whole backing array, which can be longer than what was
-            // written, so any trailing unused bytes are also hex-encoded after the "00" format
-            // prefix. BitConverter writes "AB-CD" style text, so the dashes are stripped to give
+            byte[] buf = mem.ToArray();
+            // BitConverter writes "AB-CD" style text, so the dashes are stripped to give
             // plain pairs.
             string res = "00" + BitConverter.ToString(buf);
             res = res.Replace("-", string.Empty);
             PlayerPrefs.SetString("Save_"+m_savedGameFilename, res);
             PlayerPrefs.Save();
+            
+            // Once CloudSync has merged the cloud copy, the cloud document follows the local save.
+            if(m_canSaveToCloud && CloudUtils.DocumentStoreAvailable)
+            {
+                File.WriteAllBytes(CloudUtils.CloudFilePath(m_savedGameFilename), buf);
+            }
         }
     }
     

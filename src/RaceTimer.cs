@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using Localisation;
+using static Localisation;
 
 
 /// <summary>

@@ -1,5 +1,5 @@
 using System;
-using Localisation;
+using static Localisation;
 
 using UnityEngine;
 

@@ -51,7 +51,7 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager {
     /// Nut totals go only to the main save; the leaderboard is posted only when UpdateTotalNuts
     /// reports a change.
     /// </summary>
-    public void UpdateTotalNuts( long _numNuts ) {
+    public void AddTotalNuts( long _numNuts ) {
         RaceCampaignSave save = MainSave;
         if ( save.UpdateTotalNuts( _numNuts ) ) {
             if ( save.Campaign.m_totalNutsLeaderboard != null ) {
@@ -79,10 +79,10 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager {
     /// reports only its own.
     /// </summary>
     public int GetTotalPointsScored( RaceCampaignSave _save ) {
-        if ( _save.Campaign.m_type == RaceCampaign.Type.Standard ) {
+        if ( _save.Campaign.m_type == RaceCampaign.Type.SinglePlayer ) {
             int points = 0;
             foreach ( MapList<string, RaceCampaignSave>.Item item in m_saves ) {
-                if ( item.Value.Campaign.m_type == RaceCampaign.Type.Standard ) {
+                if ( item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer ) {
                     points += item.Value.PointsScored;
                 }
             }
@@ -93,10 +93,10 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager {
     }
 
     public int GetTotalPointsAvailable( RaceCampaignSave _save ) {
-        if ( _save.Campaign.m_type == RaceCampaign.Type.Standard ) {
+        if ( _save.Campaign.m_type == RaceCampaign.Type.SinglePlayer ) {
             int points = 0;
             foreach ( MapList<string, RaceCampaignSave>.Item item in m_saves ) {
-                if ( item.Value.Campaign.m_type == RaceCampaign.Type.Standard ) {
+                if ( item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer ) {
                     points += item.Value.PointsAvailable;
                 }
             }
@@ -111,7 +111,7 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager {
     /// </summary>
     public void OnAccessAllAreas() {
         foreach ( MapList<string, RaceCampaignSave>.Item item in m_saves ) {
-            if ( item.Value.Campaign.m_type == RaceCampaign.Type.Standard ) {
+            if ( item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer ) {
                 item.Value.LocksDisabled = true;
                 item.Value.UpdateSaveDataManaged( true );
             }

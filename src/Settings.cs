@@ -34,10 +34,7 @@ public static class Settings
 	/// example, with a stored 3, setting 7 stores 3 again and still saves and raises the event.
 	/// </summary>
 	public static int    PlayerColour       { get { LazyLoad(); return m_playerColour;          } set { if( m_playerColour          != value ) { m_playerColour          = Mathf.Clamp( value, 0, 3 ); SettingsUpdated(); } } }
-	/// <summary>
-	/// This setter only saves and notifies. The field keeps the value that Load gave it.
-	/// </summary>
-	public static TouchInputManager.SinglePlayerMode SinglePlayerInputMode{ get { LazyLoad(); return m_singlePlayerInputMode; } set { if( m_singlePlayerInputMode != value ) { SettingsUpdated(); } } }
+	public static TouchInputManager.SinglePlayerMode SinglePlayerInputMode{ get { LazyLoad(); return m_singlePlayerInputMode; } set { if( m_singlePlayerInputMode != value ) { m_singlePlayerInputMode = value; SettingsUpdated(); } } }
 	public static string LastVersion        { get { LazyLoad(); return m_lastVersion;           } set { if( m_lastVersion           != value ) { m_lastVersion           = value; SettingsUpdated(); } } }
 	public static int    PlayedCount        { get { LazyLoad(); return m_playedCount;           } set { if( m_playedCount           != value ) { m_playedCount           = value; SettingsUpdated(); } } }
 	public static int    Rated              { get { LazyLoad(); return m_rated;                 } set { if( m_rated                 != value ) { m_rated                 = value; SettingsUpdated(); } } }
@@ -86,6 +83,7 @@ public static class Settings
 		PlayerPrefs.SetInt( "InRaceMusic", m_inRaceMusic?1:0 );
 		PlayerPrefs.SetInt( "HighlightPlayer", m_highlightPlayer?1:0 );
 		PlayerPrefs.SetInt( "PlayerColour", m_playerColour );
+		PlayerPrefs.SetInt( "SinglePlayerInputMode", (int)m_singlePlayerInputMode );
 		PlayerPrefs.SetString( "LastVersion", m_lastVersion );
 		PlayerPrefs.SetInt( "PlayedCount", m_playedCount );
 		PlayerPrefs.SetInt( "Rated", m_rated );

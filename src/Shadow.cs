@@ -359,13 +359,12 @@ public class Shadow : MonoBehaviour
 			// Here we're not casting to the track but casting from the vehicle position to the ground thus allowing
 			// the easy adjustment of the drop height and fading for non-uniform track height, this is the case with a uniform track/ground.
 			float trackHeightF = origin.y;
-			// This branch adds to the vertices the manager returned and leaves corner0..3 unused.
-			// The offsets are scaled by the light's vertical component to project down to
-			// origin.y.
-			vertices[ index     ] += shadowData.m_lightDir * ( ( corner0.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
-			vertices[ index + 1 ] += shadowData.m_lightDir * ( ( corner1.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
-			vertices[ index + 2 ] += shadowData.m_lightDir * ( ( corner2.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
-			vertices[ index + 3 ] += shadowData.m_lightDir * ( ( corner3.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
+			// Each corner slides along the light by its height above origin.y, divided by the
+			// light's vertical component, so it lands at origin.y.
+			vertices[ index     ] = corner0 + shadowData.m_lightDir * ( ( corner0.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
+			vertices[ index + 1 ] = corner1 + shadowData.m_lightDir * ( ( corner1.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
+			vertices[ index + 2 ] = corner2 + shadowData.m_lightDir * ( ( corner2.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
+			vertices[ index + 3 ] = corner3 + shadowData.m_lightDir * ( ( corner3.y - trackHeightF ) * -shadowData.m_lightDirCompRecip );
 		}
 
 		// Calc angles.

@@ -394,6 +394,9 @@ public partial class SocialManager : MonoBehaviour
 		
 		Debug.Log( string.Format("Social: Failed leaderboard update ({0})", m_currentLeaderboardUpdate.LeaderboardID) );
 
+		// requeue this update
+		AddFailedLeaderboardUpdate( m_currentLeaderboardUpdate );
+
 		// clear in progress flag
 		m_isUpdatingLeaderboard = false;
 		
@@ -545,14 +548,16 @@ public partial class SocialManager : MonoBehaviour
 		if( m_isUpdatingAchievement )
 		{
 			Debug.Log( "Social: Cancelling achievement callback" );
-			OnReportAchievementFailed( "Cancelled" );
+			AddFailedAchievementUpdate( m_currentAchievementUpdate );
+			m_isUpdatingAchievement = false;
 		}
 		
 		// cancel current leaderboard callback (if necessary)
 		if( m_isUpdatingLeaderboard )
 		{
 			Debug.Log( "Social: Cancelling leaderboard callback" );
-			OnReportScoreFailed( "Cancelled" );
+			AddFailedLeaderboardUpdate( m_currentLeaderboardUpdate );
+			m_isUpdatingLeaderboard = false;
 		}
 	}
 

@@ -17,7 +17,7 @@ public class TimeEx : MonoBehaviour
     static float s_lastTimeSinceStartup = 0.0f;
     static float s_unscaledDeltaTime = 0.0f;
     static float s_timeScale = 1.0f;
-    static PauseLevel s_highestPauseLevel = PauseLevel.None;
+    static PauseLevel s_highestPauseLevel = (PauseLevel)(-1);
     static bool s_paused = false;
     static bool s_valid = false;
     /// <summary>

@@ -392,9 +392,7 @@ public class TrailMesh : LineMeshBase
 	{
 		if (_camera != null)
 		{
-			// Uses indices m_pointCount-2 and -1, which are not the last pair of the
-			// 2*m_pointCount vertex array.
-			Vector3 last			= (m_vertices[m_pointCount - 2] + m_vertices[m_pointCount - 1]) * 0.5f;
+			Vector3 last			= (m_vertices[m_pointCount * 2 - 2] + m_vertices[m_pointCount * 2 - 1]) * 0.5f;
 			Vector3 centre			= (_head + last) * 0.5f;
 			float radius			= (_head - last).magnitude;
 			return _camera.IsSphereInClipFrustum(centre, radius);

@@ -208,6 +208,7 @@ public class VehicleVisuals : MonoBehaviour
 			
 			if (child.renderer != null)
 			{
+				child.gameObject.AddComponent<VisibilityForwarder>();
 				if (vehicleRenderer == null)
 				{
 					vehicleRenderer = child.renderer;

@@ -1,0 +1,10 @@
+/// <summary>
+/// The current scene's settings components.
+/// </summary>
+public static class SceneSettings
+{
+	public static RenderSettings RenderSettings
+	{
+		get { return RenderSettings.Get; }
+	}
+}
