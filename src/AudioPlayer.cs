@@ -1,25 +1,20 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Plays random clips from sound banks on its object, sounds overlapping. Game sounds go through
-/// the listener, which carries the sound volume setting and is muted by pausing; GUI sounds bypass
-/// the listener so menus stay audible while paused, and take the sound volume setting themselves.
+/// Plays random clips from sound banks on its object, each on a source of its own so sounds
+/// overlap and keep their own pitch. Game sounds go through the listener, which carries the sound
+/// volume setting and is muted by pausing; GUI sounds bypass the listener so menus stay audible
+/// while paused, and take the sound volume setting themselves.
 /// </summary>
 public class AudioPlayer : MonoBehaviour
 {
-	private AudioSource m_source;
-	private AudioSource m_guiSource;
+	private List<AudioSource>	m_sources = new List<AudioSource>();
+	private List<AudioSource>	m_guiSources = new List<AudioSource>();
+	private float				m_guiVolume = 1.0f;
 
 	private void Awake()
 	{
-		m_source = gameObject.AddComponent<AudioSource>();
-		m_source.playOnAwake = false;
-
-		m_guiSource = gameObject.AddComponent<AudioSource>();
-		m_guiSource.playOnAwake = false;
-		m_guiSource.ignoreListenerVolume = true;
-		m_guiSource.ignoreListenerPause = true;
-
 		Refresh();
 		Settings.OnSettingsUpdated += OnSettingsUpdated;
 	}
@@ -35,11 +30,11 @@ public class AudioPlayer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes the volume settings again.
+	/// Takes the sound volume setting again for the GUI sounds played from now on.
 	/// </summary>
 	public void Refresh()
 	{
-		m_guiSource.volume = Settings.SoundVolume;
+		m_guiVolume = Settings.SoundVolume;
 	}
 
 	public void PlayRandomClip(AudioBank _bank, float _volumeScale)
@@ -49,12 +44,12 @@ public class AudioPlayer : MonoBehaviour
 
 	public void PlayRandomClip(AudioBank _bank, float _volumeScale, float _pitch)
 	{
-		Play(m_source, _bank, _volumeScale, _pitch);
+		Play(FreeSource(m_sources, false), _bank, _volumeScale, _pitch);
 	}
 
 	public void PlayRandomGUIClip(AudioBank _bank, float _volumeScale, float _pitch)
 	{
-		Play(m_guiSource, _bank, _volumeScale, _pitch);
+		Play(FreeSource(m_guiSources, true), _bank, _volumeScale * m_guiVolume, _pitch);
 	}
 
 	private static void Play(AudioSource _source, AudioBank _bank, float _volumeScale, float _pitch)
@@ -62,8 +57,31 @@ public class AudioPlayer : MonoBehaviour
 		AudioClip clip = _bank.RandomClip();
 		if (clip != null)
 		{
+			_source.clip = clip;
+			_source.volume = _bank.m_volume * _volumeScale;
 			_source.pitch = _pitch;
-			_source.PlayOneShot(clip, _bank.m_volume * _volumeScale);
+			_source.Play();
 		}
+	}
+
+	/// <summary>
+	/// A source that has finished playing, or a new one.
+	/// </summary>
+	private AudioSource FreeSource(List<AudioSource> _sources, bool _gui)
+	{
+		foreach (AudioSource source in _sources)
+		{
+			if (!source.isPlaying)
+			{
+				return source;
+			}
+		}
+
+		AudioSource newSource = gameObject.AddComponent<AudioSource>();
+		newSource.playOnAwake = false;
+		newSource.ignoreListenerVolume = _gui;
+		newSource.ignoreListenerPause = _gui;
+		_sources.Add(newSource);
+		return newSource;
 	}
 }

@@ -40,8 +40,8 @@ public class FinishParticleSystem : MonoBehaviour
 		{
 			return;
 		}
-		// Only free-run and heads-up races burst in the colour of the race leader.
-		if (m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.FreeRun || m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.HeadsUp)
+		// Only position (free-run) and heads-up races burst in the colour of the race leader.
+		if (m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.RacePosition || m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.HeadsUp)
 		{
 			for (int i = 0; i < m_raceManager.NumRacers; i++)
 			{

@@ -58,7 +58,7 @@ public class NetworkClient : MonoBehaviour
             // Destroy the old camera.
             Destroy(GameObject.FindWithTag("MainCamera"));
 
-            dynamicCamera.TrackObject(newVehicle, snap:true);
+            dynamicCamera.TrackObject(newVehicle, true);
         }
         else
         {
@@ -67,8 +67,8 @@ public class NetworkClient : MonoBehaviour
 
         NetworkView networkView             = vehicle.AddComponent<NetworkView>();
         networkView.viewID                  = viewID;
-        // Synchronisation stays off here; the observed ghost component handles serialisation.
-        networkView.stateSynchronization    = NetworkStateSynchronization.Off;
+        // Unreliable state sync; the observed ghost component handles serialisation.
+        networkView.stateSynchronization    = NetworkStateSynchronization.Unreliable;
 
         if (viewID.isMine)
         {

@@ -65,7 +65,7 @@ public class PipeGUI_RaceResults_Panel : MonoBehaviour
 				m_panel.SendMessage("BringIn");
 			}
 		}
-		else if (m_hideOnOthers || (_display == RaceManager.DisplayResults.All))
+		else if (m_hideOnOthers || (_display == RaceManager.DisplayResults.Hide))
 		{
 			if (m_panel.gameObject.active)
 			{

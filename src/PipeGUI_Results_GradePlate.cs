@@ -116,6 +116,7 @@ public class PipeGUI_Results_GradePlate : MonoBehaviour
                 // The award value counts medals; a value of 2 shows slots 0 and 1.
                 bool activate = awardType > index;
                 m_awards[index].gameObject.active = activate;
+                m_awards[index].renderer.enabled = activate;
                 m_awards[index].transform.localPosition = m_awardPositions[index];
             }
         }

@@ -4,7 +4,8 @@ using UnityEngine;
 /// Collects every vehicle's shadow quad into one mesh. Each registered shadow reserves a quad;
 /// every frame the shadows ask for a slot with AddShadow and write its four corners (top-left,
 /// top-right, bottom-left, bottom-right), two sheet UV sets and a colour whose alpha blends
-/// them. LateUpdate uploads the quads written this frame; unused slots collapse to nothing.
+/// them. LateUpdate uploads the quads written since the last upload and starts over; unused slots
+/// collapse to nothing.
 /// </summary>
 public class ShadowManager : MonoBehaviour
 {
@@ -16,7 +17,6 @@ public class ShadowManager : MonoBehaviour
 	private int			m_numRegistered;
 	private int			m_capacity;
 	private int			m_numShadows;
-	private int			m_frame = -1;
 	private Vector3[]	m_vertices = new Vector3[0];
 	private Vector2[]	m_uvs = new Vector2[0];
 	private Vector2[]	m_uvs2 = new Vector2[0];
@@ -40,15 +40,10 @@ public class ShadowManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Returns the first vertex of this frame's next free quad.
+	/// Returns the first vertex of the next free quad.
 	/// </summary>
 	public int AddShadow(out Vector3[] o_vertices, out Vector2[] o_uv, out Vector2[] o_uv2, out Color[] o_colours)
 	{
-		if (m_frame != Time.frameCount)
-		{
-			m_frame = Time.frameCount;
-			m_numShadows = 0;
-		}
 		if (m_numShadows >= m_capacity)
 		{
 			Reserve(m_numShadows + 1);
@@ -100,8 +95,7 @@ public class ShadowManager : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		int used = (m_frame == Time.frameCount) ? m_numShadows * 4 : 0;
-		for (int i = used; i < m_vertices.Length; ++i)
+		for (int i = m_numShadows * 4; i < m_vertices.Length; ++i)
 		{
 			m_vertices[i] = Vector3.zero;
 		}
@@ -110,6 +104,7 @@ public class ShadowManager : MonoBehaviour
 		m_mesh.uv2		= m_uvs2;
 		m_mesh.colors	= m_colours;
 		m_mesh.RecalculateBounds();
+		m_numShadows = 0;
 	}
 
 	private void OnDestroy()

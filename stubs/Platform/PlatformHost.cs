@@ -70,3 +70,14 @@ public static class PlatformHost
 		LansaTra.Profiler.Enabled = false;
 	}
 }
+
+namespace UnityEngine
+{
+	internal static partial class EngineHooks
+	{
+		static partial void ResetServices()
+		{
+			PlatformHost.Reset();
+		}
+	}
+}

@@ -86,7 +86,7 @@ namespace UnityEngine
 
 		public static string persistentDataPath
 		{
-			get { return EngineHost.PersistentDataPath; }
+			get { return System.IO.Directory.CreateDirectory( EngineHost.PersistentDataPath ).FullName; }
 		}
 
 		public static string temporaryCachePath

@@ -17,6 +17,7 @@ namespace UnityEngine
 		static partial void ResetAudio();
 		static partial void ResetPhysics();
 		static partial void ResetNetwork();
+		static partial void ResetServices();
 
 		internal static void RunFrameStart()
 		{
@@ -40,6 +41,7 @@ namespace UnityEngine
 			ResetAudio();
 			ResetPhysics();
 			ResetNetwork();
+			ResetServices();
 		}
 	}
 

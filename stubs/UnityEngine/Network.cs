@@ -3,7 +3,7 @@
 // own: InitializeServer, view IDs, Network.Instantiate, RPCs (buffered ones kept) run the [RPC]
 // methods of this peer when it is a receiver, Disconnect. Messages are built as NetworkMessage
 // values and routed (run here, and handed to a transport for the other peers); the transport
-// between programs is not part of this file: with none, there are no other peers.
+// between programs is in NetworkTransport.cs.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -285,7 +285,7 @@ namespace UnityEngine
 
 	public static class Network
 	{
-		internal static INetworkTransport s_transport;
+		internal static INetworkTransport s_transport = new NetworkTransport();
 
 		const string c_loopback = "127.0.0.1";
 		static NetworkPeerType s_peerType;
@@ -304,7 +304,7 @@ namespace UnityEngine
 			{
 				s_transport.Shutdown();
 			}
-			s_transport = null;
+			s_transport = new NetworkTransport();
 			s_peerType = NetworkPeerType.Disconnected;
 			s_player = -1;
 			s_nextViewID = 0;
@@ -675,7 +675,9 @@ namespace UnityEngine
 			}
 			foreach ( NetworkPlayer p in s_connections )
 			{
-				if ( p == _message.m_sender || ( _message.m_target.HasValue && _message.m_target.Value != p ) || _message.m_mode == RPCMode.Server && !_message.m_target.HasValue )
+				// The server relays another peer's state by serialising the view itself, to all but
+				// the view's owner.
+				if ( p == _message.m_sender || ( _message.m_target.HasValue && _message.m_target.Value != p ) || _message.m_mode == RPCMode.Server && !_message.m_target.HasValue || _message.m_kind == NetworkMessageKind.State && ( !fromHere || p == _message.m_viewID.owner ) )
 				{
 					continue;
 				}
@@ -897,6 +899,7 @@ namespace UnityEngine
 			s_peerType = NetworkPeerType.Client;
 			s_player = _playerIndex;
 			s_addresses[_playerIndex] = new KeyValuePair<string, int>( _ip, _port );
+			s_connections.Add( new NetworkPlayer( 0 ) );
 			Notify( "OnConnectedToServer", null );
 		}
 

@@ -69,8 +69,9 @@ namespace UnityEngine
 			}
 		}
 
-		public static void UnloadUnusedAssets()
+		public static AsyncOperation UnloadUnusedAssets()
 		{
+			return new AsyncOperation { m_isDone = true };
 		}
 
 		static void Fill( object _target, JsonElement _json, string _where )

@@ -1,6 +1,8 @@
 // Stand-in for the game engine's textures (UnityEngine): Texture, Texture2D (holds its pixels, read
 // with clamp or repeat wrapping and bilinear filtering), RenderTexture, and their enums.
 using System;
+using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -234,6 +236,72 @@ namespace UnityEngine
 
 		public void Apply( bool _updateMipmaps, bool _makeNoLongerReadable )
 		{
+		}
+
+		// An RGBA PNG of the pixels (the top row first: the texture's row 0 is at the bottom).
+		public byte[] EncodeToPNG()
+		{
+			MemoryStream raw = new MemoryStream();
+			using ( ZLibStream z = new ZLibStream( raw, CompressionLevel.Optimal, true ) )
+			{
+				for ( int y = m_height - 1; y >= 0; --y )
+				{
+					z.WriteByte( 0 );
+					for ( int x = 0; x < m_width; ++x )
+					{
+						Color32 c = Pixels[y * m_width + x];
+						z.WriteByte( c.r );
+						z.WriteByte( c.g );
+						z.WriteByte( c.b );
+						z.WriteByte( c.a );
+					}
+				}
+			}
+			MemoryStream png = new MemoryStream();
+			png.Write( new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8 );
+			byte[] header = new byte[13];
+			WriteBigEndian( header, 0, (uint)m_width );
+			WriteBigEndian( header, 4, (uint)m_height );
+			header[8] = 8;
+			header[9] = 6;
+			WriteChunk( png, "IHDR", header );
+			WriteChunk( png, "IDAT", raw.ToArray() );
+			WriteChunk( png, "IEND", new byte[0] );
+			return png.ToArray();
+		}
+
+		static void WriteBigEndian( byte[] _buffer, int _offset, uint _value )
+		{
+			_buffer[_offset] = (byte)( _value >> 24 );
+			_buffer[_offset + 1] = (byte)( _value >> 16 );
+			_buffer[_offset + 2] = (byte)( _value >> 8 );
+			_buffer[_offset + 3] = (byte)_value;
+		}
+
+		static void WriteChunk( Stream _png, string _type, byte[] _data )
+		{
+			byte[] length = new byte[4];
+			WriteBigEndian( length, 0, (uint)_data.Length );
+			_png.Write( length, 0, 4 );
+			byte[] body = new byte[4 + _data.Length];
+			for ( int i = 0; i < 4; ++i )
+			{
+				body[i] = (byte)_type[i];
+			}
+			Array.Copy( _data, 0, body, 4, _data.Length );
+			_png.Write( body, 0, body.Length );
+			uint crc = 0xffffffff;
+			foreach ( byte b in body )
+			{
+				crc ^= b;
+				for ( int k = 0; k < 8; ++k )
+				{
+					crc = ( crc & 1 ) != 0 ? 0xedb88320 ^ ( crc >> 1 ) : crc >> 1;
+				}
+			}
+			byte[] check = new byte[4];
+			WriteBigEndian( check, 0, ~crc );
+			_png.Write( check, 0, 4 );
 		}
 
 		// Nothing is drawn, so the screen reads back as cleared (transparent black).

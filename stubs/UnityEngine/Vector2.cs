@@ -52,6 +52,17 @@ namespace UnityEngine
 			}
 		}
 
+		public void Normalize()
+		{
+			this = normalized;
+		}
+
+		public static Vector2 Lerp(Vector2 _a, Vector2 _b, float _t)
+		{
+			_t = Mathf.Clamp01(_t);
+			return new Vector2(_a.x + (_b.x - _a.x) * _t, _a.y + (_b.y - _a.y) * _t);
+		}
+
 		public static float Dot(Vector2 _a, Vector2 _b)
 		{
 			return _a.x * _b.x + _a.y * _b.y;

@@ -12,6 +12,8 @@ public class SocialTests : GameTest
 
 	public SocialTests()
 	{
+		// the engine's persistent data folder exists on a device
+		Directory.CreateDirectory( m_dataPath );
 		PlatformHost.Reset();
 		GameCenterManager.reportScoreFinished += OnScoreReported;
 		GameCenterManager.reportAchievementFinished += OnAchievementReported;
@@ -226,5 +228,35 @@ public class SocialTests : GameTest
 		iap.RestoreCompletedTransactions( null );
 		Frames( 2 );
 		Assert.True( iap.IsPurchased( product ) );
+	}
+
+	static PipeGUI_InstructorRateApp NewRatePrompt( PipeGUI_InstructorSpeech _speech )
+	{
+		PipeGUI_InstructorRateApp rateApp = new GameObject( "RateApp" ).AddComponent<PipeGUI_InstructorRateApp>();
+		rateApp.m_speech = _speech;
+		return rateApp;
+	}
+
+	[Fact]
+	public void RatingNowOpensTheReviewPageWithTheAppIDAndIsNotAskedAgain()
+	{
+		Settings.PlayedCount = 40;
+		Settings.Rated = 0;
+		PipeGUI_InstructorSpeech speech = new GameObject( "Speech" ).AddComponent<PipeGUI_InstructorSpeech>();
+		PipeGUI_InstructorRateApp rateApp = NewRatePrompt( speech );
+		Run( 9.0f );
+		Assert.True( speech.gameObject.active );
+
+		rateApp.SendMessage( "OnRateNowSelected" );
+		Run( 1.0f );
+		Assert.Contains( EngineHost.Log, _line => _line.Contains( "[Application.OpenURL] " ) && _line.EndsWith( "&id=" + Singletonhood.AppSettings.AppID ) );
+		Assert.False( speech.gameObject.active );
+
+		// later plays: the prompt is not shown again
+		Settings.PlayedCount = 41;
+		Object.Destroy( rateApp.gameObject );
+		NewRatePrompt( speech );
+		Run( 9.0f );
+		Assert.False( speech.gameObject.active );
 	}
 }

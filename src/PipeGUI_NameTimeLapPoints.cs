@@ -86,6 +86,10 @@ public class PipeGUI_NameTimeLapPoints : MonoBehaviour {
 	}
 
 	private bool m_dataValid = false;
+	private RaceManager m_raceManager;
+
+	// The finishing position (1 = winner) whose result this row of the table shows.
+	public int m_position;
 
 	public PackedSprite m_playerPlate;
 	public SpriteText m_playerName;
@@ -113,6 +117,56 @@ public class PipeGUI_NameTimeLapPoints : MonoBehaviour {
 		if (m_points != null)
 		{
 			m_points.FindText();
+		}
+
+		m_raceManager = GameObjectUtils.FindComponentWithTag<RaceManager>("RaceControl");
+
+		if (m_raceManager != null)
+		{
+			m_raceManager.OnClearResults += OnClearResults;
+			m_raceManager.OnAddRaceResult += OnAddRaceResult;
+			m_raceManager.OnDisplayResults += OnDisplayResults;
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (m_raceManager != null)
+		{
+			m_raceManager.OnClearResults -= OnClearResults;
+			m_raceManager.OnAddRaceResult -= OnAddRaceResult;
+			m_raceManager.OnDisplayResults -= OnDisplayResults;
+		}
+	}
+
+	void OnClearResults(int _numEntries)
+	{
+		Invalidate();
+		Hide();
+	}
+
+	void OnAddRaceResult(int _position, string _name, int _playerIndex, int _colourIndex, int _lapsBehind, float _raceTime, float _bestLap, int _points)
+	{
+		if (_position == m_position)
+		{
+			SetData(_name, _colourIndex, _lapsBehind, _raceTime, _bestLap, _points);
+		}
+	}
+
+	// Rows without a result stay hidden.
+	void OnDisplayResults(RaceManager.DisplayResults _display)
+	{
+		if (IsValid && (_display == RaceManager.DisplayResults.Times))
+		{
+			ShowTimes();
+		}
+		else if (IsValid && (_display == RaceManager.DisplayResults.Points))
+		{
+			ShowPoints();
+		}
+		else
+		{
+			Hide();
 		}
 	}
 	

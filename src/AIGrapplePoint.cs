@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marks a grapple point for the AI (GrapplePoint.AIGrapplePoint); it carries nothing of its own
+public class AIGrapplePoint : MonoBehaviour
+{
+}
