@@ -28,7 +28,7 @@ namespace Example
 			}
 
 			// The snow spray sheet: 4 x 4 frames, looped at 20 frames a second.
-			SimpleAtlas atlas = new SimpleAtlas();
+			SimpleAtlas atlas = ScriptableObject.CreateInstance<SimpleAtlas>();
 			atlas.name = "SnowSprayAtlas";
 			atlas.m_framesX = 4;
 			atlas.m_framesY = 4;
@@ -40,7 +40,7 @@ namespace Example
 			EngineHost.RegisterResource( "Atlases/SnowSprayAtlas", atlas );
 
 			// The menu music: one silent two-minute track.
-			MenuPlaylist = new Playlist();
+			MenuPlaylist = ScriptableObject.CreateInstance<Playlist>();
 			MenuPlaylist.name = "MenuPlaylist";
 			MenuPlaylist.m_tracks = new AudioClip[] { AudioClip.Create( "MenuTheme", 120 * 44100, 2, 44100, false, true ) };
 

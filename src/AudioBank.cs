@@ -11,7 +11,7 @@ public class AudioBank : ScriptableObject
 	/// <summary>
 	/// Null when the bank is empty.
 	/// </summary>
-	public AudioClip RandomClip()
+	internal AudioClip RandomClip()
 	{
 		if (m_clips == null || m_clips.Length == 0)
 		{

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public struct PackedColour
 {
-	public float rgb;
+	private float m_rgb;
 	public float a;
 
 	public static readonly PackedColour transparentBlack = new PackedColour();
@@ -20,20 +20,20 @@ public struct PackedColour
 	public static implicit operator PackedColour(Color _colour)
 	{
 		PackedColour result;
-		result.rgb = (float)((ToByte(_colour.r) << 16) | (ToByte(_colour.g) << 8) | ToByte(_colour.b));
+		result.m_rgb = (float)((ToByte(_colour.r) << 16) | (ToByte(_colour.g) << 8) | ToByte(_colour.b));
 		result.a = _colour.a;
 		return result;
 	}
 
 	public static implicit operator Vector2(PackedColour _colour)
 	{
-		return new Vector2(_colour.rgb, _colour.a);
+		return new Vector2(_colour.m_rgb, _colour.a);
 	}
 
 	public static explicit operator PackedColour(Vector2 _packed)
 	{
 		PackedColour result;
-		result.rgb = _packed.x;
+		result.m_rgb = _packed.x;
 		result.a = _packed.y;
 		return result;
 	}

@@ -15,6 +15,10 @@ public class PhysicsVehicle : Vehicle
 	public const float c_rideHeight = 0.9f;
 	// Half the car's width, kept inside the track's edges
 	const float c_edgeMargin = 1.0f;
+	const float c_wallFriction = 0.8f;
+	// How much nearer than its length the rope still counts as taut (the track surface moves
+	// the car a little off the circle)
+	const float c_ropeSlack = 0.05f;
 	const float c_handbrakeDeceleration = 30.0f;
 	// How fast a boost above top speed wears off
 	const float c_overSpeedDecay = 6.0f;
@@ -157,7 +161,7 @@ public class PhysicsVehicle : Vehicle
 			Vector3 offset = m_position - centre;
 			float distance = offset.magnitude;
 			// A slack rope (the car nearer than its length) lets the car run on
-			if (distance >= m_ropeLength && distance > 0.001f)
+			if (distance >= m_ropeLength - c_ropeSlack && distance > 0.001f)
 			{
 				Vector3 radial = offset / distance;
 				Vector3 across = heading - radial * Vector3.Dot(heading, radial);
@@ -184,15 +188,20 @@ public class PhysicsVehicle : Vehicle
 			float limit = Mathf.Max(0.0f, m_trackWidth - c_edgeMargin);
 			if (Mathf.Abs(lateral) > limit)
 			{
-				// At the wall: what ran into it is lost, what runs along it is kept
+				// At the wall the car is turned along it. Unless the rope turns it, the friction of
+				// the turn slows it: a slide round a right angle keeps about a quarter of the
+				// speed, a head-on hit a fifth
 				float side = Mathf.Sign(lateral);
 				lateral = side * limit;
 				float into = Vector3.Dot(heading, m_trackNormal) * side;
 				if (into > 0.0f)
 				{
 					heading -= m_trackNormal * (side * into);
-					m_speed *= heading.magnitude;
 					heading = (heading.sqrMagnitude > 1e-6f) ? heading.normalized : m_trackTangent;
+					if (m_currentGrappleForce == 0.0f)
+					{
+						m_speed *= 1.0f - c_wallFriction * into;
+					}
 				}
 			}
 
@@ -469,8 +478,6 @@ public class PhysicsVehicle : Vehicle
 
 	// Scales the top speed (the AI's difficulty)
 	public float SpeedScale { get; set; }
-
-	public float Speed { get { return m_speed; } }
 
 	public override Vector3 GetWheelHitPosition(VehicleTypes.Wheel _wheel)
 	{

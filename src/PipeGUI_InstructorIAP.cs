@@ -14,7 +14,7 @@ public class PipeGUI_InstructorIAP : MonoBehaviour
 	public ProductInfo m_productInfo;
 	public UIButton m_purchaseButton;
 	
-	void Start ()
+	void Awake ()
 	{
 		m_iapManager = InAppPurchaseManager.Get;
 		m_speech = GetComponent<PipeGUI_InstructorSpeech>();

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 /// <summary>
 /// The track selection of a free play tournament (and of a new turn-based match): one list item
 /// per race of the tour. Tapping a track adds it to the run, numbered in the order chosen, or takes
-/// it out again; Next hands the chosen races to the game manager as its free play sequence and goes
-/// on, and stays disabled until a track is chosen.
+/// it out again; Next (disabled until a track is chosen) hands the chosen races to the game
+/// manager as its free play sequence, or to the new match, and goes on.
 /// </summary>
 public class PipeGUI_TournamentTrackSelection : MonoBehaviour
 {
@@ -61,6 +61,8 @@ public class PipeGUI_TournamentTrackSelection : MonoBehaviour
 		foreach (RaceEvent race in _tour.m_races)
 		{
 			IUIListObject item = m_trackList.CreateItem(m_listItemPrefab);
+			// Named after its race, so each item can be told apart.
+			item.gameObject.name = race.name;
 			PipeGUI_FreeplayTrackWidget widget = item.gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>();
 			widget.Manager = this;
 			widget.SetRaceData(race);
@@ -110,7 +112,17 @@ public class PipeGUI_TournamentTrackSelection : MonoBehaviour
 				races.Add(widget.RaceEvent);
 			}
 
-			m_gameManager.FreeplayRaceSequence = new RaceSequence(races);
+			// A new online match takes the races as its own; free play races them now.
+			RaceCampaignSave saveData = m_gameManager.SaveData;
+			if ((saveData != null) && (saveData.Campaign.m_type == RaceCampaign.Type.TurnBased))
+			{
+				m_gameManager.GetComponent<TurnBasedMatchManager>().StartMatch(races);
+			}
+			else
+			{
+				m_gameManager.FreeplayRaceSequence = new RaceSequence(races);
+			}
+
 			m_gameManager.GoForward();
 			// Cleared so a second press cannot start a second run.
 			m_gameManager = null;

@@ -15,7 +15,7 @@ public class SkidMark : LineMeshBase
 	private float	m_fadeTime;
 	private float	m_fadeTimeLeft;
 
-	public static SkidMark Create(Transform _parent)
+	internal static SkidMark Create(Transform _parent)
 	{
 		GameObject go = new GameObject("SkidMark");
 		go.transform.parent = _parent;
@@ -30,12 +30,12 @@ public class SkidMark : LineMeshBase
 		get { return m_active; }
 	}
 
-	public bool IsFree
+	internal bool IsFree
 	{
 		get { return !m_taken; }
 	}
 
-	public void Take()
+	internal void Take()
 	{
 		m_taken = true;
 		m_numPoints = 0;

@@ -78,6 +78,11 @@ public class TrackLeaderboard : MonoBehaviour
 		StopAllCoroutines();
 		DestroyVehicles();
 		
+		if (m_tournament == null)
+		{
+			return;
+		}
+		
 		int totalRaces = m_tournament.NumRaces;
 		// Four fixed slots indexed by player ColourIndex; an index of four or more would throw
 		// here.

@@ -25,6 +25,7 @@ public class VehicleAIController : MonoBehaviour
 	public bool m_noMistakes;
 
 	PhysicsVehicle m_vehicle;
+	GrapplePoint m_released;
 	RubberBanding m_rubberBanding = RubberBanding.None;
 	int m_step;
 	int m_reaction;
@@ -47,9 +48,10 @@ public class VehicleAIController : MonoBehaviour
 
 		if (!m_vehicle.IsPressing)
 		{
-			// Presses once the point is abeam, or that many steps later with mistakes
+			// Presses once the point is abeam, or that many steps later with mistakes; never again
+			// for the point just let go
 			GrapplePoint grapplePoint = m_vehicle.FindGrapplePoint();
-			bool abeam = grapplePoint != null && Vector3.Dot(grapplePoint.Position - m_vehicle.Position, m_vehicle.Forward) <= 0.0f && TurnsToward(grapplePoint);
+			bool abeam = grapplePoint != null && grapplePoint != m_released && Vector3.Dot(grapplePoint.Position - m_vehicle.Position, m_vehicle.Forward) <= 0.0f && TurnsToward(grapplePoint);
 			m_reaction = abeam ? m_reaction + 1 : 0;
 			if (abeam && (m_noMistakes || m_reaction > s_reactionSteps[(int)m_difficulty]))
 			{
@@ -59,6 +61,7 @@ public class VehicleAIController : MonoBehaviour
 		}
 		else if ((m_vehicle.GrapplePoint != null) ? !TurnsToward(m_vehicle.GrapplePoint) : m_vehicle.FindGrapplePoint() == null)
 		{
+			m_released = m_vehicle.GrapplePoint;
 			m_vehicle.ButtonUp();
 		}
 	}

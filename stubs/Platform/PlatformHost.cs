@@ -67,6 +67,7 @@ public static class PlatformHost
 		GameCenterBinding.s_achievements.Clear();
 		GameCenterBinding.s_scores.Clear();
 		StoreKitBinding.s_savedTransactions.Clear();
+		TurnBasedHost.Reset();
 		LansaTra.Profiler.Enabled = false;
 	}
 }

@@ -300,6 +300,7 @@ namespace UnityEngine
 				{
 					Network.Received( ReadMessage( r ) );
 				}
+				// What the frame ran may have closed this connection (a disconnect)
 				if ( _c != m_server && !m_clients.Contains( _c ) || _c == m_server && m_server == null )
 				{
 					return true;

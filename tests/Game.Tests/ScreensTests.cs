@@ -1,0 +1,275 @@
+// The screens, driven from the title as the player's taps would (UIHost, the example's `press` and
+// `set`), on the example's stage and campaigns. The race control is the stage's prefab when the
+// flow part provides one (Prefabs/RaceControl), else a plain one made here.
+using System;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Example;
+
+public class ScreensTests : GameTest
+{
+	public ScreensTests()
+	{
+		Stage.Register();
+		if ( Resources.Load( Stage.c_raceControlPrefab ) == null )
+		{
+			NewRaceControlPrefab();
+		}
+	}
+
+	// GameManager with its loading screen, RaceManager, SaveManager holding the saved campaigns,
+	// and the services; and the blank scene it passes through
+	static void NewRaceControlPrefab()
+	{
+		if ( !EngineHost.HasScene( "BlankScene" ) )
+		{
+			EngineHost.RegisterScene( "BlankScene", () => { } );
+		}
+		GameObject loadScreen = EngineHost.NewPrefab( "Prefabs/TestLoadScreen" );
+		LoadscreenManager loading = loadScreen.AddComponent<LoadscreenManager>();
+		using ( EngineHost.CreatingAssets() )
+		{
+			loading.m_backgroundRenderer = PrefabPart( "Background", loadScreen ).AddComponent<MeshRenderer>();
+			loading.m_foregroundRenderer = PrefabPart( "Foreground", loadScreen ).AddComponent<MeshRenderer>();
+			GameObject busyIcon = PrefabPart( "BusyIcon", loadScreen );
+			busyIcon.AddComponent<MeshRenderer>();
+			loading.m_busyIcon = busyIcon.AddComponent<BusyIcon>();
+			loading.m_inputDisabler = PrefabPart( "InputDisabler", loadScreen );
+		}
+		foreach ( Renderer renderer in new Renderer[] { loading.m_backgroundRenderer, loading.m_foregroundRenderer, loading.m_busyIcon.renderer } )
+		{
+			renderer.sharedMaterial = new Material( Shader.Find( "Unlit" ) );
+		}
+		loading.m_otherRenderers = new MeshRenderer[0];
+		loadScreen.AddComponent<PersistBetweenScenes>();
+
+		GameObject raceControl = EngineHost.NewPrefab( Stage.c_raceControlPrefab );
+		raceControl.tag = "RaceControl";
+		raceControl.AddComponent<PersistBetweenScenes>();
+		raceControl.AddComponent<TimeEx>();
+		raceControl.AddComponent<SaveManager>().m_campaigns = Array.ConvertAll( Stage.c_savedCampaigns, Stage.Campaign );
+		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+		raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
+		Stage.AddSocialServices( raceControl );
+		Stage.AddTurnBased( raceControl );
+		GameManager gameManager = raceControl.AddComponent<GameManager>();
+		gameManager.m_loadScreenPrefab = loadScreen;
+	}
+
+	static GameObject PrefabPart( string _name, GameObject _prefab )
+	{
+		GameObject part = new GameObject( _name );
+		part.transform.parent = _prefab.transform;
+		return part;
+	}
+
+	static void StartAtTitle()
+	{
+		EngineHost.LoadScene( "TitleScreen" );
+		Run( 1.0f );
+	}
+
+	static void Press( string _name )
+	{
+		GameObject go = GameObject.Find( _name );
+		Assert.True( go != null, "no active " + _name );
+		Assert.True( UIHost.Press( go ), _name + " is not an enabled control" );
+		Frames( 1 );
+	}
+
+	static string Shown( string _name )
+	{
+		GameObject go = GameObject.Find( _name );
+		return go != null ? go.GetComponent<SpriteText>().Text : null;
+	}
+
+	static RaceTour SinglePlayerTour( int _index )
+	{
+		return Stage.Campaign( Stage.c_singlePlayerCampaign ).m_tours[_index];
+	}
+
+	static GameObject RaceControl
+	{
+		get { return GameObject.FindWithTag( "RaceControl" ); }
+	}
+
+	// Raises one of RaceManager's events as the race would
+	static void Raise( string _event, params object[] _args )
+	{
+		FieldInfo field = typeof( RaceManager ).GetField( _event, BindingFlags.Instance | BindingFlags.NonPublic );
+		( (Delegate)field.GetValue( RaceControl.GetComponent<RaceManager>() ) ).DynamicInvoke( _args );
+	}
+
+	[Fact]
+	public void SoundVolumeSetInOptionsIsSavedAndHeard()
+	{
+		StartAtTitle();
+		Press( "Options" );
+		Run( 3.0f );
+		Assert.True( UIHost.Set( GameObject.Find( "SoundVolume" ), "0.35" ) );
+		Frames( 1 );
+
+		Assert.Equal( 0.35f, AudioListener.volume, 3 );
+		Assert.Equal( 0.35f, PlayerPrefs.GetFloat( "SoundVolume" ), 3 );
+	}
+
+	[Fact]
+	public void ResetAsksFirstAndEmptiesTheSavesOnYesOnly()
+	{
+		StartAtTitle();
+		RaceCampaign campaign = Stage.Campaign( Stage.c_singlePlayerCampaign );
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( campaign );
+		RaceTour tour = campaign.m_tours[0];
+		save.GetSaveData( tour, tour.m_races[0] ).UpdateSave( new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1, TotalTime = 60.0f, BestLap = 30.0f } );
+		save.UpdateSaveData();
+		string saved = PlayerPrefs.GetString( "Save_SinglePlayer.rcsv" );
+		Press( "Options" );
+		Run( 3.0f );
+
+		Press( "ResetGame" );
+		Assert.Equal( Localisation.Strings.GetString( "ID_ConfirmReset" ), Shown( "ConfirmDialogText" ) );
+		Assert.False( UIHost.Press( GameObject.Find( "Back" ) ) );
+		Press( "ConfirmNo" );
+		Run( 0.5f );
+		Assert.Equal( saved, PlayerPrefs.GetString( "Save_SinglePlayer.rcsv" ) );
+		Assert.True( save.GetSaveData( tour, tour.m_races[0] ).Played );
+
+		Press( "ResetGame" );
+		Press( "ConfirmYes" );
+		Run( 0.5f );
+		Assert.False( save.GetSaveData( tour, tour.m_races[0] ).Played );
+		Assert.NotEqual( saved, PlayerPrefs.GetString( "Save_SinglePlayer.rcsv" ) );
+		Assert.True( UIHost.Press( GameObject.Find( "Back" ) ) );
+	}
+
+	[Fact]
+	public void LockedRaceOffersThePurchaseInsteadOfRacing()
+	{
+		StartAtTitle();
+		Press( "SinglePlayer" );
+		Run( 3.0f );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+
+		// The tour's last race opens once the others are placed
+		Press( "RacePlate3" );
+		Run( 2.0f );
+		Assert.Contains( "unlock", Shown( "RaceLockedText" ) );
+		Assert.True( GameObject.Find( "RaceLockedPurchase" ).GetComponent<UIButton>().controlIsEnabled );
+		Assert.Equal( new[] { "RaceSelection" }, EngineHost.LoadedScenes );
+		Assert.Null( RaceControl.GetComponent<RaceManager>().CurrentRace );
+
+		Press( "RaceLocked" );
+		Run( 1.0f );
+		Press( "RacePlate1" );
+		Run( 3.0f );
+		Assert.Equal( SinglePlayerTour( 0 ).m_races[0], RaceControl.GetComponent<RaceManager>().CurrentRace );
+	}
+
+	[Fact]
+	public void FreeplayRunsTheChosenRacesWithTheChosenSeats()
+	{
+		StartAtTitle();
+		Press( "FreePlay" );
+		Press( "LocalFreeplay" );
+		Run( 3.0f );
+
+		// BL stays human, BR AI -> human, TL AI -> human -> inactive, TR stays AI
+		Press( "SeatBR" );
+		Press( "SeatTL" );
+		Press( "SeatTL" );
+		Press( "AIDifficulty" );
+		Press( "Next" );
+		Run( 3.0f );
+		Assert.False( UIHost.Press( GameObject.Find( "Next" ) ) );
+		Press( "Freeplay2" );
+		Press( "Freeplay1" );
+		Press( "Freeplay1" );
+		Press( "Freeplay3" );
+		Press( "Next" );
+		Run( 3.0f );
+
+		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
+		RaceEvent race = raceManager.CurrentRace;
+		Assert.Equal( "Freeplay2", race.name );
+		Assert.Equal( 1 + 2, race.m_humanMask );
+		Assert.Equal( 8, race.m_aiMask );
+		Assert.Equal( AIDifficulty.Hard, race.m_aiDifficulty );
+		Assert.Equal( 2, raceManager.NumHumans );
+		Assert.Equal( 1, raceManager.NumAIs );
+		Assert.Equal( 1, raceManager.RaceNumber );
+		Assert.Equal( 2, raceManager.NumRaces );
+	}
+
+	// Until races run on the stage, RaceManager's results events stand for the race's end
+	[Fact]
+	public void ResultsShowTheMedalsWonAndTheFinishingOrder()
+	{
+		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		EngineHost.LoadScene( "InRaceGUI" );
+		Frames( 3 );
+
+		RaceStats stats = new RaceStats( SinglePlayerTour( 0 ).m_races[0] );
+		stats.m_award = RaceCampaignSave.AwardType.Silver;
+		stats.m_finishPosition = 2;
+		Raise( "OnFinalisedRaceStats", stats );
+		Raise( "OnClearResults", 4 );
+		Raise( "OnAddRaceResult", 1, "Ann", 1, 1, -1, 83.5f, 40.25f, 3 );
+		Raise( "OnAddRaceResult", 2, "Bob", 0, 0, 0, 1.25f, 40.5f, 2 );
+		// The medals page skipped
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Times );
+		Frames( 1 );
+
+		Assert.True( GameObject.Find( "MedalSilver" ).renderer.enabled );
+		Assert.True( GameObject.Find( "MedalBronze" ).renderer.enabled );
+		Assert.Null( GameObject.Find( "MedalGold" ) );
+		Assert.Equal( "Ann", Shown( "ResultRow1Player" ) );
+		Assert.Equal( "1:23.500", Shown( "ResultRow1RaceTime" ) );
+		Assert.Equal( "Bob", Shown( "ResultRow2Player" ) );
+		Assert.Equal( "+1.250", Shown( "ResultRow2RaceTime" ) );
+		Assert.Null( GameObject.Find( "ResultRow3Player" ) );
+
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Hide );
+		Frames( 1 );
+		Assert.Null( GameObject.Find( "ResultRow1Player" ) );
+	}
+
+	[Fact]
+	public void SharingTheResultHandsTheEndOfRaceBackWhenCaptured()
+	{
+		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		EngineHost.LoadScene( "InRaceGUI" );
+		Frames( 3 );
+		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
+		RaceStats stats = new RaceStats( SinglePlayerTour( 0 ).m_races[0] );
+		stats.m_award = RaceCampaignSave.AwardType.Gold;
+		Raise( "OnFinalisedRaceStats", stats );
+		// The share button comes in with the times, after the medals are stamped
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );
+		Run( 4.0f );
+
+		Press( "Share" );
+		Run( 2.0f );
+		Assert.False( raceManager.SuppressEndRaceInput );
+		Assert.Equal( 1.0f, Time.timeScale );
+		Assert.True( GameObject.Find( "Twitter" ).GetComponent<UIButton>().controlIsEnabled );
+	}
+
+	[Fact]
+	public void PauseMenuHoldsTheRaceUntilResumed()
+	{
+		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		EngineHost.LoadScene( "InRaceGUI" );
+		Frames( 3 );
+		Raise( "OnAllowPause", true );
+
+		Press( "Pause" );
+		Assert.Equal( 0.0f, Time.timeScale );
+		Press( "Resume" );
+		Run( 0.5f );
+		Assert.Equal( 1.0f, Time.timeScale );
+		Assert.Null( GameObject.Find( "Resume" ) );
+		Assert.NotNull( GameObject.Find( "Pause" ) );
+	}
+}
