@@ -5,7 +5,8 @@
 // (Prefabs/RaceControl/TimeTrial, Overtake, Pickups, Survival, Tutorial, Hazards), with the popups
 // and prefabs they load; and AddRaceObjects, which puts on a track scene what a race needs beyond
 // the track: the grid and the fanfare on the finish line, a main camera with the countdown board,
-// the playable area and the render settings. Places are on the small track of Stage.Track.cs.
+// the playable area and the render settings (the track scene Track01 is registered again here with
+// them). Places are on the small track of Stage.Track.cs.
 using UnityEngine;
 
 namespace Example
@@ -26,6 +27,13 @@ namespace Example
 
 		static partial void RegisterRace()
 		{
+			// The race's track scene: the track with what a race needs on it
+			EngineHost.RegisterScene( c_trackScene, () =>
+			{
+				BuildTrack();
+				AddRaceObjects();
+			} );
+
 			GameObject particles = ParticlesPrefab( "Prefabs/Particles/Vehicle" );
 			GameObject explosion = EngineHost.NewPrefab( "Prefabs/Particles/Explosion" );
 			explosion.AddComponent<ParticleSystem>();

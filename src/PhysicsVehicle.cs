@@ -2,11 +2,11 @@ using UnityEngine;
 
 /// <summary>
 /// The driven car. It runs at its own speed the way it faces, along the track surface and kept
-/// between the track's edges; a wall takes away the part of the speed that runs into it. Held on a
-/// grapple point it swings round the point on a rope of the length it had when it caught (wound in
-/// at the point's wind rate), turning with it; let go, it flies on straight. Each fixed step sets
-/// the rigidbody's velocity that takes it to its next place, which the physics step then moves it
-/// to. Laps are counted through the finish line's waypoints.
+/// between the track's edges; a wall turns it along itself and, unless the rope turns it, the
+/// friction slows it. Held on a grapple point it swings round the point on a rope of the length
+/// it had when it caught (wound in at the point's wind rate), turning with it; let go, it flies
+/// on straight. Each fixed step sets the rigidbody's velocity that takes it to its next place,
+/// which the physics step then moves it to. Laps are counted through the finish line's waypoints.
 /// </summary>
 [RequireComponent(typeof(Rigidbody))]
 public class PhysicsVehicle : Vehicle
@@ -161,7 +161,7 @@ public class PhysicsVehicle : Vehicle
 			Vector3 offset = m_position - centre;
 			float distance = offset.magnitude;
 			// A slack rope (the car nearer than its length) lets the car run on
-			if (distance >= m_ropeLength - c_ropeSlack && distance > 0.001f)
+			if (distance >= m_ropeLength - c_ropeSlack && distance > 0.001f && m_ropeLength > 0.001f)
 			{
 				Vector3 radial = offset / distance;
 				Vector3 across = heading - radial * Vector3.Dot(heading, radial);

@@ -35,4 +35,10 @@ public class SlowMotion : MonoBehaviour
 			Destroy(this);
 		}
 	}
+
+	// Cut short, the game goes back to normal speed
+	void OnDestroy()
+	{
+		TimeEx.TimeScale = 1.0f;
+	}
 }

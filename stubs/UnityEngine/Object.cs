@@ -170,7 +170,13 @@ namespace UnityEngine
 					}
 				}
 			}
-			return found.ToArray();
+			// The array is of the type asked for, so callers may cast it to T[].
+			Array typed = Array.CreateInstance( _type.IsValueType ? typeof( Object ) : _type, found.Count );
+			for ( int i = 0; i < found.Count; ++i )
+			{
+				typed.SetValue( found[i], i );
+			}
+			return (Object[])typed;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object

@@ -17,11 +17,11 @@ public class RaceTests : GameTest
 	public RaceTests()
 	{
 		Stage.Register();
-		Settings.DynamicCamera = false;
 	}
 
 	// The track with the race's objects, a GUI controller and the race control (RaceManager with
-	// its touch input), as GameManager leaves them for PrepareRace; _extras are added to the scene
+	// its touch input and dynamic camera), as GameManager leaves them for PrepareRace; _extras are
+	// added to the scene
 	void LoadRace( Action _extras = null )
 	{
 		EngineHost.RegisterScene( c_raceScene, () =>
@@ -30,6 +30,7 @@ public class RaceTests : GameTest
 			raceControl.tag = "RaceControl";
 			m_raceManager = raceControl.AddComponent<RaceManager>();
 			m_raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
+			m_raceManager.DynamicCamera = (GameObject)Resources.Load( Stage.c_dynamicCameraPrefab );
 			Stage.BuildTrack();
 			Stage.AddRaceObjects();
 			new GameObject( "InRaceController" ).tag = "UIController";
