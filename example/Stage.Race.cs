@@ -187,6 +187,15 @@ namespace Example
 				jaws.isTrigger = true;
 				jaws.size = new Vector3( 2.0f * c_trackHalfWidth, 3.0f, 4.0f );
 				pursuer.AddComponent<FleePursuer>();
+
+				// What the chase looks and sounds like: the exhaust it starts on the go, the
+				// animation it stops on the catch, the burst where it catches a car
+				GameObject visualsGO = Part( "PursuerVisuals", pursuer, pursuer.transform.position );
+				visualsGO.AddComponent<ParticleSystem>();
+				visualsGO.AddComponent<Animation>();
+				FleePursuerVisuals visuals = visualsGO.AddComponent<FleePursuerVisuals>();
+				visuals.m_catchParticlePrefab = (GameObject)Resources.Load( "Prefabs/Particles/Explosion" );
+				visuals.m_enginePitchScale = 1.0f;
 			}
 		}
 

@@ -101,7 +101,7 @@ namespace Example
 				Debug.LogWarning( "TitleScreen: no race control (prefab " + c_raceControlPrefab + "), so the menu cannot start anything." );
 			}
 
-			UiButton( "SinglePlayer", singlePlayer.gameObject, title, "OnStandardSinglePlayerSelected", "Single player" );
+			UiButton( "Campaign", singlePlayer.gameObject, title, "OnStandardSinglePlayerSelected", "Single player" );
 			UiButton( "Bonus", singlePlayer.gameObject, title, "OnBonusSinglePlayerSelected", "Bonus" );
 			UiButton( "DemoTour", singlePlayer.gameObject, title, "OnSinglePlayerSelected", "Demo" );
 			UiButton( "FreePlay", root, title, "OnFreePlaySelected", "Free play" );
@@ -207,8 +207,8 @@ namespace Example
 			UiButton( "Help", root, summary, "Reveal", "?" );
 		}
 
-		// One page of the list per tour, each a copy of the page prefab with the same plate names
-		// (RacePlate1, ...): `press` reaches the first page's, `set TourList N` shows page N.
+		// One page of the list per tour, each a copy of the page prefab: the first page's plates are
+		// RacePlate1, ..., the second's Tour2RacePlate1, ...; `set TourList N` shows page N.
 		static void BuildRaceSelection()
 		{
 			UiCamera( false );
@@ -216,11 +216,32 @@ namespace Example
 			root.tag = "UIController";
 			PipeGUI_RaceSelectionUIController controller = root.AddComponent<PipeGUI_RaceSelectionUIController>();
 			controller.m_scrollList = UiObject( "TourList", root ).AddComponent<UIScrollList>();
+			controller.m_scrollList.gameObject.AddComponent<NamePagesByTour>();
 			controller.m_listItemPrefab = RacePagePrefab();
 			controller.m_tourName = UiText( "TourName", root, "" );
 			UiButton( "Back", root, controller, "OnBackSelected", "Back" );
 			UiButton( "JumpToTour", root, controller, "OnJumpToTour", "Next tour" );
 			UiButton( "Leaderboard", root, controller, "OnLeaderboardToggle", "Leaderboard" );
+		}
+
+		// Not the game's: the host tells the pages' plates apart by name, so those after the first
+		// page take its number ahead of theirs (Tour2RacePlate1, Tour2RacePlate1Info, ...)
+		class NamePagesByTour : MonoBehaviour
+		{
+			void LateUpdate()
+			{
+				UIScrollList list = GetComponent<UIScrollList>();
+				for ( int i = 1; i < list.Count; ++i )
+				{
+					foreach ( Transform part in ( (Component)list.GetItem( i ) ).GetComponentsInChildren<Transform>( true ) )
+					{
+						if ( part.name.StartsWith( "RacePlate" ) )
+						{
+							part.name = "Tour" + ( i + 1 ) + part.name;
+						}
+					}
+				}
+			}
 		}
 
 		static GameObject RacePagePrefab()
@@ -428,6 +449,7 @@ namespace Example
 				row.m_displayTimes = UiPanel( name + "Times", rowGO, true );
 				row.m_displayPoints = UiPanel( name + "Points", rowGO, true );
 				row.m_playerPlate = UiObject( name + "Colour", row.m_displayName.gameObject ).AddComponent<PackedSprite>();
+				row.m_playerPlate.animations = new[] { new UVAnimation { name = "Red" }, new UVAnimation { name = "Blue" }, new UVAnimation { name = "Green" }, new UVAnimation { name = "Yellow" } };
 				row.m_playerName = UiText( name + "Player", row.m_displayName.gameObject, "" );
 				row.m_raceTime = TextPlate( name + "RaceTime", row.m_displayTimes.gameObject );
 				row.m_bestLapTime = TextPlate( name + "BestLap", row.m_displayTimes.gameObject );
@@ -485,6 +507,8 @@ namespace Example
 				PipeGUI_StampEffect stamp = go.AddComponent<PipeGUI_StampEffect>();
 				stamp.m_transitions = go.AddComponent<TransitionStore>();
 				stamp.m_transitions.m_transitions = new[] { fanfare };
+				stamp.m_awardFanfareAudioBank = ScriptableObject.CreateInstance<AudioBank>();
+				stamp.m_awardFanfareAudioBank.m_clips = new[] { AudioClip.Create( "Stamp", 44100 / 2, 1, 44100, false, false ) };
 				stamp.m_stampEffectPrefab1 = new GameObject( "StampStars" );
 				stamp.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
 				stamp.m_stampEffectPrefab2 = new GameObject( "StampFlash" );

@@ -22,7 +22,6 @@ namespace Example
 		public static void Register()
 		{
 			EngineHost.RegisterScene( c_firstScene, BuildBoot );
-			RegisterFlow();
 			RegisterTrack();
 			RegisterRace();
 			RegisterVisuals();
@@ -30,6 +29,8 @@ namespace Example
 			RegisterSocial();
 			RegisterTurnBased();
 			RegisterNetwork();
+			// Last: the race control refers to the others' prefabs and assets
+			RegisterFlow();
 		}
 
 		// The boot scene plays the intro movies, then loads the title.

@@ -1058,7 +1058,7 @@ public class GameManager : MonoBehaviour
 			
 			m_unlocks = 0;
 			
-			m_nextScreen = ScreenType.RaceSelection;
+			m_nextScreen = (m_campaign != null) ? ScreenType.RaceSelection : ScreenType.MainMenu;
 			StartCoroutine(RunSinglePlayerRaceEvent(_race, _quickStart));
 		}
 		else if(m_campaign.m_type == RaceCampaign.Type.TurnBased)

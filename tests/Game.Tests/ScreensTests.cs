@@ -147,7 +147,7 @@ public class ScreensTests : GameTest
 	public void LockedRaceOffersThePurchaseInsteadOfRacing()
 	{
 		StartAtTitle();
-		Press( "SinglePlayer" );
+		Press( "Campaign" );
 		Run( 3.0f );
 		Press( "TourPlate1" );
 		Run( 3.0f );
@@ -271,5 +271,138 @@ public class ScreensTests : GameTest
 		Assert.Equal( 1.0f, Time.timeScale );
 		Assert.Null( GameObject.Find( "Resume" ) );
 		Assert.NotNull( GameObject.Find( "Pause" ) );
+	}
+
+	[Fact]
+	public void CreditsOpenFromOptionsAndBackReturnsToThemOnce()
+	{
+		StartAtTitle();
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "Credits" );
+		Run( 3.0f );
+		Assert.Equal( new[] { "CreditsScreen" }, EngineHost.LoadedScenes );
+
+		// A second tap while the first is on its way does nothing more
+		int optionsLoads = 0;
+		Action<string> count = _scene => optionsLoads += ( _scene == "OptionsScreen" ) ? 1 : 0;
+		EngineHost.OnSceneLoaded += count;
+		try
+		{
+			GameObject back = GameObject.Find( "Back" );
+			Assert.True( UIHost.Press( back ) );
+			UIHost.Press( back );
+			Run( 3.0f );
+		}
+		finally
+		{
+			EngineHost.OnSceneLoaded -= count;
+		}
+		Assert.Equal( new[] { "OptionsScreen" }, EngineHost.LoadedScenes );
+		Assert.Equal( 1, optionsLoads );
+	}
+
+	[Fact]
+	public void ResultsLeaderboardOpensOnceTheRacesTimeIsPosted()
+	{
+		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		EngineHost.LoadScene( "InRaceGUI" );
+		Frames( 3 );
+		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
+		LeaderboardInfo board = ScriptableObject.CreateInstance<LeaderboardInfo>();
+		board.m_id = "race.tour1race1";
+		RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
+		race.m_leaderboard = board;
+		typeof( RaceManager ).GetField( "m_currentRace", BindingFlags.Instance | BindingFlags.NonPublic ).SetValue( raceManager, race );
+		Func<bool> shown = () => EngineHost.Log.Exists( _line => _line.StartsWith( "[GameCenter] leaderboard race.tour1race1 shown" ) );
+
+		// The race's time queued for its board, as the race posts it, then the results
+		RaceControl.GetComponent<SocialManager>().UpdateScore( board, 8350, false );
+		Raise( "OnRaceCompleteEvent", raceManager, EventArgs.Empty );
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );
+		Run( 4.0f );
+
+		// Tapped, the time is sent first; the board opens once it is in
+		Press( "ResultsLeaderboard" );
+		Assert.False( shown() );
+		Frames( 2 );
+		Assert.True( shown() );
+	}
+
+	[Fact]
+	public void PurchaseOfferHoldsTheBubbleUntilTheStoreAnswers()
+	{
+		StartAtTitle();
+		Press( "Campaign" );
+		Run( 3.0f );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+		Press( "RacePlate3" );
+		Run( 2.0f );
+		UIButton purchase = GameObject.Find( "RaceLockedPurchase" ).GetComponent<UIButton>();
+
+		// Asked, the store is waited on: the offer can't be taken again, the device shows it's busy
+		Press( purchase.name );
+		Assert.False( purchase.controlIsEnabled );
+		Assert.Contains( "[Platform] activity indicator shown", EngineHost.Log );
+		Assert.NotNull( GameObject.Find( "RaceLocked" ) );
+
+		// This store takes no payment: the bubble closes and the race stays locked
+		Run( 1.0f );
+		Assert.Contains( "[Platform] activity indicator hidden", EngineHost.Log );
+		Assert.Null( GameObject.Find( "RaceLocked" ) );
+		Press( "RacePlate3" );
+		Run( 2.0f );
+		Assert.NotNull( GameObject.Find( "RaceLocked" ) );
+		Assert.Null( RaceControl.GetComponent<RaceManager>().CurrentRace );
+	}
+
+	[Fact]
+	public void TourSummaryBubbleOpensOnHelpAndClosesOnATap()
+	{
+		StartAtTitle();
+		Press( "Campaign" );
+		Run( 3.0f );
+		Assert.Null( GameObject.Find( "SummarySpeech" ) );
+
+		Press( "Help" );
+		Run( 0.5f );
+		Assert.Equal( "Tap to close", Shown( "SummarySpeechPrompt" ) );
+
+		Press( "SummarySpeech" );
+		Run( 0.5f );
+		Assert.Null( GameObject.Find( "SummarySpeech" ) );
+	}
+
+	[Fact]
+	public void WelcomeBubbleGreetsANewPlayerOnceARun()
+	{
+		// A new run of the program, its first since it was installed
+		typeof( PipeGUI_InstructorWelcome ).GetField( "s_openedThisPlaythrough", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, false );
+		int played = Settings.PlayedCount;
+		try
+		{
+			Settings.PlayedCount = 0;
+			StartAtTitle();
+			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome1" ), Shown( "WelcomeSpeechText" ) );
+			Press( "WelcomeSpeech" );
+			Run( 0.5f );
+			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome2" ), Shown( "WelcomeSpeechText" ) );
+			Press( "WelcomeSpeech" );
+			Run( 0.5f );
+			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
+
+			// Back at the title later in the run, it is not shown again
+			Press( "Options" );
+			Run( 3.0f );
+			Press( "Back" );
+			Run( 3.0f );
+			Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
+			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
+		}
+		finally
+		{
+			Settings.PlayedCount = played;
+		}
 	}
 }

@@ -2,7 +2,9 @@
 // the stage's track (example/Stage.Track.cs, Stage.Race.cs) where they need a car, else driven
 // directly.
 using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Example;
@@ -13,6 +15,9 @@ public class VisualsTests : GameTest
 	const string c_raceScene = "VisualsTestTrack";
 
 	RaceManager m_raceManager;
+	int m_humanMask = 0;
+	int m_aiMask = 1;
+	Action m_extras;
 
 	public VisualsTests()
 	{
@@ -35,18 +40,23 @@ public class VisualsTests : GameTest
 			Stage.BuildTrack();
 			Stage.AddRaceObjects();
 			new GameObject( "InRaceController" ).tag = "UIController";
+			if ( m_extras != null )
+			{
+				m_extras();
+			}
 		} );
 		EngineHost.LoadScene( c_raceScene );
 		Frames( 2 );
 
 		RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
 		race.m_numLaps = 3;
-		race.m_aiMask = 1;
+		race.m_humanMask = m_humanMask;
+		race.m_aiMask = m_aiMask;
 		race.m_aiDifficulty = AIDifficulty.Hard;
 		race.m_allAIsTheSame = true;
 		race.m_noAIMistakes = true;
 		race.m_raceControlPrefabs = Array.ConvertAll( _raceControlPrefabs, _path => (GameObject)Resources.Load( _path ) );
-		m_raceManager.BroadcastMessage( "Event_ConfigureForHumanPlayers", 0 );
+		m_raceManager.BroadcastMessage( "Event_ConfigureForHumanPlayers", m_humanMask );
 		m_raceManager.PrepareRace( race, null, true );
 		m_raceManager.RaceEvent_StartRace( true );
 		Frames( 2 );
@@ -81,6 +91,26 @@ public class VisualsTests : GameTest
 	static float DistanceXZ( Vector3 _a, Vector3 _b )
 	{
 		return new Vector2( _a.x - _b.x, _a.z - _b.z ).magnitude;
+	}
+
+	// The meshes drawn straight to a camera in the last frame's render pass (BypassRenderer), as
+	// the engine stand-in keeps them
+	static Mesh[] DrawnMeshes()
+	{
+		IList draws = (IList)typeof( Graphics ).GetField( "s_draws", BindingFlags.Static | BindingFlags.NonPublic ).GetValue( null );
+		return draws.Cast<object>().Select( _draw => (Mesh)_draw.GetType().GetField( "m_mesh" ).GetValue( _draw ) ).ToArray();
+	}
+
+	static readonly Color s_blue = new Color( 0.0f, 0.0f, 1.0f );
+
+	static float Component( Vector4 _vector, int _index )
+	{
+		return new[] { _vector.x, _vector.y, _vector.z, _vector.w }[_index];
+	}
+
+	static void AssertNear( Vector3 _expected, Vector3 _actual, float _tolerance )
+	{
+		Assert.True( ( _expected - _actual ).magnitude < _tolerance, "expected " + _expected + ", got " + _actual );
 	}
 
 	static AudioBank Bank( float _volume, params string[] _clips )
@@ -303,6 +333,351 @@ public class VisualsTests : GameTest
 		Assert.Equal( 3.0f, end.y, 2 );
 		Assert.Equal( 0.0f, end.z, 2 );
 		Assert.Equal( 0.0f, Centre( vertices, 14, 2 ).z, 1 );
+	}
+
+	// ---- Effects and meshes ----
+
+	[Fact]
+	public void FinishBurstTakesTheWinnersColour()
+	{
+		// On the finish line, still until the race is over
+		ParticleSystem burst = null;
+		m_extras = () =>
+		{
+			burst = GameObject.Find( "FinishLine" ).AddComponent<ParticleSystem>();
+			burst.playOnAwake = false;
+			burst.gameObject.AddComponent<FinishParticleSystem>();
+		};
+		m_aiMask = 3;
+		StartRace( false );
+		Run( 2.0f );
+		Assert.False( burst.isPlaying );
+
+		// The second car placed first, as an objective that orders the finish does
+		m_raceManager.RaceCompleteWithCustomOrder( new[] { 1, 0 } );
+		Frames( 1 );
+
+		Assert.True( burst.isPlaying );
+		Assert.Equal( m_raceManager.GetVehicle( 1 ).BrightColour, burst.startColor );
+		Assert.NotEqual( m_raceManager.GetVehicle( 0 ).BrightColour, burst.startColor );
+	}
+
+	[Fact]
+	public void BillboardMeshHoldsEachQuadFromItsCentreAndHalfExtents()
+	{
+		BillboardMesh billboards = BillboardMesh.Create( 2 );
+		billboards.SetBillboard( 1, new Vector3( 5.0f, 1.0f, 0.0f ), Vector3.up * 2.0f, Vector3.right );
+		billboards.SetBillboardUVs( 1, new Rect( 0.5f, 0.25f, 0.5f, 0.25f ) );
+		billboards.SetBillboardColour( 1, Color.red, s_blue );
+		Frames( 1 );
+
+		Mesh mesh = billboards.GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal( new[] { new Vector3( 4.0f, 3.0f, 0.0f ), new Vector3( 6.0f, 3.0f, 0.0f ), new Vector3( 4.0f, -1.0f, 0.0f ), new Vector3( 6.0f, -1.0f, 0.0f ) }, mesh.vertices.Skip( 4 ) );
+		Assert.Equal( new[] { new Vector2( 0.5f, 0.5f ), new Vector2( 1.0f, 0.5f ), new Vector2( 0.5f, 0.25f ), new Vector2( 1.0f, 0.25f ) }, mesh.uv.Skip( 4 ) );
+		Assert.Equal( new[] { Color.red, Color.red, s_blue, s_blue }, mesh.colors.Skip( 4 ) );
+		Assert.Equal( new[] { 4, 6, 5, 5, 6, 7 }, mesh.triangles.Skip( 6 ) );
+		Assert.All( mesh.vertices.Take( 4 ), _vertex => Assert.Equal( Vector3.zero, _vertex ) );
+	}
+
+	[Fact]
+	public void LightShaftsAndBeamsAreBuiltFromTheSceneLightAndBatchedOnce()
+	{
+		GameObject lightGO = new GameObject( "Sun" );
+		lightGO.tag = "MainLight";
+		lightGO.transform.rotation = Quaternion.Euler( 30.0f, 90.0f, 0.0f );
+		Light light = lightGO.AddComponent<Light>();
+		light.color = new Color( 1.0f, 0.5f, 0.25f );
+		light.intensity = 0.5f;
+		LightShaft shaft = new GameObject( "Shaft" ).AddComponent<LightShaft>();
+		shaft.m_intensity = 2.0f;
+		new GameObject( "Shaft2" ).AddComponent<LightShaft>();
+
+		// Two lamps on masts: a beam from each mast up into its lamp
+		Material lampMaterial = new Material( Shader.Find( "LightBeam" ) );
+		LightAttachment[] masts = new LightAttachment[2];
+		for ( int i = 0; i < masts.Length; ++i )
+		{
+			GameObject mast = new GameObject( "Mast" + i );
+			mast.transform.position = new Vector3( 10.0f * i, 0.0f, 0.0f );
+			mast.AddComponent<MeshRenderer>().sharedMaterial = lampMaterial;
+			masts[i] = mast.AddComponent<LightAttachment>();
+			masts[i].m_attachment = new GameObject( "Lamp" + i );
+			masts[i].m_attachment.transform.position = new Vector3( 10.0f * i, 8.0f, 0.0f );
+		}
+		Frames( 1 );
+
+		// Aimed along the light's yaw (east), 30 long and 7 wide, brightest a third of the way
+		// along its axis, black at its edges
+		Mesh mesh = shaft.GetComponent<MeshFilter>().sharedMesh;
+		Vector3[] vertices = mesh.vertices;
+		Color[] colours = mesh.colors;
+		Assert.Equal( 63, vertices.Length );
+		AssertNear( new Vector3( 0.0f, 0.0f, -3.5f ), vertices[0], 1e-4f );
+		AssertNear( new Vector3( 30.0f, 0.0f, 0.0f ), vertices[6 * 9 + 4], 1e-4f );
+		Assert.Equal( new Color( 0.0f, 0.0f, 0.0f, 0.0f ), colours[0] );
+		Color brightest = colours[2 * 9 + 4];
+		Assert.Equal( 1.0f, brightest.r, 4 );
+		Assert.Equal( 0.5f, brightest.g, 4 );
+		Assert.Equal( 0.25f, brightest.b, 4 );
+		Assert.Single( Object.FindObjectsOfType<GameObject>(), _go => _go.name == "LightShaft Batch Object" );
+
+		// Each beam a triangular prism 0.3 across, from the mast to just inside the lamp
+		GameObject batch = Assert.Single( Object.FindObjectsOfType<GameObject>(), _go => _go.name == "LightAttachment Batch Object" );
+		Vector3[] beams = batch.GetComponent<MeshFilter>().sharedMesh.vertices;
+		Assert.Equal( 12, beams.Length );
+		for ( int i = 0; i < masts.Length; ++i )
+		{
+			Vector3 foot = masts[i].transform.position;
+			AssertNear( foot, Centre( beams, i * 6, 3 ), 1e-4f );
+			AssertNear( new Vector3( foot.x, 7.9f, 0.0f ), Centre( beams, i * 6 + 3, 3 ), 1e-4f );
+			Assert.Equal( 0.15f, ( beams[i * 6] - foot ).magnitude, 4 );
+		}
+	}
+
+	[Fact]
+	public void GrappleSteamIsDrawnAsAFlipbookQuadAheadOfItsPointUntilThePuffIsOver()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		GrappleSteamRenderer steam = GrappleSteamRenderer.Get();
+		Frames( 1 );
+		Assert.Empty( DrawnMeshes() );
+
+		steam.SetData( 3, new Vector3( 10.0f, 0.0f, 0.0f ), Vector3.forward, Color.green );
+		steam.Emit( 3 );
+		Frames( 1 );
+
+		// 3 long ahead of the point, 1.5 to each side, the first of the 4 x 4 frames
+		Mesh drawn = Assert.Single( DrawnMeshes() );
+		Assert.Equal( new[] { 0, 1, 2, 2, 1, 3 }, drawn.triangles );
+		Assert.Equal( new[] { new Vector3( 11.5f, 0.0f, 3.0f ), new Vector3( 8.5f, 0.0f, 3.0f ), new Vector3( 11.5f, 0.0f, 0.0f ), new Vector3( 8.5f, 0.0f, 0.0f ) }, drawn.vertices.Take( 4 ) );
+		Assert.Equal( new[] { new Vector2( 0.0f, 1.0f ), new Vector2( 0.25f, 1.0f ), new Vector2( 0.0f, 0.75f ), new Vector2( 0.25f, 0.75f ) }, drawn.uv.Take( 4 ) );
+		Assert.Equal( Color.green, drawn.colors[3] );
+		Assert.True( steam.IsActive( 3 ) );
+
+		// Two thirds of the way through the puff, the eleventh frame (third row, third column)
+		Frames( 3 );
+		Assert.Equal( new Vector2( 0.5f, 0.5f ), Assert.Single( DrawnMeshes() ).uv[0] );
+
+		Run( 0.2f );
+		Assert.False( steam.IsActive( 3 ) );
+		Assert.Empty( DrawnMeshes() );
+	}
+
+	[Fact]
+	public void ParticleSystemDrawsItsLiveParticlesAndKeepsTheirIdsAsOthersDie()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		GameObject sparks = new GameObject( "Sparks" );
+		sparks.AddComponent<ParticleRenderer>().sharedMaterial = new Material( Shader.Find( "Particles/Additive" ) );
+		ParticleSys particles = sparks.AddComponent<ParticleSys>();
+		particles.m_maxParticles = 4;
+		particles.MaintainIds();
+		Frames( 1 );
+
+		int shortLived = particles.Emit( Vector3.zero, Vector3.zero, 2.0f, 0.1f, Color.red, 0.0f, 0.0f );
+		int longLived = particles.Emit( new Vector3( 10.0f, 0.0f, 0.0f ), Vector3.right, 2.0f, 1.0f, s_blue, 0.0f, 0.0f );
+		Frames( 1 );
+		Mesh drawn = Assert.Single( DrawnMeshes() );
+		Assert.Equal( 12, drawn.triangles.Length );
+		// A camera-facing square 2 across, moved along its velocity for the frame
+		Vector3[] vertices = drawn.vertices;
+		AssertNear( new Vector3( 10.0f + EngineHost.FrameTime, 0.0f, 0.0f ), Centre( vertices, 4, 4 ), 1e-4f );
+		Assert.Equal( 2.0f, ( vertices[5] - vertices[4] ).magnitude, 4 );
+		Assert.Equal( 2.0f, ( vertices[4] - vertices[6] ).magnitude, 4 );
+
+		// The first dies; the other, moved into its place, is still found by its id
+		Run( 0.2f );
+		Assert.False( particles.SetParticleData( shortLived, Vector3.zero ) );
+		Assert.True( particles.SetParticleData( longLived, new Vector3( 0.0f, 5.0f, 0.0f ) ) );
+		Frames( 1 );
+		drawn = Assert.Single( DrawnMeshes() );
+		Assert.Equal( 6, drawn.triangles.Length );
+		AssertNear( new Vector3( EngineHost.FrameTime, 5.0f, 0.0f ), Centre( drawn.vertices, 0, 4 ), 1e-4f );
+
+		// A full pool takes no more
+		for ( int i = 0; i < 3; ++i )
+		{
+			Assert.NotEqual( -1, particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 1.0f, Color.white, 0.0f, 0.0f ) );
+		}
+		Assert.Equal( -1, particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 1.0f, Color.white, 0.0f, 0.0f ) );
+	}
+
+	[Fact]
+	public void CarIsLitByTheCoarseLightingOfTheTrackUnderIt()
+	{
+		// Red across the track (left edge to right), green along it, at the bake's unit boost
+		m_extras = () =>
+		{
+			TrackLighting lighting = GameObject.Find( "Spline01" ).AddComponent<TrackLighting>();
+			lighting.m_numCoarseSamplesX = 2;
+			lighting.m_numCoarseSamplesY = 2;
+			lighting.m_coarseSamples = new[] { new Color32( 0, 0, 255, 64 ), new Color32( 255, 0, 255, 64 ), new Color32( 0, 255, 255, 64 ), new Color32( 255, 255, 255, 64 ) };
+		};
+		PhysicsVehicle car = StartRace( false );
+		Run( c_launchedOnTheStraight );
+
+		TrackSpline spline = GameObject.Find( "Spline01" ).GetComponent<TrackSpline>();
+		Assert.Same( spline, car.CurrentTrackSpline );
+		Vector3 position = car.Visuals.transform.position;
+		float t = spline.ClosestTTo( position );
+		Vector3 point, tangent, normal;
+		float width;
+		spline.InfoAtT( t, out point, out tangent, out normal, out width );
+		float across = Vector3.Dot( position - point, normal ) / width * 0.5f + 0.5f;
+		float along = spline.ReParamTtoS( t ) / spline.Length;
+		Assert.InRange( along, 0.3f, 0.9f );
+
+		Color lit = car.Visuals.GetComponent<LightmapSampler>().CoarseLighting;
+		float boost = 64.0f / 255.0f * 4.0f;
+		Assert.Equal( across * boost, lit.r, 1 );
+		Assert.Equal( along * boost, lit.g, 1 );
+		Assert.Equal( boost, lit.b, 3 );
+	}
+
+	[Fact]
+	public void ScrollingMaterialsAnimateTheirOwnCopyOfTheMaterial()
+	{
+		// Water: three frames at four a second, cross-faded and tinted, scrolled half a unit a second
+		Material sea = new Material( Shader.Find( "Water" ) );
+		GameObject water = new GameObject( "Water" );
+		water.AddComponent<MeshRenderer>().sharedMaterial = sea;
+		WaterAnimator animator = water.AddComponent<WaterAnimator>();
+		animator.m_material = sea;
+		animator.m_frames = new[] { new Texture2D( 1, 1 ), new Texture2D( 1, 1 ), new Texture2D( 1, 1 ) };
+		animator.m_tint = new Color( 0.5f, 1.0f, 1.0f, 1.0f );
+		animator.m_scrollRate = new Vector2( 0.5f, 0.0f );
+		animator.m_frameRate = 4.0f;
+
+		// Steam: the main texture and the second one scrolled at their own rates
+		Material pipes = new Material( Shader.Find( "Steam" ) );
+		pipes.SetVector( "_MainTex2_ST", new Vector4( 1.0f, 1.0f, 0.9f, 0.0f ) );
+		GameObject steam = new GameObject( "Steam" );
+		steam.AddComponent<MeshRenderer>().sharedMaterial = pipes;
+		PipeGUI_SteamUVScroller scroller = steam.AddComponent<PipeGUI_SteamUVScroller>();
+		scroller.m_material = pipes;
+		scroller.m_scrollRate = new Vector2( 0.0f, 0.25f );
+		scroller.m_scrollRate2 = new Vector2( 0.3f, 0.0f );
+
+		// 2/3 s: two thirds of the way from the last frame back round to the first
+		Frames( 20 );
+		Material waterCopy = water.renderer.sharedMaterial;
+		Assert.NotSame( sea, waterCopy );
+		Assert.Same( animator.m_frames[2], waterCopy.GetTexture( "_FrameA" ) );
+		Assert.Same( animator.m_frames[0], waterCopy.GetTexture( "_FrameB" ) );
+		Assert.Equal( 0.5f / 3.0f, waterCopy.GetColor( "_FrameAScale" ).r, 3 );
+		Assert.Equal( 2.0f / 3.0f, waterCopy.GetColor( "_FrameBScale" ).g, 3 );
+		Assert.Equal( 1.0f / 3.0f, waterCopy.GetTextureOffset( "_FrameA" ).x, 3 );
+		Assert.Null( sea.GetTexture( "_FrameA" ) );
+
+		Material steamCopy = steam.renderer.sharedMaterial;
+		Assert.NotSame( pipes, steamCopy );
+		Assert.Equal( 1.0f / 6.0f, steamCopy.mainTextureOffset.y, 3 );
+		Assert.Equal( 0.1f, steamCopy.GetVector( "_MainTex2_ST" ).z, 3 );
+		Assert.Equal( 0.9f, pipes.GetVector( "_MainTex2_ST" ).z, 3 );
+	}
+
+	[Fact]
+	public void LocalPlayersMarkerFollowsTheirCarInTheirColour()
+	{
+		bool highlight = Settings.HighlightPlayer;
+		int playerColour = Settings.PlayerColour;
+		try
+		{
+			// The player in the colour they chose, against an AI
+			Settings.HighlightPlayer = true;
+			Settings.PlayerColour = 2;
+			m_humanMask = 1;
+			m_aiMask = 2;
+			StartRace( false );
+			Run( c_launchedOnTheStraight );
+			Vehicle car = Enumerable.Range( 0, 2 ).Select( m_raceManager.GetVehicle ).Single( _car => _car.IsLocalHuman );
+			Assert.Equal( 2, car.ColourIndex );
+
+			GameObject marker = GameObject.Find( "PlayerIdentifier" );
+			Assert.NotNull( marker );
+			Assert.Equal( car.Visuals.transform.position, marker.transform.position );
+			int colour = car.ColourIndex;
+			Color drawn = marker.GetComponent<MeshFilter>().sharedMesh.colors[0];
+			Color bright = Vehicle.GetBrightColourForPlayer( colour );
+			Assert.Equal( new Color( bright.r, bright.g, bright.b ), new Color( drawn.r, drawn.g, drawn.b ) );
+			// Heading across the camera's view, the marker's arrows take their extreme sizes
+			Assert.Equal( 5.0f, Component( Shader.GetGlobalVector( "g_playerIdentifierWidth" ), colour ), 2 );
+			Assert.Equal( 4.5f, Component( Shader.GetGlobalVector( "g_playerIdentifierHeight" ), colour ), 2 );
+		}
+		finally
+		{
+			Settings.HighlightPlayer = highlight;
+			Settings.PlayerColour = playerColour;
+		}
+	}
+
+	[Fact]
+	public void StreamersFlyUpAsRibbonsOfTheirColoursThenFall()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		GameObject go = new GameObject( "Streamers" );
+		go.transform.position = new Vector3( 0.0f, 2.0f, 0.0f );
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material( Shader.Find( "Streamer" ) );
+		Streamers streamers = go.AddComponent<Streamers>();
+		streamers.m_renderInGUI = false;
+		streamers.m_numStreamers = 3;
+		streamers.m_numParticlesPerStreamer = 4;
+		streamers.m_streamerColours = new[] { Color.red, Color.green };
+		Run( 0.5f );
+
+		Mesh drawn = Assert.Single( DrawnMeshes() );
+		Assert.Equal( 3 * 3 * 6, drawn.triangles.Length );
+		Vector3[] vertices = drawn.vertices;
+		Color[] colours = drawn.colors;
+		for ( int s = 0; s < 3; ++s )
+		{
+			int head = s * 8;
+			Assert.True( Centre( vertices, head, 2 ).y > 4.0f, "streamer " + s + " head at " + Centre( vertices, head, 2 ) );
+			for ( int j = 1; j < 4; ++j )
+			{
+				Assert.True( ( Centre( vertices, head + j * 2, 2 ) - Centre( vertices, head + j * 2 - 2, 2 ) ).magnitude <= streamers.m_segmentDistance + 1e-3f );
+			}
+			Assert.Equal( 2.0f, ( vertices[head + 1] - vertices[head] ).magnitude, 1 );
+			Assert.True( colours[head].Equals( Color.red ) || colours[head].Equals( Color.green ), "colour " + colours[head] );
+			Assert.All( colours.Skip( head ).Take( 8 ), _colour => Assert.Equal( colours[head], _colour ) );
+		}
+
+		Run( 2.5f );
+		vertices = Assert.Single( DrawnMeshes() ).vertices;
+		Assert.True( Centre( vertices, 0, 2 ).y < 2.0f );
+	}
+
+	[Fact]
+	public void DynamicMeshLeavesTheMeshHandedOutAloneUntilAskedAgain()
+	{
+		DynamicMesh dynamic = new DynamicMesh( 3, 1, DynamicMesh.Attributes.Vertices | DynamicMesh.Attributes.Colours );
+		int[] triangles = dynamic.LockTriangles();
+		triangles[1] = 1;
+		triangles[2] = 2;
+		dynamic.UnlockTriangles();
+		Vector3[] a = { Vector3.zero, Vector3.right, Vector3.up };
+		a.CopyTo( dynamic.Vertices, 0 );
+		dynamic.SetDirtyVertices();
+		Mesh first = dynamic.Mesh;
+		Assert.Equal( a, first.vertices );
+		Assert.Equal( new[] { 0, 1, 2 }, first.triangles );
+
+		// Changed since, the other mesh is handed out, with every change since it was last out
+		dynamic.Colours[0] = Color.red;
+		dynamic.SetDirtyColours();
+		Mesh second = dynamic.Mesh;
+		Assert.NotSame( first, second );
+		Assert.Equal( a, second.vertices );
+		Assert.Equal( Color.red, second.colors[0] );
+		Assert.Equal( new Color(), first.colors[0] );
+		Assert.Same( second, dynamic.Mesh );
+
+		dynamic.Vertices[2] = Vector3.one;
+		dynamic.SetDirtyVertices();
+		Assert.Same( first, dynamic.Mesh );
+		Assert.Equal( new[] { Vector3.zero, Vector3.right, Vector3.one }, first.vertices );
+		Assert.Equal( Color.red, first.colors[0] );
+		Assert.Equal( a, second.vertices );
 	}
 
 	// ---- Sound and music ----

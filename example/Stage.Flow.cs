@@ -1,0 +1,214 @@
+// The flow's part of the stage: the game's own object, the race-control prefab
+// "Prefabs/RaceControl" (tagged RaceControl, kept between scenes: GameManager with its loading
+// screen and music, RaceManager with its touch input and dynamic camera, SaveManager holding the
+// saved campaigns, the store, social and turn-based services, the pause clock, the platform
+// settings and the cloud downloads), the loading screen it fades through (Prefabs/LoadingScreen),
+// the blank scene between screens, the second layout's track scenes (Track02_Blockout and its night
+// form Track02_Night: the small track again, with its race objects), the debug menu "Menu"
+// (MenuScript) and the scenes its buttons load: each track name builds the small track with its
+// race objects (racers spawned by the finish line for the menu's players and AIs, a label of where
+// they are, the Menu button back; "Track_1" instead starts a test race through RaceControlTest),
+// and "SoakTest", whose buttons start the game manager's soak and load tests.
+using UnityEngine;
+
+namespace Example
+{
+	public static partial class Stage
+	{
+		public const string c_loadingScreenPrefab = "Prefabs/LoadingScreen";
+		public const string c_raceControlTestScene = "Track_1";
+
+		// The menu's track scenes (src/MenuScript.cs) but the network test track
+		static readonly string[] s_debugTrackScenes =
+		{
+			"Track_Tutorial_1.3_Blockout",
+			"Track_DJS_1",
+			"Track_MAH_1",
+			"Track_MAH_2",
+			"Track_MAH_3",
+			"Track_MAH_4",
+			"Track_MJS_1",
+			"Track_MJS_2",
+			"Track_TJH_2_Blockout",
+			"Track_TJH_3",
+		};
+
+		// The tracks the races' layouts name (src/Resources/Layouts), and the night variant
+		static readonly string[] s_raceTrackScenes = { "Track02_Blockout", "Track02_Night" };
+
+		static GUISkin s_debugSkin;
+
+		static partial void RegisterFlow()
+		{
+			EngineHost.RegisterScene( "BlankScene", () => { } );
+			EngineHost.RegisterScene( "Menu", BuildMenu );
+			EngineHost.RegisterScene( "SoakTest", BuildSoakTest );
+			EngineHost.RegisterScene( c_raceControlTestScene, BuildRaceControlTest );
+			foreach ( string scene in s_debugTrackScenes )
+			{
+				EngineHost.RegisterScene( scene, BuildDebugTrack );
+			}
+			foreach ( string scene in s_raceTrackScenes )
+			{
+				EngineHost.RegisterScene( scene, () =>
+				{
+					BuildTrack();
+					AddRaceObjects();
+				} );
+			}
+
+			s_debugSkin = ScriptableObject.CreateInstance<GUISkin>();
+			s_debugSkin.name = "DebugSkin";
+
+			RaceControlPrefab( LoadingScreenPrefab() );
+		}
+
+		// The persistent GUI, found by name: the fade over everything while scenes load (with its
+		// input blocker) and, beside it so that it can spin while the screen shows, the busy icon
+		static GameObject LoadingScreenPrefab()
+		{
+			GameObject root = EngineHost.NewPrefab( c_loadingScreenPrefab );
+			LoadscreenManager loading;
+			BusyIcon busyIcon;
+			Material unlit = new Material( Shader.Find( "Unlit/Transparent" ) );
+			using ( EngineHost.CreatingAssets() )
+			{
+				GameObject loadScreen = Part( "Loadscreen", root, Vector3.zero );
+				loading = loadScreen.AddComponent<LoadscreenManager>();
+				loading.m_fadeColour = Color.black;
+				loading.m_backgroundRenderer = Part( "Background", loadScreen, Vector3.zero ).AddComponent<MeshRenderer>();
+				loading.m_foregroundRenderer = Part( "Foreground", loadScreen, Vector3.zero ).AddComponent<MeshRenderer>();
+				loading.m_inputDisabler = Part( "InputDisabler", loadScreen, Vector3.zero );
+				loading.m_otherRenderers = new MeshRenderer[0];
+
+				GameObject icon = Part( "BusyIcon", root, Vector3.zero );
+				icon.AddComponent<MeshRenderer>();
+				busyIcon = icon.AddComponent<BusyIcon>();
+				busyIcon.m_colour = Color.white;
+				loading.m_busyIcon = busyIcon;
+			}
+			foreach ( Renderer renderer in new Renderer[] { loading.renderer, loading.m_backgroundRenderer, loading.m_foregroundRenderer, busyIcon.renderer } )
+			{
+				renderer.sharedMaterial = unlit;
+			}
+			PersistentGUI gui = root.AddComponent<PersistentGUI>();
+			gui.m_busyIcon = busyIcon;
+			gui.m_loadscreen = loading;
+			root.AddComponent<PersistBetweenScenes>();
+			return root;
+		}
+
+		static void RaceControlPrefab( GameObject _loadScreen )
+		{
+			RaceCampaign[] saved = System.Array.ConvertAll( c_savedCampaigns, Campaign );
+
+			GameObject raceControl = EngineHost.NewPrefab( c_raceControlPrefab );
+			raceControl.tag = "RaceControl";
+			raceControl.AddComponent<PersistBetweenScenes>();
+			raceControl.AddComponent<TimeEx>();
+			PlatformSettings platform = raceControl.AddComponent<PlatformSettings>();
+			platform.m_settings = new[] { new PlatformSettings.Settings() };
+			raceControl.AddComponent<RaceCampaignDownloader>().m_campaigns = saved;
+			raceControl.AddComponent<SaveManager>().m_campaigns = saved;
+
+			RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+			raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
+			raceManager.DynamicCamera = (GameObject)Resources.Load( c_dynamicCameraPrefab );
+
+			AddSocialServices( raceControl );
+			AddTurnBased( raceControl );
+			raceControl.AddComponent<IAPHandler>().m_singlePlayerCampaigns = new[] { Campaign( c_singlePlayerCampaign ), Campaign( c_bonusCampaign ) };
+
+			GameManager gameManager = raceControl.AddComponent<GameManager>();
+			gameManager.m_loadScreenPrefab = _loadScreen;
+			gameManager.m_musicPlayerPrefab = MusicPlayerPrefab;
+			gameManager.m_menuPlaylist = MenuPlaylist;
+			gameManager.m_loadScreenFadeTime = 0.5f;
+			gameManager.m_blankScreenFadeTime = 0.25f;
+			gameManager.m_fadeInDelay = 0.1f;
+		}
+
+		// ---- Debug ----
+
+		static void BuildMenu()
+		{
+			new GameObject( "Menu" ).AddComponent<MenuScript>().guiSkin = s_debugSkin;
+		}
+
+		// A menu track: the finish line spawns the menu's players and AIs; the GUI's Menu button
+		// goes back
+		static void BuildDebugTrack()
+		{
+			BuildTrack();
+			AddRaceObjects();
+			new GameObject( "GUI" ).AddComponent<GUIScript>().guiSkin = s_debugSkin;
+			new GameObject( "Cars" ).AddComponent<CarsLabel>();
+		}
+
+		// Not the game's: shows where each car is and who drives it, so that `show` tells that the
+		// menu's racers drive
+		public sealed class CarsLabel : MonoBehaviour
+		{
+			void OnGUI()
+			{
+				foreach ( Vehicle car in FindObjectsOfType( typeof( Vehicle ) ) )
+				{
+					string driver = car.GetComponent<VehicleController>() != null ? "human" : "AI";
+					GUILayout.Label( "car " + car.PlayerIndex + " (" + driver + ") at " + car.transform.position );
+				}
+			}
+		}
+
+		// The track with a test race: with no race control yet, one is made and races the event
+		static void BuildRaceControlTest()
+		{
+			BuildTrack();
+			AddRaceObjects();
+			GameObject.Find( "FinishLine" ).GetComponent<FinishLine>().m_spawnVehicles = false;
+			RaceControlTest test = new GameObject( "RaceControlTest" ).AddComponent<RaceControlTest>();
+			test.m_raceControlPrefab = (GameObject)Resources.Load( c_raceControlPrefab );
+			test.m_testEvent = Campaign( c_singlePlayerCampaign ).m_tours[0].m_races[0];
+			test.m_quickStart = true;
+		}
+
+		static void BuildSoakTest()
+		{
+			new GameObject( "SoakTest" ).AddComponent<SoakTestButtons>().m_campaign = Campaign( c_singlePlayerCampaign );
+		}
+
+		// Not the game's: the buttons that start the game manager's tests on a campaign (the race
+		// control is made when there is none, as after the debug menu)
+		public sealed class SoakTestButtons : MonoBehaviour
+		{
+			public RaceCampaign m_campaign;
+
+			GameManager m_gameManager;
+
+			void Start()
+			{
+				GameObject raceControl = GameObject.FindWithTag( "RaceControl" );
+				if ( raceControl == null )
+				{
+					raceControl = (GameObject)Instantiate( Resources.Load( c_raceControlPrefab ) );
+				}
+				m_gameManager = raceControl.GetComponent<GameManager>();
+			}
+
+			void OnGUI()
+			{
+				if ( GUILayout.Button( "Soak test first tour" ) )
+				{
+					m_gameManager.StartSoakTest( m_campaign, m_campaign.m_tours[0] );
+				}
+				if ( GUILayout.Button( "Soak test all tours" ) )
+				{
+					m_gameManager.StartSoakTest( m_campaign, null );
+				}
+				if ( GUILayout.Button( "Load test" ) )
+				{
+					m_gameManager.StartLoadTest( m_campaign );
+				}
+			}
+		}
+	}
+}
