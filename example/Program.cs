@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Example
@@ -74,7 +75,16 @@ namespace Example
 					EngineHost.TouchEnd();
 					break;
 				case "click":
-					EngineHost.ClickGUI( rest );
+					// "click LABEL #N" clicks the Nth control showing that label
+					Match nth = Regex.Match( rest, @"^(.*) #(\d+)$" );
+					if ( nth.Success )
+					{
+						EngineHost.ClickGUI( nth.Groups[1].Value, int.Parse( nth.Groups[2].Value ) );
+					}
+					else
+					{
+						EngineHost.ClickGUI( rest );
+					}
 					break;
 				case "key":
 					EngineHost.PressKey( (KeyCode)Enum.Parse( typeof( KeyCode ), rest, true ) );

@@ -249,14 +249,21 @@ namespace UnityEngine
 			Input.s_keysDown.Add( _key );
 		}
 
-		// Immediate-mode GUI: the button or toggle showing this label answers true in the next
-		// OnGUI pass. What the last pass drew is kept for the host to show.
+		// Immediate-mode GUI: the button or toggle showing this label (the Nth of those that show
+		// it) answers true in the next OnGUI pass. What the last pass drew is kept for the host.
 		public static string PendingGUIClick;
+		internal static int s_pendingGUIClickSkip;
 		public static readonly List<string> DrawnGUI = new List<string>();
 
 		public static void ClickGUI( string _label )
 		{
+			ClickGUI( _label, 1 );
+		}
+
+		public static void ClickGUI( string _label, int _occurrence )
+		{
 			PendingGUIClick = _label;
+			s_pendingGUIClickSkip = _occurrence - 1;
 		}
 
 		public static void Reset()

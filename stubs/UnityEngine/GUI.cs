@@ -256,10 +256,10 @@ namespace UnityEngine
 			}
 		}
 
-		// The pending click is taken by the first enabled control showing its text.
+		// The pending click is taken by the first enabled control showing its text (or the Nth).
 		internal static bool Clicked( string _text )
 		{
-			if ( enabled && !string.IsNullOrEmpty( _text ) && _text == EngineHost.PendingGUIClick )
+			if ( enabled && !string.IsNullOrEmpty( _text ) && _text == EngineHost.PendingGUIClick && EngineHost.s_pendingGUIClickSkip-- <= 0 )
 			{
 				EngineHost.PendingGUIClick = null;
 				changed = true;
