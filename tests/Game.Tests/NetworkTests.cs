@@ -45,7 +45,7 @@ public class NetworkTests : GameTest
 
 		public void Click( string _label )
 		{
-			m_host.GetMethod( "ClickGUI" ).Invoke( null, new object[] { _label } );
+			m_host.GetMethod( "ClickGUI", new[] { typeof( string ) } ).Invoke( null, new object[] { _label } );
 		}
 
 		public dynamic[] Find( string _className )
