@@ -21,6 +21,9 @@ namespace Example
 
 		public static void Register()
 		{
+			// The project's script execution order: a ghost's player hands it each recorded frame
+			// before the ghost car updates its place on the track from it
+			EngineHost.SetExecutionOrder( typeof( GhostPlayer ), -100 );
 			EngineHost.RegisterScene( c_firstScene, BuildBoot );
 			RegisterTrack();
 			RegisterRace();

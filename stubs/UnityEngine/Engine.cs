@@ -3,6 +3,7 @@
 // deferred destruction, Invoke timers and scene loading. EngineHost drives it a frame at a time.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -59,6 +60,7 @@ namespace UnityEngine
 			s_levelRequests.Clear();
 			s_sceneNames.Clear();
 			s_sceneBuilders.Clear();
+			s_executionOrder.Clear();
 			s_loadedScenes.Clear();
 			s_loadedLevelName = "";
 			s_loadedLevel = -1;
@@ -310,21 +312,40 @@ namespace UnityEngine
 		}
 
 		// Calls a per-frame message on every started, enabled behaviour of an active object.
+		// The project's script execution order: scripts with a lower number run their per-frame
+		// messages first; the rest keep the order they were created in.
+		internal static readonly Dictionary<Type, int> s_executionOrder = new Dictionary<Type, int>();
+
+		static int ExecutionOrder( MonoBehaviour _mb )
+		{
+			int order;
+			return s_executionOrder.TryGetValue( _mb.GetType(), out order ) ? order : 0;
+		}
+
+		// Calls a per-frame message on every started, enabled behaviour of an active object.
 		internal static void CallOnAll( string _message )
 		{
+			List<MonoBehaviour> targets = new List<MonoBehaviour>();
 			foreach ( GameObject go in SceneObjects() )
 			{
-				if ( !go.activeInHierarchy )
-				{
-					continue;
-				}
-				foreach ( Component c in go.m_components.ToArray() )
+				foreach ( Component c in go.m_components )
 				{
 					MonoBehaviour mb = c as MonoBehaviour;
-					if ( mb != null && mb.m_started && mb.m_enabled && !mb.m_destroyed && go.activeInHierarchy )
+					if ( mb != null )
 					{
-						Messages.CallLifeCycle( mb, _message );
+						targets.Add( mb );
 					}
+				}
+			}
+			if ( s_executionOrder.Count > 0 )
+			{
+				targets = targets.OrderBy( ExecutionOrder ).ToList();
+			}
+			foreach ( MonoBehaviour mb in targets )
+			{
+				if ( mb.m_started && mb.m_enabled && !mb.m_destroyed && mb.gameObject.activeInHierarchy )
+				{
+					Messages.CallLifeCycle( mb, _message );
 				}
 			}
 		}

@@ -100,6 +100,12 @@ namespace UnityEngine
 			Engine.s_sceneBuilders[_name] = _build;
 		}
 
+		// The project's script execution order (a setting of the project, not of its scripts)
+		public static void SetExecutionOrder( Type _script, int _order )
+		{
+			Engine.s_executionOrder[_script] = _order;
+		}
+
 		public static bool HasScene( string _name )
 		{
 			return Engine.s_sceneBuilders.ContainsKey( _name );

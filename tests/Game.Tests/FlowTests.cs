@@ -150,6 +150,27 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
+	public void CloudCopyOfASaveMergesIntoAFreshSave()
+	{
+		Settings.CloudSync = true;
+		SaveManager saves = NewSaveManager();
+		saves.GetSave( SinglePlayer ).CloudSync();
+		Record( saves, SinglePlayer, 0, 0, 2, 64.0f, 31.0f );
+
+		// Another device: no local progress, the same cloud account
+		PlayerPrefs.DeleteAll();
+		Settings.CloudSync = true;
+		RaceCampaignSave fresh = NewSaveManager().GetSave( SinglePlayer );
+		RaceCampaignSave.RaceEventSaveData race = fresh.GetSaveData( SinglePlayer.m_tours[0], SinglePlayer.m_tours[0].m_races[0] );
+		Assert.Equal( 0, fresh.PointsScored );
+		fresh.CloudSync();
+		race = fresh.GetSaveData( SinglePlayer.m_tours[0], SinglePlayer.m_tours[0].m_races[0] );
+		Assert.Equal( 2, race.BestPosition );
+		Assert.Equal( 64.0f, race.BestTotalTime );
+		Assert.Equal( 2, fresh.PointsScored );
+	}
+
+	[Fact]
 	public void TrackSceneRacesItsTestEventThenGoesToTheTitle()
 	{
 		EngineHost.LoadScene( Stage.c_raceControlTestScene );

@@ -2,6 +2,7 @@
 // build the example's stage and run frames.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,8 @@ public abstract class GameTest : IDisposable
 		EngineHost.Reset();
 		m_dataPath = Path.Combine( Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString( "N" ) );
 		EngineHost.PersistentDataPath = m_dataPath;
+		// As on a new run of the program, the settings are read again from the (empty) save
+		typeof( Settings ).GetField( "m_loaded", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, false );
 	}
 
 	public virtual void Dispose()
