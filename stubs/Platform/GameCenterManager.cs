@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class GameCenterManager : MonoBehaviour
+public class GameCenterManager : PluginManager<GameCenterManager>
 {
 	public static event Action playerAuthenticated;
 	public static event Action<string> playerFailedToAuthenticate;
@@ -20,39 +20,10 @@ public class GameCenterManager : MonoBehaviour
 	public static event Action<string> reportScoreFinished;
 	public static event Action<string> reportScoreFailed;
 
-	private static GameCenterManager s_instance;
-	private readonly Queue<Action> m_answers = new Queue<Action>();
-
-	// an answer is lost when no manager is there to receive it, as a native message to a missing object is
-	internal static void Answer( Action _answer )
+	protected override void Awake()
 	{
-		if( s_instance != null )
-		{
-			s_instance.m_answers.Enqueue( _answer );
-		}
-	}
-
-	private void Awake()
-	{
-		s_instance = this;
+		base.Awake();
 		DontDestroyOnLoad( gameObject );
-	}
-
-	private void OnDestroy()
-	{
-		if( s_instance == this )
-		{
-			s_instance = null;
-		}
-	}
-
-	private void Update()
-	{
-		// answers queued while these run wait for the next frame
-		for( int count = m_answers.Count; count > 0; --count )
-		{
-			m_answers.Dequeue()();
-		}
 	}
 
 	internal static void OnPlayerAuthenticated() { if( playerAuthenticated != null ) playerAuthenticated(); }

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class GameCenterTurnBasedManager : MonoBehaviour
+public class GameCenterTurnBasedManager : PluginManager<GameCenterTurnBasedManager>
 {
 	public static event Action<GameCenterTurnBasedMatch> matchFound;
 	public static event Action<string> findMatchFailed;
@@ -13,39 +13,10 @@ public class GameCenterTurnBasedManager : MonoBehaviour
 	public static event Action<GameCenterTurnBasedMatch> matchUpdated;
 	public static event Action<string> updateMatchFailed;
 
-	private static GameCenterTurnBasedManager s_instance;
-	private readonly Queue<Action> m_answers = new Queue<Action>();
-
-	// an answer is lost when no manager is there to receive it, as a native message to a missing object is
-	internal static void Answer( Action _answer )
+	protected override void Awake()
 	{
-		if( s_instance != null )
-		{
-			s_instance.m_answers.Enqueue( _answer );
-		}
-	}
-
-	private void Awake()
-	{
-		s_instance = this;
+		base.Awake();
 		DontDestroyOnLoad( gameObject );
-	}
-
-	private void OnDestroy()
-	{
-		if( s_instance == this )
-		{
-			s_instance = null;
-		}
-	}
-
-	private void Update()
-	{
-		// answers queued while these run wait for the next frame
-		for( int count = m_answers.Count; count > 0; --count )
-		{
-			m_answers.Dequeue()();
-		}
 	}
 
 	internal static void OnMatchFound( GameCenterTurnBasedMatch _match ) { if( matchFound != null ) matchFound( _match ); }
