@@ -37,6 +37,11 @@ public class PipeGUI_OptionsScreen : MonoBehaviour
 		
 		m_inRaceMusic.SetToggleState(Settings.InRaceMusic? 1: 0);
 		
+		if (m_cloudSync != null)
+		{
+			m_cloudSync.SetToggleState(Settings.CloudSync? 1: 0);
+		}
+		
 		if (m_playerMarker != null)
 		{
 			m_playerMarker.SetToggleState(Settings.HighlightPlayer? 1: 0);
