@@ -128,6 +128,46 @@ namespace UnityEngine
 			return _f.IsPublic || _f.IsDefined( typeof( SerializeField ), true );
 		}
 
+		// What the engine's serialization gives a field that the data leaves out: an empty array,
+		// list or string, and a new instance of a [Serializable] class; references to Objects stay
+		// null. Applied to data assets and to scripts loaded with a scene or instantiated.
+		internal static void FillSerializedDefaults( object _target, int _depth )
+		{
+			for ( Type t = _target.GetType(); t != null && t != typeof( MonoBehaviour ) && t != typeof( ScriptableObject ) && t != typeof( object ) && t != typeof( ValueType ); t = t.BaseType )
+			{
+				if ( IsEngineType( t ) )
+				{
+					return;
+				}
+				foreach ( FieldInfo f in t.GetFields( c_fields ) )
+				{
+					if ( !IsSerialized( f ) || f.GetValue( _target ) != null )
+					{
+						continue;
+					}
+					Type type = f.FieldType;
+					if ( type == typeof( string ) )
+					{
+						f.SetValue( _target, "" );
+					}
+					else if ( type.IsArray && type.GetArrayRank() == 1 )
+					{
+						f.SetValue( _target, Array.CreateInstance( type.GetElementType(), 0 ) );
+					}
+					else if ( type.IsGenericType && type.GetGenericTypeDefinition() == typeof( List<> ) )
+					{
+						f.SetValue( _target, Activator.CreateInstance( type ) );
+					}
+					else if ( _depth < 4 && type.IsClass && !type.IsAbstract && !typeof( Object ).IsAssignableFrom( type ) && type.IsDefined( typeof( SerializableAttribute ), false ) && type.GetConstructor( Type.EmptyTypes ) != null )
+					{
+						object inner = Activator.CreateInstance( type );
+						FillSerializedDefaults( inner, _depth + 1 );
+						f.SetValue( _target, inner );
+					}
+				}
+			}
+		}
+
 		internal static void CopyFields( object _from, object _to, Dictionary<object, object> _map )
 		{
 			for ( Type t = _from.GetType(); t != null && t != typeof( MonoBehaviour ) && t != typeof( Behaviour ) && t != typeof( Component ) && t != typeof( Object ) && t != typeof( ScriptableObject ); t = t.BaseType )

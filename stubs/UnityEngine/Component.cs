@@ -227,6 +227,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance( Type _type )
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance( _type, true );
+			Cloner.FillSerializedDefaults( so, 0 );
 			Engine.AwakeAsset( so );
 			return so;
 		}

@@ -140,6 +140,10 @@ namespace UnityEngine
 				foreach ( Component c in pending )
 				{
 					c.m_pending = false;
+					if ( c is MonoBehaviour )
+					{
+						Cloner.FillSerializedDefaults( c, 0 );
+					}
 				}
 				foreach ( Component c in pending )
 				{

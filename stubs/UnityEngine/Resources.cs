@@ -95,6 +95,7 @@ namespace UnityEngine
 				}
 				f.SetValue( _target, Read( f.FieldType, p.Value, _where ) );
 			}
+			Cloner.FillSerializedDefaults( _target, 0 );
 		}
 
 		static object Read( Type _type, JsonElement _json, string _where )

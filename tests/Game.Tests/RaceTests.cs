@@ -486,6 +486,7 @@ public class RaceTests : GameTest
 				point.AddComponent<GrapplePoint>();
 			}
 			new GameObject( "PlayerSelect" ).AddComponent<PlayerSelectManager>();
+			new GameObject( "RenderSettings" ).AddComponent<RenderSettings>();
 		} );
 		EngineHost.LoadScene( "PlayerSelect" );
 		Run( 2.0f );

@@ -244,6 +244,7 @@ public class ScreensTests : GameTest
 		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
 		RaceStats stats = new RaceStats( SinglePlayerTour( 0 ).m_races[0] );
 		stats.m_award = RaceCampaignSave.AwardType.Gold;
+		stats.m_finishPosition = 1;
 		Raise( "OnFinalisedRaceStats", stats );
 		// The share button comes in with the times, after the medals are stamped
 		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );

@@ -283,7 +283,11 @@ public class TurnBasedTests : GameTest
 	[Fact]
 	public void AGhostRecordedOnTheStageTrackPlaysBackAlongItsPath()
 	{
-		EngineHost.RegisterScene( Example.Stage.c_trackScene, Example.Stage.BuildTrack );
+		EngineHost.RegisterScene( Example.Stage.c_trackScene, () =>
+		{
+			Example.Stage.BuildTrack();
+			GameObject.Find( "FinishLine" ).GetComponent<FinishLine>().m_spawnVehicles = false;
+		} );
 		EngineHost.LoadScene( Example.Stage.c_trackScene );
 		Frames( 1 );
 
