@@ -30,6 +30,35 @@ public abstract class GameTest : IDisposable
 		}
 	}
 
+	// The stage's track with the race's objects and the race control (RaceManager with its touch
+	// input and dynamic camera), as GameManager leaves them for PrepareRace; with _uiController a
+	// GUI controller too; _extras are added to the scene
+	protected static RaceManager LoadRaceScene( bool _uiController, Action _extras )
+	{
+		RaceManager raceManager = null;
+		EngineHost.RegisterScene( "RaceTestTrack", () =>
+		{
+			GameObject raceControl = new GameObject( "RaceControl" );
+			raceControl.tag = "RaceControl";
+			raceManager = raceControl.AddComponent<RaceManager>();
+			raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
+			raceManager.DynamicCamera = (GameObject)Resources.Load( Example.Stage.c_dynamicCameraPrefab );
+			Example.Stage.BuildTrack();
+			Example.Stage.AddRaceObjects();
+			if ( _uiController )
+			{
+				new GameObject( "InRaceController" ).tag = "UIController";
+			}
+			if ( _extras != null )
+			{
+				_extras();
+			}
+		} );
+		EngineHost.LoadScene( "RaceTestTrack" );
+		Frames( 2 );
+		return raceManager;
+	}
+
 	protected static void Run( float _seconds )
 	{
 		EngineHost.Run( _seconds );

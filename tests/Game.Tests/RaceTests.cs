@@ -10,7 +10,6 @@ using Example;
 
 public class RaceTests : GameTest
 {
-	const string c_raceScene = "RaceTestTrack";
 
 	RaceManager m_raceManager;
 	bool m_raceComplete;
@@ -26,26 +25,7 @@ public class RaceTests : GameTest
 	// over the track as GameManager loads it.
 	void LoadRace( Action _extras = null, bool _inRaceGUI = false )
 	{
-		EngineHost.RegisterScene( c_raceScene, () =>
-		{
-			GameObject raceControl = new GameObject( "RaceControl" );
-			raceControl.tag = "RaceControl";
-			m_raceManager = raceControl.AddComponent<RaceManager>();
-			m_raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
-			m_raceManager.DynamicCamera = (GameObject)Resources.Load( Stage.c_dynamicCameraPrefab );
-			Stage.BuildTrack();
-			Stage.AddRaceObjects();
-			if ( !_inRaceGUI )
-			{
-				new GameObject( "InRaceController" ).tag = "UIController";
-			}
-			if ( _extras != null )
-			{
-				_extras();
-			}
-		} );
-		EngineHost.LoadScene( c_raceScene );
-		Frames( 2 );
+		m_raceManager = LoadRaceScene( !_inRaceGUI, _extras );
 		if ( _inRaceGUI )
 		{
 			Application.LoadLevelAdditive( "InRaceGUI" );

@@ -12,7 +12,6 @@ using Object = UnityEngine.Object;
 
 public class VisualsTests : GameTest
 {
-	const string c_raceScene = "VisualsTestTrack";
 
 	RaceManager m_raceManager;
 	int m_humanMask = 0;
@@ -30,23 +29,7 @@ public class VisualsTests : GameTest
 	{
 		Settings.DynamicCamera = _dynamicCamera;
 		Settings.DynamicCameraTrackAI = _dynamicCamera;
-		EngineHost.RegisterScene( c_raceScene, () =>
-		{
-			GameObject raceControl = new GameObject( "RaceControl" );
-			raceControl.tag = "RaceControl";
-			m_raceManager = raceControl.AddComponent<RaceManager>();
-			m_raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
-			m_raceManager.DynamicCamera = (GameObject)Resources.Load( Stage.c_dynamicCameraPrefab );
-			Stage.BuildTrack();
-			Stage.AddRaceObjects();
-			new GameObject( "InRaceController" ).tag = "UIController";
-			if ( m_extras != null )
-			{
-				m_extras();
-			}
-		} );
-		EngineHost.LoadScene( c_raceScene );
-		Frames( 2 );
+		m_raceManager = LoadRaceScene( true, m_extras );
 
 		RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
 		race.m_numLaps = 3;
