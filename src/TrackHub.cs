@@ -28,7 +28,6 @@ public class TrackHub : MonoBehaviour
 
 	Sector[] m_sectors;
 	TrackLighting m_lighting;
-	int m_index = -1;
 	int m_traverseStamp;
 	bool m_reversed;
 
@@ -48,25 +47,13 @@ public class TrackHub : MonoBehaviour
 			--insertAt;
 		}
 		s_all.Insert(insertAt, this);
-		Renumber();
 
 		BuildSectors();
 	}
 
 	void OnDestroy()
 	{
-		if (s_all.Remove(this))
-		{
-			Renumber();
-		}
-	}
-
-	static void Renumber()
-	{
-		for (int i = 0; i != s_all.Count; ++i)
-		{
-			s_all[i].m_index = i;
-		}
+		s_all.Remove(this);
 	}
 
 	// Finds the spline ends that name this hub (also of splines that have not woken yet), in
@@ -148,7 +135,8 @@ public class TrackHub : MonoBehaviour
 		}
 	}
 
-	public int Index { get { return m_index; } }
+	// -1 until it wakes
+	public int Index { get { return s_all.IndexOf(this); } }
 
 	public float Radius { get { return m_radius; } }
 

@@ -22,7 +22,6 @@ public class TrackSpline : MonoBehaviour
 	TrackNodeCache[] m_cache;
 	ReParamNode[] m_reParam;
 	TrackLighting m_lighting;
-	int m_index = -1;
 	int m_waypoint = -1;
 	bool m_reversed;
 
@@ -67,25 +66,13 @@ public class TrackSpline : MonoBehaviour
 			--insertAt;
 		}
 		s_all.Insert(insertAt, this);
-		Renumber();
 
 		BuildCache();
 	}
 
 	void OnDestroy()
 	{
-		if (s_all.Remove(this))
-		{
-			Renumber();
-		}
-	}
-
-	static void Renumber()
-	{
-		for (int i = 0; i != s_all.Count; ++i)
-		{
-			s_all[i].m_index = i;
-		}
+		s_all.Remove(this);
 	}
 
 	// Called by TrackUtils.ReverseTrack: the spline runs the other way over the same ground
@@ -170,7 +157,8 @@ public class TrackSpline : MonoBehaviour
 		}
 	}
 
-	public int Index { get { return m_index; } }
+	// -1 until it wakes
+	public int Index { get { return s_all.IndexOf(this); } }
 
 	// Lap waypoint set by FinishLine: 0, 2, 4... along the route, -1 on a parallel branch
 	public int Waypoint

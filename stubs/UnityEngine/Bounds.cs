@@ -1,5 +1,4 @@
 // Stand-in for the game engine's Bounds (UnityEngine), written for this project: only the members the scripts use.
-using System;
 
 namespace UnityEngine
 {
@@ -55,56 +54,6 @@ namespace UnityEngine
 			Vector3 otherLo = _bounds.min;
 			Vector3 otherHi = _bounds.max;
 			return lo.x <= otherHi.x && hi.x >= otherLo.x && lo.y <= otherHi.y && hi.y >= otherLo.y && lo.z <= otherHi.z && hi.z >= otherLo.z;
-		}
-
-		public bool IntersectRay(Ray _ray)
-		{
-			float distance;
-			return IntersectRay(_ray, out distance);
-		}
-
-		// Distance along the ray to where it enters the box; negative when the ray starts inside.
-		public bool IntersectRay(Ray _ray, out float _distance)
-		{
-			Vector3 origin = _ray.origin;
-			Vector3 dir = _ray.direction;
-			Vector3 lo = min;
-			Vector3 hi = max;
-			float tMin = float.NegativeInfinity;
-			float tMax = float.PositiveInfinity;
-			for (int axis = 0; axis < 3; ++axis)
-			{
-				float o = axis == 0 ? origin.x : axis == 1 ? origin.y : origin.z;
-				float d = axis == 0 ? dir.x : axis == 1 ? dir.y : dir.z;
-				float l = axis == 0 ? lo.x : axis == 1 ? lo.y : lo.z;
-				float h = axis == 0 ? hi.x : axis == 1 ? hi.y : hi.z;
-				if (Math.Abs(d) < 1E-12f)
-				{
-					if (o < l || o > h)
-					{
-						_distance = 0f;
-						return false;
-					}
-					continue;
-				}
-				float t1 = (l - o) / d;
-				float t2 = (h - o) / d;
-				if (t1 > t2)
-				{
-					float swap = t1;
-					t1 = t2;
-					t2 = swap;
-				}
-				tMin = Math.Max(tMin, t1);
-				tMax = Math.Min(tMax, t2);
-			}
-			if (tMax < tMin || tMax < 0f)
-			{
-				_distance = 0f;
-				return false;
-			}
-			_distance = tMin;
-			return true;
 		}
 
 		public override string ToString()
