@@ -19,7 +19,7 @@ namespace Example
 
 		public static void AddSocialServices( GameObject _raceControl )
 		{
-			_raceControl.AddComponent<SocialManager>();
+			_raceControl.AddComponent<SocialManager>().m_initialiseTwitter = true;
 			InAppPurchaseManager iap = _raceControl.AddComponent<InAppPurchaseManager>();
 			iap.m_products = new[] { (ProductInfo)Resources.Load( c_accessAllAreasProduct, typeof( ProductInfo ) ) };
 			_raceControl.AddComponent<GameObserver>();

@@ -22,8 +22,11 @@ public class PipeGUI_ShareResult : MonoBehaviour
     private const float c_postButtonsDelay = 0.25f;
     private const int c_processLinesPerFrame = 8;
     private const int c_twitterCharacterLimit = 140;
+    private const string c_postText = "My race result";
+    private const string c_resultFormat = "{0}: finished in position {1} with a time of {2}";
 
 	private RaceManager m_raceManager = null;
+    private RaceStats m_raceStats = null;
 	private UIButton m_button = null;
     private string m_screenshotPath = null;
     private bool m_captureInProgress = false;
@@ -66,7 +69,15 @@ public class PipeGUI_ShareResult : MonoBehaviour
 		{
 			m_raceManager = raceManagerGO.GetComponent<RaceManager>();
             m_raceManager.OnDisplayResults += OnDisplayResults;
+            m_raceManager.OnFinalisedRaceStats += OnFinalisedRaceStats;
         }
+
+        TwitterManager.loginSucceeded += TweetAfterLogin;
+        TwitterManager.loginFailed += TwitterLoginFailed;
+        TwitterManager.postSucceeded += TwitterPostSuccess;
+        TwitterManager.postFailed += TwitterPostFailed;
+        FacebookManager.loginSucceeded += PostToFacebookAfterLogin;
+        FacebookManager.loginFailed += FacebookLoginFailed;
 
 		// show/hide visuals depending on trusted device setting.
 		gameObject.SetActiveRecursively(m_isTrusted);
@@ -80,7 +91,15 @@ public class PipeGUI_ShareResult : MonoBehaviour
 		if (m_raceManager != null)
 		{
             m_raceManager.OnDisplayResults -= OnDisplayResults;
+            m_raceManager.OnFinalisedRaceStats -= OnFinalisedRaceStats;
         }
+
+        TwitterManager.loginSucceeded -= TweetAfterLogin;
+        TwitterManager.loginFailed -= TwitterLoginFailed;
+        TwitterManager.postSucceeded -= TwitterPostSuccess;
+        TwitterManager.postFailed -= TwitterPostFailed;
+        FacebookManager.loginSucceeded -= PostToFacebookAfterLogin;
+        FacebookManager.loginFailed -= FacebookLoginFailed;
     }
 
     private void OnEnable()
@@ -329,26 +348,52 @@ public class PipeGUI_ShareResult : MonoBehaviour
         {
             return;
         }
+
+        // the button stays disabled until the post is done with.
+        m_twitterButton.controlIsEnabled = false;
+        if (TwitterBinding.isLoggedIn())
+        {
+            Tweet();
+        }
+        else
+        {
+            // the post follows in TweetAfterLogin.
+            TwitterBinding.login();
+        }
     }
 
     private void TweetAfterLogin()
     {
+        Tweet();
     }
 
     private void TwitterLoginFailed(string _error)
     {
+        Debug.Log(string.Format("Share: Twitter login failed: {0}", _error));
+        m_twitterButton.controlIsEnabled = true;
     }
 
     private void Tweet()
     {
+        string text = GetResultText();
+        if (text.Length > c_twitterCharacterLimit)
+        {
+            text = text.Substring(0, c_twitterCharacterLimit);
+        }
+        TwitterBinding.post(text, m_screenshotPath);
     }
 
     private void TwitterPostSuccess()
     {
+        // the result is shared there, so the button goes.
+        Debug.Log("Share: Posted to Twitter");
+        m_twitterPanel.Dismiss();
     }
     
     private void TwitterPostFailed(string _error)
     {
+        Debug.Log(string.Format("Share: Failed to post to Twitter: {0}", _error));
+        m_twitterButton.controlIsEnabled = true;
     }
 
     public void OnFacebook()
@@ -357,21 +402,66 @@ public class PipeGUI_ShareResult : MonoBehaviour
         {
             return;
         }
+
+        // the button stays disabled until the post is done with.
+        m_facebookButton.controlIsEnabled = false;
+        if (FacebookBinding.isLoggedIn())
+        {
+            PostToFacebook();
+        }
+        else
+        {
+            // the post follows in PostToFacebookAfterLogin.
+            FacebookBinding.login();
+        }
     }
 
     private void PostToFacebookAfterLogin()
     {
+        PostToFacebook();
     }
 
     private void FacebookLoginFailed(string _error)
     {
+        Debug.Log(string.Format("Share: Facebook login failed: {0}", _error));
+        m_facebookButton.controlIsEnabled = true;
     }
 
     private void PostToFacebook()
     {
+        FacebookBinding.post(GetResultText(), m_screenshotPath, FacebookCompletionHandler);
     }
 
     private void FacebookCompletionHandler(string _error, object _result)
     {
+        if (_error == null)
+        {
+            // the result is shared there, so the button goes.
+            Debug.Log(string.Format("Share: Posted to Facebook: {0}", _result));
+            m_facebookPanel.Dismiss();
+        }
+        else
+        {
+            Debug.Log(string.Format("Share: Failed to post to Facebook: {0}", _error));
+            m_facebookButton.controlIsEnabled = true;
+        }
+    }
+
+    /// <summary>
+    /// The line posted with the screenshot: the race, the finishing position and the race time
+    /// when the race's stats were given, else a plain line.
+    /// </summary>
+    private string GetResultText()
+    {
+        if (m_raceStats == null)
+        {
+            return c_postText;
+        }
+        return string.Format(c_resultFormat, m_raceStats.Race.DisplayName, m_raceStats.m_finishPosition, UIUtils.FormatBestRaceTime(m_raceStats.m_raceTime));
+    }
+
+    private void OnFinalisedRaceStats(RaceStats _raceStats)
+    {
+        m_raceStats = _raceStats;
     }
 }

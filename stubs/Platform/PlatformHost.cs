@@ -11,6 +11,10 @@ public static class PlatformHost
 	public static string PlayerAlias = "Player";
 	// the device is signed in to the cloud-documents service
 	public static bool CloudAccount = true;
+	// the device has Twitter and Facebook accounts: signing in to them succeeds only then (the host
+	// signs one out by clearing it)
+	public static bool TwitterAccount = true;
+	public static bool FacebookAccount = true;
 
 	// products the store account owns; nothing else is ever bought
 	internal static readonly HashSet<string> s_bought = new HashSet<string>();
@@ -63,6 +67,10 @@ public static class PlatformHost
 		PlayerID = "G:0000000001";
 		PlayerAlias = "Player";
 		CloudAccount = true;
+		TwitterAccount = true;
+		FacebookAccount = true;
+		TwitterBinding.s_loggedIn = false;
+		FacebookBinding.s_loggedIn = false;
 		s_bought.Clear();
 		GameCenterBinding.s_achievements.Clear();
 		GameCenterBinding.s_scores.Clear();
