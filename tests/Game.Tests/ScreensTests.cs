@@ -258,6 +258,35 @@ public class ScreensTests : GameTest
 	}
 
 	[Fact]
+	public void SharedResultIsPostedToTwitterWithTheScreenshotAfterASignIn()
+	{
+		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		EngineHost.LoadScene( "InRaceGUI" );
+		Frames( 3 );
+		RaceStats stats = new RaceStats( SinglePlayerTour( 0 ).m_races[0] );
+		stats.m_finishPosition = 2;
+		stats.m_raceTime = 83.5f;
+		Raise( "OnFinalisedRaceStats", stats );
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );
+		Run( 4.0f );
+		Press( "Share" );
+		Run( 2.0f );
+		string screenshot = EngineHost.Log.Find( _line => _line.StartsWith( "Share: Screenshot taken: " ) ).Substring( 25 );
+
+		// Signed out, and the sign-in fails: the button can be tapped again
+		PlatformHost.TwitterAccount = false;
+		Press( "Twitter" );
+		Frames( 2 );
+		Assert.True( GameObject.Find( "Twitter" ).GetComponent<UIButton>().controlIsEnabled );
+
+		PlatformHost.TwitterAccount = true;
+		Press( "Twitter" );
+		Frames( 2 );
+		Assert.Contains( "[Twitter] posted \"" + stats.Race.DisplayName + ": finished in position 2 with a time of 01:23.500\" with " + screenshot, EngineHost.Log );
+		Assert.Null( GameObject.Find( "Twitter" ) );
+	}
+
+	[Fact]
 	public void PauseMenuHoldsTheRaceUntilResumed()
 	{
 		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
