@@ -4,10 +4,11 @@
 // saved campaigns, the store, social and turn-based services, the pause clock, the platform
 // settings and the cloud downloads), the loading screen it fades through (Prefabs/LoadingScreen),
 // the blank scene between screens, the second layout's track scenes (Track02_Blockout and its night
-// form Track02_Night: the small track again, with its race objects), the debug menu "Menu"
-// (MenuScript) and the scenes its buttons load: each track name builds the small track with its
-// race objects (racers spawned by the finish line for the menu's players and AIs, a label of where
-// they are, the Menu button back; "Track_1" instead starts a test race through RaceControlTest),
+// form Track02_Night: the small track again, with its race objects, at night under a dim moon with
+// a lamp), the debug menu "Menu" (MenuScript) and the scenes its buttons load: each track name
+// builds the small track with its race objects (racers spawned by the finish line for the menu's
+// players and AIs, a label of where they are, the Menu button back, the video capture's controls;
+// "Track_1" instead starts a test race through RaceControlTest),
 // and "SoakTest", whose buttons start the game manager's soak and load tests.
 using UnityEngine;
 
@@ -33,8 +34,9 @@ namespace Example
 			"Track_TJH_3",
 		};
 
-		// The tracks the races' layouts name (src/Resources/Layouts), and the night variant
-		static readonly string[] s_raceTrackScenes = { "Track02_Blockout", "Track02_Night" };
+		// The tracks the races' layouts name (src/Resources/Layouts)
+		static readonly string[] s_raceTrackScenes = { "Track02_Blockout" };
+		public const string c_nightTrackScene = "Track02_Night";
 
 		static GUISkin s_debugSkin;
 
@@ -56,6 +58,7 @@ namespace Example
 					AddRaceObjects();
 				} );
 			}
+			EngineHost.RegisterScene( c_nightTrackScene, BuildNightTrack );
 
 			s_debugSkin = ScriptableObject.CreateInstance<GUISkin>();
 			s_debugSkin.name = "DebugSkin";
@@ -114,6 +117,7 @@ namespace Example
 			RaceManager raceManager = raceControl.AddComponent<RaceManager>();
 			raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
 			raceManager.DynamicCamera = (GameObject)Resources.Load( c_dynamicCameraPrefab );
+			raceManager.m_endOfRace = SoundBank( "EndOfRace" );
 
 			AddSocialServices( raceControl );
 			AddTurnBased( raceControl );
@@ -126,6 +130,34 @@ namespace Example
 			gameManager.m_loadScreenFadeTime = 0.5f;
 			gameManager.m_blankScreenFadeTime = 0.25f;
 			gameManager.m_fadeInDelay = 0.1f;
+		}
+
+		// The night track: the small track with its race objects under a dim blue moon, the sky's and
+		// the spotlights' ambient light, and a lamp beside the line (its beam, flare and fan)
+		static void BuildNightTrack()
+		{
+			BuildTrack();
+			AddRaceObjects();
+			UnityEngine.RenderSettings.ambientLight = new Color( 0.05f, 0.05f, 0.1f, 1.0f );
+			Light moon = GameObject.FindWithTag( "MainLight" ).GetComponent<Light>();
+			moon.color = new Color( 0.5f, 0.6f, 1.0f, 1.0f );
+			moon.intensity = 0.4f;
+			RenderSettings settings = GameObject.Find( "RenderSettings" ).GetComponent<RenderSettings>();
+			settings.m_night = true;
+			settings.m_skyAmbientColor = new Color( 0.2f, 0.25f, 0.4f, 1.0f );
+			settings.m_skyAmbientIntensity = 0.5f;
+			settings.m_spotLightAmbientColor = new Color( 1.0f, 0.9f, 0.7f, 1.0f );
+			settings.m_spotLightAmbientIntensity = 0.3f;
+
+			GameObject post = new GameObject( "LampPost" );
+			post.transform.position = new Vector3( 0.0f, 0.0f, -40.0f );
+			post.AddComponent<MeshRenderer>().sharedMaterial = new Material( Shader.Find( "LightBeam" ) );
+			GameObject lamp = Part( "Lamp", post, new Vector3( 0.0f, 8.0f, -38.0f ) );
+			Light spot = lamp.AddComponent<Light>();
+			spot.type = LightType.Spot;
+			post.AddComponent<LightAttachment>().m_attachment = lamp;
+			Part( "Flare", lamp, lamp.transform.position ).AddComponent<StaticLightFlare>();
+			Part( "Fan", lamp, lamp.transform.position ).AddComponent<StaticSpotlightFan>();
 		}
 
 		// ---- Debug ----
@@ -143,6 +175,9 @@ namespace Example
 			AddRaceObjects();
 			new GameObject( "GUI" ).AddComponent<GUIScript>().guiSkin = s_debugSkin;
 			new GameObject( "Cars" ).AddComponent<CarsLabel>();
+			VideoCapture capture = new GameObject( "VideoCapture" ).AddComponent<VideoCapture>();
+			capture.m_name = "Capture";
+			capture.m_framerate = 30;
 		}
 
 		// Not the game's: shows where each car is and who drives it, so that `show` tells that the

@@ -41,7 +41,7 @@ namespace Example
 			camera.AddComponent<Camera>();
 			camera.AddComponent<MainCamera>();
 			new GameObject( "NetworkCars" ).AddComponent<NetworkCarsLabel>();
-			new GameObject( "RenderSettings" ).AddComponent<RenderSettings>();
+			NewRenderSettings();
 
 			FinishLine finish = GameObject.Find( "FinishLine" ).GetComponent<FinishLine>();
 			finish.m_spawnVehicles = false;

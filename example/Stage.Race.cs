@@ -1,12 +1,14 @@
 // The race part of the stage: the cars (Prefabs/Vehicles/Default, the ghost Prefabs/Vehicles/Ghost)
-// and their visuals, one per colour (Prefabs/VehicleVisualsA..D); the dynamic camera a race
+// and their visuals, one per colour (Prefabs/VehicleVisualsA..D, with their sounds and the
+// headlight Prefabs/Headlight they show at night); the dynamic camera a race
 // switches to (Prefabs/DynamicCamera, for RaceManager.DynamicCamera), which carries the countdown
 // board; the objectives' race-control prefabs, for a race's m_raceControlPrefabs
 // (Prefabs/RaceControl/TimeTrial, Overtake, Pickups, Survival, Tutorial, Hazards), with the popups
 // and prefabs they load; and AddRaceObjects, which puts on a track scene what a race needs beyond
-// the track: the grid and the fanfare on the finish line, a main camera with the countdown board,
-// the playable area and the render settings (the track scene Track01 is registered again here with
-// them). Places are on the small track of Stage.Track.cs.
+// the track: the grid, the fanfare and the finish burst on the finish line, a main camera with the
+// countdown board, the playable area, the skid sound and the render settings with their particle
+// prefabs (the track scene Track01 is registered again here with them). Places are on the small
+// track of Stage.Track.cs.
 using UnityEngine;
 
 namespace Example
@@ -38,6 +40,10 @@ namespace Example
 			GameObject explosion = EngineHost.NewPrefab( "Prefabs/Particles/Explosion" );
 			explosion.AddComponent<ParticleSystem>();
 			Material body = new Material( Shader.Find( "Diffuse" ) );
+			GameObject headlight = EngineHost.NewPrefab( "Prefabs/Headlight" );
+			Light beam = headlight.AddComponent<Light>();
+			beam.type = LightType.Spot;
+			headlight.AddComponent<StaticLightFlare>();
 
 			for ( int i = 0; i < VehicleFactory.c_visualsPrefabPaths.Length; ++i )
 			{
@@ -45,11 +51,20 @@ namespace Example
 				visuals.m_collisionPrefab = visuals.m_sparksPrefab = visuals.m_launchSteamPrefab = visuals.m_snowBlastPrefab = particles;
 				visuals.m_miniRewardSparksPrefab = visuals.m_miniRewardSparksReversedPrefab = particles;
 				visuals.m_explosionPrefab = explosion;
+				visuals.m_headlightPrefab = headlight;
+				visuals.m_grappleBank = SoundBank( "Grapple" );
+				visuals.m_crashBank = SoundBank( "Crash" );
+				visuals.m_recoilBank = SoundBank( "Recoil" );
+				visuals.m_wallCrashBank = SoundBank( "WallCrash" );
+				visuals.m_miniRewardAcquiredBank = SoundBank( "MiniRewardAcquired" );
+				visuals.m_miniRewardReleasedBank = SoundBank( "MiniRewardReleased" );
+				visuals.m_boostBank = SoundBank( "Boost" );
 				using ( EngineHost.CreatingAssets() )
 				{
 					GameObject model = Part( "Body", visuals.gameObject, Vector3.zero );
 					model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 					model.AddComponent<MeshRenderer>().sharedMaterial = body;
+					model.AddComponent<VisibilityForwarder>();
 				}
 			}
 
@@ -94,7 +109,12 @@ namespace Example
 			FinishLine finish = GameObject.Find( "FinishLine" ).GetComponent<FinishLine>();
 			finish.DynamicCamera = (GameObject)Resources.Load( c_dynamicCameraPrefab );
 			finish.gameObject.AddComponent<StartGrid>();
-			finish.gameObject.AddComponent<StartFanfare>();
+			finish.gameObject.AddComponent<StartFanfare>().m_fanfare = Sound( "StartFanfare" );
+
+			// The burst over the line when the race is won, in the winner's colour
+			ParticleSystem burst = Part( "FinishBurst", finish.gameObject, finish.transform.position + Vector3.up * 3.0f ).AddComponent<ParticleSystem>();
+			burst.playOnAwake = false;
+			burst.gameObject.AddComponent<FinishParticleSystem>();
 
 			GameObject camera = new GameObject( "Main Camera" );
 			camera.tag = "MainCamera";
@@ -109,7 +129,20 @@ namespace Example
 			area.transform.localScale = new Vector3( 120.0f, 1.0f, 100.0f );
 			area.AddComponent<PlayableArea>();
 
-			new GameObject( "RenderSettings" ).AddComponent<RenderSettings>();
+			new GameObject( "SkidMixer" ).AddComponent<SkidMixer>().m_skidClip = Sound( "Skid" );
+			NewRenderSettings();
+		}
+
+		// The track's render settings, with the emitters for the sparks at the grapple posts, the
+		// snow thrown up off the track and the mini rewards
+		public static RenderSettings NewRenderSettings()
+		{
+			RenderSettings settings = new GameObject( "RenderSettings" ).AddComponent<RenderSettings>();
+			settings.m_vehicleShadowColour = new Color( 0.3f, 0.35f, 0.45f, 1.0f );
+			settings.m_sparkPrefab = (GameObject)Resources.Load( c_sparkPrefab );
+			settings.m_trackSnowPrefab = (GameObject)Resources.Load( c_trackSnowPrefab );
+			settings.m_miniRewardPrefab = (GameObject)Resources.Load( c_miniRewardPrefab );
+			return settings;
 		}
 
 		// The traffic lights RaceManager counts down on, under the camera
@@ -119,6 +152,8 @@ namespace Example
 			board.m_panel = board.gameObject.AddComponent<UIBistateInteractivePanel>();
 			board.m_trafficLights = Part( "TrafficLights", board.gameObject, Vector3.zero ).AddComponent<PackedSprite>();
 			board.m_trafficLights.animations = new[] { new UVAnimation { name = "Red" }, new UVAnimation { name = "Amber" }, new UVAnimation { name = "Green" } };
+			board.m_countdownAudio = Sound( "Countdown" );
+			board.m_startRaceAudio = Sound( "StartRace" );
 		}
 
 		// A driven car's body: the rigidbody and box the triggers and the other cars meet
@@ -166,7 +201,9 @@ namespace Example
 					trigger.isTrigger = true;
 					trigger.radius = c_trackHalfWidth;
 					Part( "Visuals", pickupGO, places[i] );
-					pickupGO.AddComponent<Pickup>().m_visualsPrefab = cog;
+					Pickup pickup = pickupGO.AddComponent<Pickup>();
+					pickup.m_visualsPrefab = cog;
+					pickup.m_audioBank = SoundBank( "Pickup" );
 				}
 			}
 		}
@@ -186,7 +223,10 @@ namespace Example
 				BoxCollider jaws = pursuer.AddComponent<BoxCollider>();
 				jaws.isTrigger = true;
 				jaws.size = new Vector3( 2.0f * c_trackHalfWidth, 3.0f, 4.0f );
-				pursuer.AddComponent<FleePursuer>();
+				// Speeds a car driven well outruns and one left to drive into the wall does not
+				FleePursuer chaser = pursuer.AddComponent<FleePursuer>();
+				chaser.m_coolDownSpeed = float.Parse( System.Environment.GetEnvironmentVariable( "COOL" ) ?? "30" );
+				chaser.m_catchupSpeed = float.Parse( System.Environment.GetEnvironmentVariable( "CATCH" ) ?? "45" );
 
 				// What the chase looks and sounds like: the exhaust it starts on the go, the
 				// animation it stops on the catch, the burst where it catches a car
@@ -196,6 +236,8 @@ namespace Example
 				FleePursuerVisuals visuals = visualsGO.AddComponent<FleePursuerVisuals>();
 				visuals.m_catchParticlePrefab = (GameObject)Resources.Load( "Prefabs/Particles/Explosion" );
 				visuals.m_enginePitchScale = 1.0f;
+				visuals.m_catchAudioBank = SoundBank( "Catch" );
+				visuals.m_catchPersonalAudioBank = SoundBank( "CatchPersonal" );
 			}
 		}
 
@@ -207,6 +249,7 @@ namespace Example
 			using ( EngineHost.CreatingAssets() )
 			{
 				tutorial.m_grappleIndicators = new[] { Part( "GrappleIndicator", tutorialGO, Vector3.zero ).AddComponent<PackedSprite>() };
+				tutorial.m_grappleIndicators[0].Hide( true );
 				tutorial.m_targets = new[] { Part( "Target0", tutorialGO, new Vector3( 40.0f, 0.0f, 20.0f ) ).transform, Part( "Target1", tutorialGO, new Vector3( -40.0f, 0.0f, -20.0f ) ).transform };
 				TutorialZone( tutorialGO, 0, TutorialTrigger.GrappleZone.StartBegin, new Vector3( 20.0f, 1.0f, -30.0f ) );
 				TutorialZone( tutorialGO, 0, TutorialTrigger.GrappleZone.StartEnd, new Vector3( 30.0f, 1.0f, -30.0f ) );
@@ -242,12 +285,14 @@ namespace Example
 			{
 				GameObject oil = Part( "OilSlick", hazards, new Vector3( 0.0f, 1.0f, 30.0f ) );
 				Trigger( oil, new Vector3( 4.0f, 2.0f, 2.0f * c_trackHalfWidth ) );
-				oil.AddComponent<OilSlick>().m_time = 1.5f;
+				OilSlick slick = oil.AddComponent<OilSlick>();
+				slick.m_time = 1.5f;
+				slick.m_audioBank = SoundBank( "OilSlick" );
 
 				GameObject box = Part( "PowerBox", hazards, new Vector3( 15.0f, 1.0f, -30.0f ) );
 				box.transform.rotation = s_east;
 				Trigger( box, new Vector3( 2.0f * c_trackHalfWidth, 2.0f, 4.0f ) );
-				box.AddComponent<PowerBox>();
+				box.AddComponent<PowerBox>().m_audioBank = SoundBank( "PowerBox" );
 
 				GameObject crate = Part( "Obstacle", hazards, new Vector3( -20.0f, 1.0f, 30.0f ) );
 				Trigger( crate, new Vector3( 2.0f, 2.0f, 2.0f * c_trackHalfWidth ) );
@@ -255,6 +300,8 @@ namespace Example
 				obstacle.m_intactVisualsPrefab = intact;
 				obstacle.m_destroyedVisualsPrefab = broken;
 				obstacle.m_transitionEffectPrefab = burst;
+				obstacle.m_audioBank = SoundBank( "ObstacleHit" );
+				obstacle.m_whenDestroyedAudioBank = SoundBank( "ObstacleDestroyed" );
 			}
 		}
 

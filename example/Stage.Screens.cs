@@ -115,6 +115,7 @@ namespace Example
 			UiCamera( true );
 			GameObject root = new GameObject( "OptionsScreen" );
 			PipeGUI_OptionsScreen options = root.AddComponent<PipeGUI_OptionsScreen>();
+			root.audio.clip = Sound( "VolumeSample" );
 			options.m_campaigns = System.Array.ConvertAll( c_savedCampaigns, Campaign );
 
 			// The yes/no dialog holds back the screen's (GUI) layer, so its buttons are on the

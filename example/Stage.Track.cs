@@ -7,7 +7,9 @@
 //
 // with a finish line across Spline01 at (0,0,-30) and a grapple point inside each corner (each a
 // child of its spline). The surface is banked toward the outside (the right of the direction of
-// travel). Node positions are in world space.
+// travel) and evenly lit (TrackLighting on each spline and hub). Node positions are in world space.
+// Around it: the sun (the light tagged MainLight), water inside the loop, two light shafts and
+// the wind-blown snow.
 using UnityEngine;
 
 namespace Example
@@ -56,12 +58,56 @@ namespace Example
 			NewGrapplePoint( "GrapplePoint02", south, new Vector3( 28.0f, 0.0f, -18.0f ), 2.5f, 4.0f );
 			NewGrapplePoint( "GrapplePoint03", north, new Vector3( 28.0f, 0.0f, 18.0f ), 0.0f, 1.5f );
 			NewGrapplePoint( "GrapplePoint04", north, new Vector3( -28.0f, 0.0f, 18.0f ), 2.5f, 4.0f );
+
+			GameObject sun = new GameObject( "Sun" );
+			sun.tag = "MainLight";
+			sun.transform.rotation = Quaternion.Euler( 50.0f, 30.0f, 0.0f );
+			Light light = sun.AddComponent<Light>();
+			light.type = LightType.Directional;
+			light.color = new Color( 1.0f, 0.95f, 0.85f, 1.0f );
+
+			Material sea = new Material( Shader.Find( "Water" ) );
+			GameObject water = new GameObject( "Water" );
+			water.transform.position = new Vector3( 0.0f, -2.0f, 0.0f );
+			water.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			water.AddComponent<MeshRenderer>().sharedMaterial = sea;
+			WaterAnimator animator = water.AddComponent<WaterAnimator>();
+			animator.m_material = sea;
+			animator.m_frames = new[] { new Texture2D( 1, 1 ), new Texture2D( 1, 1 ) };
+			animator.m_tint = Color.white;
+			animator.m_scrollRate = new Vector2( 0.05f, 0.0f );
+			animator.m_frameRate = 8.0f;
+
+			Material shaft = new Material( Shader.Find( "LightShaft" ) );
+			foreach ( Vector3 place in new[] { new Vector3( -15.0f, 10.0f, 0.0f ), new Vector3( 15.0f, 10.0f, 0.0f ) } )
+			{
+				GameObject go = new GameObject( "LightShaft" );
+				go.transform.position = place;
+				go.AddComponent<MeshRenderer>().sharedMaterial = shaft;
+				go.AddComponent<LightShaft>().m_verticalAngle = 50.0f;
+			}
+
+			new GameObject( "WindSnow" ).AddComponent<WindSnow>();
+		}
+
+		// Even light all over a spline or hub: a 2 x 2 grid of white at the bake's unit boost
+		static void AddLighting( GameObject _go )
+		{
+			TrackLighting lighting = _go.AddComponent<TrackLighting>();
+			lighting.m_numCoarseSamplesX = 2;
+			lighting.m_numCoarseSamplesY = 2;
+			lighting.m_coarseSamples = new Color32[4];
+			for ( int i = 0; i < 4; ++i )
+			{
+				lighting.m_coarseSamples[i] = new Color32( 255, 255, 255, 64 );
+			}
 		}
 
 		static TrackHub NewHub( string _name, Vector3 _position )
 		{
 			GameObject go = new GameObject( _name );
 			go.transform.position = _position;
+			AddLighting( go );
 			TrackHub hub = go.AddComponent<TrackHub>();
 			hub.m_radius = c_hubRadius;
 			return hub;
@@ -70,7 +116,9 @@ namespace Example
 		// _nodes: position, direction of travel, in turn
 		static TrackSpline NewSpline( string _name, TrackHub _head, TrackHub _tail, TrackCrossSection _crossSection, params Vector3[] _nodes )
 		{
-			TrackSpline spline = new GameObject( _name ).AddComponent<TrackSpline>();
+			GameObject go = new GameObject( _name );
+			AddLighting( go );
+			TrackSpline spline = go.AddComponent<TrackSpline>();
 			spline.m_hubAtHead = _head;
 			spline.m_hubAtTail = _tail;
 			spline.m_nodes = new TrackNode[_nodes.Length / 2];

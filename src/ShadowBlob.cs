@@ -60,6 +60,7 @@ public class ShadowBlob : MonoBehaviour
 		MeshRenderer meshRenderer = m_blobGO.AddComponent<MeshRenderer>();
 		meshRenderer.castShadows = false;
 		meshRenderer.receiveShadows = false;
+		meshRenderer.sharedMaterial = (Material)Resources.Load("Materials/ShadowBlob");
 
 		m_position = transform.position;
 		m_mesh.vertices = m_vertices;

@@ -62,6 +62,7 @@ public class ShadowManager : MonoBehaviour
 		MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
 		meshRenderer.castShadows = false;
 		meshRenderer.receiveShadows = false;
+		meshRenderer.sharedMaterial = (Material)Resources.Load("Materials/Shadow");
 		m_mesh = meshFilter.mesh;
 	}
 

@@ -20,7 +20,7 @@ public class SkidMark : LineMeshBase
 		GameObject go = new GameObject("SkidMark");
 		go.transform.parent = _parent;
 		SkidMark skidMark = go.AddComponent<SkidMark>();
-		skidMark.Initialise(Vector3.zero, Vector3.zero, Vector3.zero, new Rect(0.0f, 0.0f, 1.0f, 1.0f), PackedColour.transparentBlack, c_numPoints, null);
+		skidMark.Initialise(Vector3.zero, Vector3.zero, Vector3.zero, new Rect(0.0f, 0.0f, 1.0f, 1.0f), PackedColour.transparentBlack, c_numPoints, (Material)Resources.Load("Materials/SkidMark"));
 		go.active = false;
 		return skidMark;
 	}

@@ -208,7 +208,6 @@ public class VehicleVisuals : MonoBehaviour
 			
 			if (child.renderer != null)
 			{
-				child.gameObject.AddComponent<VisibilityForwarder>();
 				if (vehicleRenderer == null)
 				{
 					vehicleRenderer = child.renderer;

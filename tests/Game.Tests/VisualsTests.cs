@@ -491,9 +491,7 @@ public class VisualsTests : GameTest
 		// Red across the track (left edge to right), green along it, at the bake's unit boost
 		m_extras = () =>
 		{
-			TrackLighting lighting = GameObject.Find( "Spline01" ).AddComponent<TrackLighting>();
-			lighting.m_numCoarseSamplesX = 2;
-			lighting.m_numCoarseSamplesY = 2;
+			TrackLighting lighting = GameObject.Find( "Spline01" ).GetComponent<TrackLighting>();
 			lighting.m_coarseSamples = new[] { new Color32( 0, 0, 255, 64 ), new Color32( 255, 0, 255, 64 ), new Color32( 0, 255, 255, 64 ), new Color32( 255, 255, 255, 64 ) };
 		};
 		PhysicsVehicle car = StartRace( false );
