@@ -223,10 +223,11 @@ namespace Example
 				BoxCollider jaws = pursuer.AddComponent<BoxCollider>();
 				jaws.isTrigger = true;
 				jaws.size = new Vector3( 2.0f * c_trackHalfWidth, 3.0f, 4.0f );
-				// Speeds a car driven well outruns and one left to drive into the wall does not
+				// It closes in below the cars' top speed and catches up above it: a car driven well
+				// stays ahead of it, one left to scrape round the corners' walls does not
 				FleePursuer chaser = pursuer.AddComponent<FleePursuer>();
-				chaser.m_coolDownSpeed = float.Parse( System.Environment.GetEnvironmentVariable( "COOL" ) ?? "30" );
-				chaser.m_catchupSpeed = float.Parse( System.Environment.GetEnvironmentVariable( "CATCH" ) ?? "45" );
+				chaser.m_coolDownSpeed = 19.0f;
+				chaser.m_catchupSpeed = 26.0f;
 
 				// What the chase looks and sounds like: the exhaust it starts on the go, the
 				// animation it stops on the catch, the burst where it catches a car

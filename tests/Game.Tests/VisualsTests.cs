@@ -286,12 +286,30 @@ public class VisualsTests : GameTest
 		Assert.Null( manager.GetFreeSkidMark() );
 	}
 
-	[Fact]
-	public void CarKnowsWhenItIsInView()
+	// A campaign race run by the race control as the race selection screen starts it, the cars
+	// made as its track loads
+	static Vehicle[] RunCampaignRace( string _campaign, int _tour, float _seconds )
 	{
-		PhysicsVehicle car = StartRace( false );
-		Frames( 2 );
-		Assert.True( car.Visuals.IsVisible );
+		GameObject raceControl = (GameObject)Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		Frames( 1 );
+		raceControl.GetComponent<GameManager>().RaceSelected( Stage.Campaign( _campaign ).m_tours[_tour].m_races[0], true );
+		Run( _seconds );
+		RaceManager raceManager = raceControl.GetComponent<RaceManager>();
+		return Enumerable.Range( 0, raceManager.NumRacers ).Select( raceManager.GetVehicle ).ToArray();
+	}
+
+	// A car seen from its first frame sprays snow round a corner, which lays its skid marks
+	[Fact]
+	public void CarOnScreenLaysSkidMarksAsItGrapples()
+	{
+		RunCampaignRace( Stage.c_singlePlayerCampaign, 0, 8.0f );
+		bool skidding = false;
+		for ( int i = 0; i < 300 && !skidding; ++i )
+		{
+			Frames( 1 );
+			skidding = Object.FindObjectsOfType<SkidMark>().Any( m => m.IsActive );
+		}
+		Assert.True( skidding );
 	}
 
 	[Fact]
@@ -319,6 +337,17 @@ public class VisualsTests : GameTest
 	}
 
 	// ---- Effects and meshes ----
+
+	[Fact]
+	public void NightRaceRunsAtNightWithThePlayersHeadlightsOn()
+	{
+		Vehicle[] cars = RunCampaignRace( Stage.c_bonusCampaign, 0, 8.0f );
+		Assert.Equal( Stage.c_nightTrackScene, Application.loadedLevelName );
+		Assert.True( SceneSettings.RenderSettings.m_night );
+		Vehicle player = cars.Single( c => c.IsLocalHuman );
+		Assert.Equal( 2, player.Visuals.GetComponentsInChildren<Light>().Length );
+		Assert.All( cars.Where( c => c != player ), c => Assert.Empty( c.Visuals.GetComponentsInChildren<Light>() ) );
+	}
 
 	[Fact]
 	public void FinishBurstTakesTheWinnersColour()
