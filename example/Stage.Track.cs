@@ -59,6 +59,8 @@ namespace Example
 			NewGrapplePoint( "GrapplePoint03", north, new Vector3( 28.0f, 0.0f, 18.0f ), 0.0f, 1.5f );
 			NewGrapplePoint( "GrapplePoint04", north, new Vector3( -28.0f, 0.0f, 18.0f ), 2.5f, 4.0f );
 
+			// The scene's own ambient light, as each scene file holds its own
+			UnityEngine.RenderSettings.ambientLight = new Color( 0.2f, 0.2f, 0.2f, 1.0f );
 			GameObject sun = new GameObject( "Sun" );
 			sun.tag = "MainLight";
 			sun.transform.rotation = Quaternion.Euler( 50.0f, 30.0f, 0.0f );
