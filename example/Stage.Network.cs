@@ -45,16 +45,13 @@ namespace Example
 
 			FinishLine finish = GameObject.Find( "FinishLine" ).GetComponent<FinishLine>();
 			finish.m_spawnVehicles = false;
-			if ( finish.DynamicCamera == null )
-			{
-				finish.DynamicCamera = (GameObject)Resources.Load( c_networkCameraPrefab );
-			}
+			finish.DynamicCamera = (GameObject)Resources.Load( c_networkCameraPrefab );
 
 			NetworkManager manager = new GameObject( "NetworkManager" ).AddComponent<NetworkManager>();
 			manager.m_networkClientPrefab = (GameObject)Resources.Load( c_networkClientPrefab );
 		}
 
-		// Shows where each networked car is, so that `show` tells that the other peer's car moves
+		// Not the game's: shows where each networked car is, so that `show` tells that the other peer's car moves
 		public sealed class NetworkCarsLabel : MonoBehaviour
 		{
 			void OnGUI()

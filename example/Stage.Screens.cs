@@ -1,13 +1,13 @@
 // The screens' part of the stage: the menu scenes (TitleScreen, OptionsScreen, OptionsScreenDebug,
 // CreditsScreen, TourSelection, RaceSelection, FreeplayPlayerSelection, FreeplayTrackSelection),
 // the in-race GUI scene a race loads on top of its track (InRaceGUI, and its Simple and Tutorial3
-// forms unless the race part registers its own) and the lap and position popups. Each control is
+// forms) and the lap and position popups. Each control is
 // named so `press NAME` reaches it and invokes the handler its screen expects; the menus browse
 // the campaigns in src/Resources/Campaigns.
 //
 // The title screen starts the game's race control from the prefab "Prefabs/RaceControl" (tagged
 // RaceControl, kept between scenes; it carries GameManager, RaceManager, SaveManager, ...) when
-// there is none yet; without either the menu has nothing to start.
+// there is none yet.
 using UnityEngine;
 
 namespace Example
@@ -37,13 +37,8 @@ namespace Example
 			EngineHost.RegisterScene( "FreeplayPlayerSelection", BuildFreeplayPlayerSelection );
 			EngineHost.RegisterScene( "FreeplayTrackSelection", BuildFreeplayTrackSelection );
 			EngineHost.RegisterScene( "InRaceGUI", BuildInRaceGUI );
-			foreach ( string scene in new[] { "InRaceGUI_Simple", "InRaceGUI_Tutorial3" } )
-			{
-				if ( !EngineHost.HasScene( scene ) )
-				{
-					EngineHost.RegisterScene( scene, BuildInRaceGUI );
-				}
-			}
+			EngineHost.RegisterScene( "InRaceGUI_Simple", BuildInRaceGUI );
+			EngineHost.RegisterScene( "InRaceGUI_Tutorial3", BuildInRaceGUI );
 
 			// The labels RaceManager pops up over the racers (lap, position, finished)
 			foreach ( string popup in new[] { "LapPopup", "PositionPopup" } )
@@ -79,27 +74,18 @@ namespace Example
 
 			UIBistateInteractivePanel singlePlayer = UiPanel( "SinglePlayerPanel", root, true );
 			UIBistateInteractivePanel freeplay = UiPanel( "FreeplayPanel", root, false );
-			TitleScreenGUI title = null;
-			GameObject raceControl = Resources.Load( c_raceControlPrefab ) as GameObject;
-			if ( raceControl != null || GameObject.FindGameObjectWithTag( "RaceControl" ) != null )
-			{
-				title = root.AddComponent<TitleScreenGUI>();
-				title.m_raceControlPrefab = raceControl;
-				title.m_singlePlayerCampaign = Campaign( c_singlePlayerCampaign );
-				title.m_singlePlayerBonusCampaign = Campaign( c_bonusCampaign );
-				title.m_freePlayCampaign = Campaign( c_freeplayCampaign );
-				title.m_turnBasedCampaign = Campaign( c_turnBasedCampaign );
-				title.m_singlePlayerCampaignDev = Campaign( c_singlePlayerCampaign );
-				title.m_freePlayCampaignDev = Campaign( c_freeplayCampaign );
-				title.m_demoCampaign = Campaign( c_demoCampaign );
-				title.m_rateApp = rateApp;
-				title.m_singlePlayerPanel = singlePlayer;
-				title.m_freeplayPanel = freeplay;
-			}
-			else
-			{
-				Debug.LogWarning( "TitleScreen: no race control (prefab " + c_raceControlPrefab + "), so the menu cannot start anything." );
-			}
+			TitleScreenGUI title = root.AddComponent<TitleScreenGUI>();
+			title.m_raceControlPrefab = (GameObject)Resources.Load( c_raceControlPrefab );
+			title.m_singlePlayerCampaign = Campaign( c_singlePlayerCampaign );
+			title.m_singlePlayerBonusCampaign = Campaign( c_bonusCampaign );
+			title.m_freePlayCampaign = Campaign( c_freeplayCampaign );
+			title.m_turnBasedCampaign = Campaign( c_turnBasedCampaign );
+			title.m_singlePlayerCampaignDev = Campaign( c_singlePlayerCampaign );
+			title.m_freePlayCampaignDev = Campaign( c_freeplayCampaign );
+			title.m_demoCampaign = Campaign( c_demoCampaign );
+			title.m_rateApp = rateApp;
+			title.m_singlePlayerPanel = singlePlayer;
+			title.m_freeplayPanel = freeplay;
 
 			UiButton( "Campaign", singlePlayer.gameObject, title, "OnStandardSinglePlayerSelected", "Single player" );
 			UiButton( "Bonus", singlePlayer.gameObject, title, "OnBonusSinglePlayerSelected", "Bonus" );

@@ -49,7 +49,7 @@ namespace Example
 			GameObject finish = new GameObject( "FinishLine" );
 			finish.tag = "Finish";
 			finish.transform.position = new Vector3( 0.0f, 0.0f, -30.0f );
-			AddBuiltComponent( finish, "FinishLine" );
+			finish.AddComponent<FinishLine>();
 
 			// Usable over the corner's half of the spline (node-index t), forward and reversed
 			NewGrapplePoint( "GrapplePoint01", south, new Vector3( -28.0f, 0.0f, -18.0f ), 0.0f, 1.5f );
@@ -94,25 +94,11 @@ namespace Example
 			go.transform.parent = _spline.transform;
 			go.transform.position = _position;
 			float maxT = _spline.m_nodes.Length - 1;
-			AddBuiltComponent( go, "GrapplePoint",
-				"startProp", _startProp, "endProp", _endProp,
-				"startPropReversed", maxT - _endProp, "endPropReversed", maxT - _startProp );
-		}
-
-		// FinishLine and GrapplePoint join the build with the vehicle they need; until then the
-		// track goes without them. _fields: name, value, in turn.
-		static void AddBuiltComponent( GameObject _go, string _className, params object[] _fields )
-		{
-			System.Type type = typeof( TrackSpline ).Assembly.GetType( _className );
-			if ( type == null )
-			{
-				return;
-			}
-			Component component = _go.AddComponent( type );
-			for ( int i = 0; i < _fields.Length; i += 2 )
-			{
-				type.GetField( (string)_fields[i] ).SetValue( component, _fields[i + 1] );
-			}
+			GrapplePoint point = go.AddComponent<GrapplePoint>();
+			point.startProp = _startProp;
+			point.endProp = _endProp;
+			point.startPropReversed = maxT - _endProp;
+			point.endPropReversed = maxT - _startProp;
 		}
 	}
 }

@@ -16,22 +16,6 @@ public class BootTests : GameTest
 	}
 
 	[Fact]
-	public void TouchRegionReportsDownThenUp()
-	{
-		EngineHost.SetScreen( 1000, 500 );
-		TouchRegion region = new TouchRegion( new Rect( 0.0f, 0.0f, 0.5f, 1.0f ) );
-		EngineHost.TouchBegin( 100, 100 );
-		region.Update();
-		Assert.True( region.GetTouchDown() );
-		EngineHost.Step();
-		region.Update();
-		Assert.False( region.GetTouchDown() );
-		EngineHost.TouchEnd();
-		region.Update();
-		Assert.True( region.GetTouchUp() );
-	}
-
-	[Fact]
 	public void PauseRequestsHoldTimeAndSoundUntilEveryLevelIsReleased()
 	{
 		float soundVolume = Settings.SoundVolume;

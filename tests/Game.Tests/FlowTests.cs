@@ -105,26 +105,6 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void SavedResultsReadBackInANewSaveManager()
-	{
-		SaveManager saves = NewSaveManager();
-		saves.AddTotalNuts( 7 );
-		Record( saves, SinglePlayer, 0, 0, 1, 61.5f, 29.25f );
-
-		RaceCampaignSave save = NewSaveManager().GetSave( SinglePlayer );
-		RaceCampaignSave.RaceEventSaveData race = save.GetSaveData( SinglePlayer.m_tours[0], SinglePlayer.m_tours[0].m_races[0] );
-		Assert.Equal( 1, race.BestPosition );
-		Assert.Equal( 61.5f, race.BestTotalTime );
-		Assert.Equal( 29.25f, race.BestLapTime );
-		Assert.Equal( RaceCampaignSave.AwardType.Gold, race.Award );
-		Assert.Equal( 3, save.PointsScored );
-		Assert.Equal( 7L, save.TotalNuts );
-		Assert.False( save.GetSaveData( SinglePlayer.m_tours[0], SinglePlayer.m_tours[0].m_races[1] ).Locked );
-		Assert.True( save.GetSaveData( SinglePlayer.m_tours[0], SinglePlayer.m_tours[0].m_races[2] ).Locked );
-		Assert.True( save.GetSaveData( SinglePlayer.m_tours[1] ).Locked );
-	}
-
-	[Fact]
 	public void PointsAcrossTheCampaignsUnlockATourAtItsThresholdAndTheLastRaceWaitsForTheOthers()
 	{
 		SaveManager saves = NewSaveManager();

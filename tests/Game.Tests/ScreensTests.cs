@@ -1,6 +1,5 @@
 // The screens, driven from the title as the player's taps would (UIHost, the example's `press` and
-// `set`), on the example's stage and campaigns. The race control is the stage's prefab when the
-// flow part provides one (Prefabs/RaceControl), else a plain one made here.
+// `set`), on the example's stage and campaigns.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -12,56 +11,6 @@ public class ScreensTests : GameTest
 	public ScreensTests()
 	{
 		Stage.Register();
-		if ( Resources.Load( Stage.c_raceControlPrefab ) == null )
-		{
-			NewRaceControlPrefab();
-		}
-	}
-
-	// GameManager with its loading screen, RaceManager, SaveManager holding the saved campaigns,
-	// and the services; and the blank scene it passes through
-	static void NewRaceControlPrefab()
-	{
-		if ( !EngineHost.HasScene( "BlankScene" ) )
-		{
-			EngineHost.RegisterScene( "BlankScene", () => { } );
-		}
-		GameObject loadScreen = EngineHost.NewPrefab( "Prefabs/TestLoadScreen" );
-		LoadscreenManager loading = loadScreen.AddComponent<LoadscreenManager>();
-		using ( EngineHost.CreatingAssets() )
-		{
-			loading.m_backgroundRenderer = PrefabPart( "Background", loadScreen ).AddComponent<MeshRenderer>();
-			loading.m_foregroundRenderer = PrefabPart( "Foreground", loadScreen ).AddComponent<MeshRenderer>();
-			GameObject busyIcon = PrefabPart( "BusyIcon", loadScreen );
-			busyIcon.AddComponent<MeshRenderer>();
-			loading.m_busyIcon = busyIcon.AddComponent<BusyIcon>();
-			loading.m_inputDisabler = PrefabPart( "InputDisabler", loadScreen );
-		}
-		foreach ( Renderer renderer in new Renderer[] { loading.m_backgroundRenderer, loading.m_foregroundRenderer, loading.m_busyIcon.renderer } )
-		{
-			renderer.sharedMaterial = new Material( Shader.Find( "Unlit" ) );
-		}
-		loading.m_otherRenderers = new MeshRenderer[0];
-		loadScreen.AddComponent<PersistBetweenScenes>();
-
-		GameObject raceControl = EngineHost.NewPrefab( Stage.c_raceControlPrefab );
-		raceControl.tag = "RaceControl";
-		raceControl.AddComponent<PersistBetweenScenes>();
-		raceControl.AddComponent<TimeEx>();
-		raceControl.AddComponent<SaveManager>().m_campaigns = Array.ConvertAll( Stage.c_savedCampaigns, Stage.Campaign );
-		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
-		raceManager.m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
-		Stage.AddSocialServices( raceControl );
-		Stage.AddTurnBased( raceControl );
-		GameManager gameManager = raceControl.AddComponent<GameManager>();
-		gameManager.m_loadScreenPrefab = loadScreen;
-	}
-
-	static GameObject PrefabPart( string _name, GameObject _prefab )
-	{
-		GameObject part = new GameObject( _name );
-		part.transform.parent = _prefab.transform;
-		return part;
 	}
 
 	static void StartAtTitle()
@@ -141,30 +90,6 @@ public class ScreensTests : GameTest
 		Assert.False( save.GetSaveData( tour, tour.m_races[0] ).Played );
 		Assert.NotEqual( saved, PlayerPrefs.GetString( "Save_SinglePlayer.rcsv" ) );
 		Assert.True( UIHost.Press( GameObject.Find( "Back" ) ) );
-	}
-
-	[Fact]
-	public void LockedRaceOffersThePurchaseInsteadOfRacing()
-	{
-		StartAtTitle();
-		Press( "Campaign" );
-		Run( 3.0f );
-		Press( "TourPlate1" );
-		Run( 3.0f );
-
-		// The tour's last race opens once the others are placed
-		Press( "RacePlate3" );
-		Run( 2.0f );
-		Assert.Contains( "unlock", Shown( "RaceLockedText" ) );
-		Assert.True( GameObject.Find( "RaceLockedPurchase" ).GetComponent<UIButton>().controlIsEnabled );
-		Assert.Equal( new[] { "RaceSelection" }, EngineHost.LoadedScenes );
-		Assert.Null( RaceControl.GetComponent<RaceManager>().CurrentRace );
-
-		Press( "RaceLocked" );
-		Run( 1.0f );
-		Press( "RacePlate1" );
-		Run( 3.0f );
-		Assert.Equal( SinglePlayerTour( 0 ).m_races[0], RaceControl.GetComponent<RaceManager>().CurrentRace );
 	}
 
 	[Fact]

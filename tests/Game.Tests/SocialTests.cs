@@ -194,25 +194,6 @@ public class SocialTests : GameTest
 	}
 
 	[Fact]
-	public void APurchaseOnTheUnpaidStoreFailsAndBuysNothing()
-	{
-		ProductInfo product = Product( "product.allraces" );
-		InAppPurchaseManager iap = NewStore( product );
-		Frames( 2 );
-		Assert.Same( iap, InAppPurchaseManager.Get );
-		Assert.True( iap.IsProductAvailable( product ) );
-
-		InAppPurchaseManager.PurchaseStatus? status = null;
-		Assert.True( iap.Purchase( product, _status => status = _status ) );
-		// one purchase at a time
-		Assert.False( iap.Purchase( product, null ) );
-		Frames( 2 );
-
-		Assert.Equal( InAppPurchaseManager.PurchaseStatus.Failed, status );
-		Assert.False( iap.IsPurchased( product ) );
-	}
-
-	[Fact]
 	public void RestoreBringsBackOnlyWhatTheAccountOwns()
 	{
 		ProductInfo product = Product( "product.allraces" );

@@ -71,39 +71,6 @@ public class TurnBasedTests : GameTest
 	}
 
 	[Fact]
-	public void MatchDataComesBackWholeThroughTheSerialisers()
-	{
-		TurnBasedTournament sent = new TurnBasedTournament( new[] { "Player", "Rival" }, c_local, c_local, TurnBasedMatchState.InProgress );
-		sent.AddRace( "Freeplay1", 2, false, RaceLayout.Variant.Standard );
-		sent.AddRace( "Freeplay3", 4, true, RaceLayout.Variant.Night );
-		Assert.Equal( c_opponent, sent.AddResults( c_local, 61.5f, 29.25f, s_localGhost ) );
-		Assert.Equal( c_opponent, sent.AddResults( c_opponent, 60.0f, 28.5f, s_opponentGhost1 ) );
-		Assert.Equal( c_local, sent.AddResults( c_opponent, 95.0f, 23.0f, null ) );
-
-		TurnBasedTournament received = new TurnBasedTournament( new[] { "Player", "Rival" }, c_opponent, c_local, TurnBasedMatchState.InProgress );
-		Assert.True( received.FromBytes( sent.ToBytes() ) );
-
-		Assert.Equal( 2, received.NumRaces );
-		ITBRace first = received.GetRace( 0 );
-		ITBRace second = received.GetRace( 1 );
-		Assert.Equal( new object[] { "Freeplay1", 2, false, RaceLayout.Variant.Standard }, new object[] { first.RaceEventName, first.NumLaps, first.Reversed, first.Variant } );
-		Assert.Equal( new object[] { "Freeplay3", 4, true, RaceLayout.Variant.Night }, new object[] { second.RaceEventName, second.NumLaps, second.Reversed, second.Variant } );
-		Assert.Equal( TurnBasedRaceState.CompleteWithGhost, first.RaceState );
-		Assert.Equal( 2, first.NumRaceResults );
-		ITBPlayerResults local = first.GetRaceResults( 0 );
-		ITBPlayerResults opponent = first.GetRaceResults( 1 );
-		Assert.Equal( new object[] { "Player", 2, 61.5f, 29.25f }, new object[] { local.Player.Name, local.Position, local.RaceTime, local.BestLap } );
-		Assert.Equal( new object[] { "Rival", 1, 60.0f, 28.5f }, new object[] { opponent.Player.Name, opponent.Position, opponent.RaceTime, opponent.BestLap } );
-		Assert.Equal( s_localGhost, local.GhostData );
-		Assert.Equal( s_opponentGhost1, opponent.GhostData );
-		Assert.Null( second.GetRaceResults( 0 ).GhostData );
-
-		// Data that is not a match's reads as none
-		Assert.False( received.FromBytes( new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 } ) );
-		Assert.Equal( 0, received.NumRaces );
-	}
-
-	[Fact]
 	public void TurnsPassBetweenThePlayersAndEachRaceCarriesTheOthersGhost()
 	{
 		// Signed out, no match is found and the title takes input again

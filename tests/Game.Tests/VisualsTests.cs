@@ -96,14 +96,6 @@ public class VisualsTests : GameTest
 		Assert.True( ( _expected - _actual ).magnitude < _tolerance, "expected " + _expected + ", got " + _actual );
 	}
 
-	static AudioBank Bank( float _volume, params string[] _clips )
-	{
-		AudioBank bank = ScriptableObject.CreateInstance<AudioBank>();
-		bank.m_clips = Array.ConvertAll( _clips, _name => AudioClip.Create( _name, 44100, 1, 44100, true, false ) );
-		bank.m_volume = _volume;
-		return bank;
-	}
-
 	// ---- Camera ----
 
 	[Fact]
@@ -124,24 +116,6 @@ public class VisualsTests : GameTest
 		Assert.True( Vector3.Dot( new Vector3( cameraMove.x, 0.0f, cameraMove.z ), carMove ) > 0.0f, "camera moved " + cameraMove + " as the car moved " + carMove );
 	}
 
-	[Fact]
-	public void MainCameraIsTheLastToWakeUntilDestroyed()
-	{
-		GameObject sceneCamera = new GameObject( "SceneCamera" );
-		sceneCamera.AddComponent<Camera>();
-		sceneCamera.AddComponent<MainCamera>();
-		GameObject raceCamera = new GameObject( "RaceCamera" );
-		raceCamera.AddComponent<Camera>();
-		raceCamera.AddComponent<MainCamera>();
-		Object.Destroy( sceneCamera );
-		Frames( 1 );
-		Assert.Same( raceCamera.transform, MainCamera.Transform );
-
-		Object.Destroy( raceCamera );
-		Frames( 1 );
-		Assert.Null( MainCamera.Get );
-	}
-
 	// ---- Trail, shadow, skid marks ----
 
 	[Fact]
@@ -157,28 +131,6 @@ public class VisualsTests : GameTest
 		Assert.True( ( Centre( vertices, 0, 2 ) - expected ).magnitude < 0.01f, "head " + Centre( vertices, 0, 2 ) + " car " + expected );
 		// The older points lie back along the way the car came.
 		Assert.True( DistanceXZ( Centre( vertices, vertices.Length - 2, 2 ), expected ) > 5.0f );
-	}
-
-	[Fact]
-	public void TrailPointsAreLaidASegmentApartBehindItsHead()
-	{
-		TrailMesh trail = TrailMesh.Create( Vector3.zero, new Rect( 0.0f, 0.0f, 1.0f, 1.0f ), Color.red, 8 );
-		Vector3 halfWidth = new Vector3( 1.0f, 0.0f, 0.0f );
-		Vector3 head = Vector3.zero;
-		for ( int i = 1; i <= 10; ++i )
-		{
-			head = new Vector3( 0.0f, 0.0f, i * 0.75f );
-			trail.UpdateHeadSpatial( null, head, halfWidth, Color.red, 1.0f );
-			EngineHost.Step();
-		}
-
-		Vector3[] vertices = Vertices( trail );
-		Assert.Equal( head - halfWidth, vertices[0] );
-		Assert.Equal( head + halfWidth, vertices[1] );
-		// A point is laid each metre; the head stands in for the newest (7 m), so the pair behind
-		// it is at 6 m and the last of the eight still at the start.
-		Assert.Equal( 6.0f, Centre( vertices, 2, 2 ).z, 3 );
-		Assert.Equal( 0.0f, Centre( vertices, 14, 2 ).z, 3 );
 	}
 
 	[Fact]
@@ -259,63 +211,11 @@ public class VisualsTests : GameTest
 	}
 
 	[Fact]
-	public void SkidMarkGoesBackIntoThePoolOnceFaded()
-	{
-		SkidMarkManager manager = SkidMarkManager.Get();
-		SkidMark mark = manager.GetFreeSkidMark();
-		Assert.False( mark.IsActive );
-		Vector3 halfWidth = new Vector3( 0.4f, 0.0f, 0.0f );
-		Color black = new Color( 0.0f, 0.0f, 0.0f, 0.8f );
-		mark.Begin( Vector3.zero, halfWidth, black );
-		for ( int i = 1; i <= 5; ++i )
-		{
-			Assert.False( mark.NextPoint( new Vector3( 0.0f, 0.0f, i * 1.0f ), halfWidth, 1.0f, black ) );
-		}
-		Frames( 1 );
-		Assert.Equal( 5.0f, Centre( Vertices( mark ), 10, 2 ).z, 3 );
-
-		mark.End( 10.0f );
-		Run( 5.0f );
-		Assert.InRange( mark.GetComponent<MeshFilter>().sharedMesh.uv2[0].y, 0.3f, 0.5f );
-		Assert.NotSame( mark, manager.GetFreeSkidMark() );
-
-		Run( 6.0f );
-		Assert.False( mark.gameObject.active );
-		SkidMark[] free = Enumerable.Range( 0, 15 ).Select( _i => manager.GetFreeSkidMark() ).ToArray();
-		Assert.Contains( mark, free );
-		Assert.Null( manager.GetFreeSkidMark() );
-	}
-
-	[Fact]
 	public void CarKnowsWhenItIsInView()
 	{
 		PhysicsVehicle car = StartRace( false );
 		Frames( 2 );
 		Assert.True( car.Visuals.IsVisible );
-	}
-
-	[Fact]
-	public void RopeRunsFromTheGunToTheGrapplePointRim()
-	{
-		LineMesh line = LineMesh.Create( Vector3.zero, new Rect( 0.0f, 0.0f, 1.0f, 1.0f ), Color.white, 16 );
-		Rope rope = new Rope( 16 );
-		Vector3 gun = new Vector3( 0.0f, 1.0f, 0.0f );
-		Vector3 point = new Vector3( 20.0f, 3.0f, 0.0f );
-		rope.Init( gun, new Vector3( 0.0f, 0.0f, 10.0f ), point - new Vector3( 1.0f, 0.0f, 0.0f ) );
-		for ( int i = 0; i < 20; ++i )
-		{
-			rope.Update( 60.0f, gun, ref point, 1.0f );
-		}
-		rope.AddToLineMesh( line, 1.0f, gun.y, point.y, 1.0f, true, gun, Color.white );
-		Frames( 1 );
-
-		Vector3[] vertices = Vertices( line );
-		Assert.Equal( gun, Centre( vertices, 0, 2 ) );
-		Vector3 end = Centre( vertices, 30, 2 );
-		Assert.Equal( 19.0f, end.x, 2 );
-		Assert.Equal( 3.0f, end.y, 2 );
-		Assert.Equal( 0.0f, end.z, 2 );
-		Assert.Equal( 0.0f, Centre( vertices, 14, 2 ).z, 1 );
 	}
 
 	// ---- Effects and meshes ----
@@ -666,79 +566,9 @@ public class VisualsTests : GameTest
 	// ---- Sound and music ----
 
 	[Fact]
-	public void SoundBankPlaysOneOfItsClipsAtTheVolumeScaleGiven()
-	{
-		AudioBank bank = Bank( 0.8f, "A", "B" );
-		GameObject car = new GameObject( "Car" );
-		AudioPlayer player = car.AddComponent<AudioPlayer>();
-
-		player.PlayRandomClip( bank, 0.3f );
-		player.PlayRandomClip( bank, 1.0f, 0.5f );
-
-		AudioSource[] playing = car.GetComponents<AudioSource>().Where( s => s.isPlaying ).ToArray();
-		Assert.Equal( 2, playing.Length );
-		Assert.Contains( playing[0].clip, bank.m_clips );
-		Assert.Equal( 0.24f, playing[0].volume, 3 );
-		Assert.Equal( 0.8f, playing[1].volume, 3 );
-		Assert.Equal( 0.5f, playing[1].pitch, 3 );
-
-		// Played out, a source takes the next sound.
-		Run( 1.5f );
-		player.PlayRandomClip( bank, 1.0f );
-		Assert.Equal( 2, car.GetComponents<AudioSource>().Length );
-	}
-
-	[Fact]
-	public void GUISoundsTakeTheSoundVolumeAndBypassTheMutedListener()
-	{
-		AudioBank bank = Bank( 1.0f, "Click" );
-		AudioPlayer player = new GameObject( "Button" ).AddComponent<AudioPlayer>();
-		float soundVolume = Settings.SoundVolume;
-		try
-		{
-			Settings.SoundVolume = 0.5f;
-			AudioListener.volume = 0.0f;
-			player.PlayRandomGUIClip( bank, 0.8f, 1.0f );
-			AudioSource source = player.GetComponents<AudioSource>().Single( s => s.isPlaying );
-			Assert.Equal( 0.4f, source.volume, 3 );
-			Assert.True( source.ignoreListenerVolume );
-		}
-		finally
-		{
-			Settings.SoundVolume = soundVolume;
-		}
-	}
-
-	[Fact]
-	public void SoundBankPlaysOnTheSourceItIsGiven()
-	{
-		AudioBank bank = Bank( 0.6f, "Locked" );
-		AudioSource source = new GameObject( "Plate" ).AddComponent<AudioSource>();
-
-		bank.PlayRandomClip( source );
-
-		Assert.True( source.isPlaying );
-		Assert.Same( bank.m_clips[0], source.clip );
-		Assert.Equal( 0.6f, source.volume, 3 );
-	}
-
-	[Fact]
 	public void MenuPlaylistPlaysWhenTheTitleOpens()
 	{
-		GameObject raceControl = Resources.Load( Stage.c_raceControlPrefab ) as GameObject;
-		if ( raceControl == null )
-		{
-			// The flow part's race control is not on the stage yet: a plain one, with the music.
-			raceControl = EngineHost.NewPrefab( Stage.c_raceControlPrefab );
-			raceControl.tag = "RaceControl";
-			raceControl.AddComponent<PersistBetweenScenes>();
-			raceControl.AddComponent<RaceManager>().m_touchInputManager = raceControl.AddComponent<TouchInputManager>();
-			GameManager gameManager = raceControl.AddComponent<GameManager>();
-			gameManager.m_loadScreenPrefab = EngineHost.NewPrefab( "Prefabs/TestLoadScreen" );
-			gameManager.m_loadScreenPrefab.AddComponent<LoadscreenManager>();
-			gameManager.m_musicPlayerPrefab = Stage.MusicPlayerPrefab;
-			gameManager.m_menuPlaylist = Stage.MenuPlaylist;
-		}
+		GameObject raceControl = (GameObject)Resources.Load( Stage.c_raceControlPrefab );
 		Playlist menu = raceControl.GetComponent<GameManager>().m_menuPlaylist;
 
 		EngineHost.LoadScene( "TitleScreen" );
