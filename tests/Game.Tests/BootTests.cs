@@ -1,18 +1,82 @@
+using System;
 using UnityEngine;
 using Xunit;
 
 public class BootTests : GameTest
 {
+	// The program's start: the stage, its first scene, a few seconds
+	static void Boot()
+	{
+		Example.Stage.Register();
+		EngineHost.LoadScene( Example.Stage.c_firstScene );
+		Run( 2.0f );
+	}
+
 	[Fact]
 	public void BootScenePlaysIntoTheTitle()
 	{
-		Example.Stage.Register();
-		bool titleBuilt = false;
-		EngineHost.RegisterScene( "TitleScreen", () => titleBuilt = true );
-		EngineHost.LoadScene( Example.Stage.c_firstScene );
+		Boot();
+		Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
+		Assert.NotNull( GameObject.FindWithTag( "RaceControl" ).GetComponent<GameManager>() );
+		Assert.True( UIHost.Press( GameObject.Find( "Campaign" ) ) );
+		Run( 3.0f );
+		Assert.Equal( new[] { "TourSelection" }, EngineHost.LoadedScenes );
+	}
+
+	[Fact]
+	public void PlaysAreCountedFromZeroForEachNewVersion()
+	{
+		string lastVersion = Settings.LastVersion;
+		int played = Settings.PlayedCount;
+		try
+		{
+			Settings.LastVersion = "0.9";
+			Settings.PlayedCount = 7;
+			Boot();
+			Assert.Equal( Singletonhood.AppSettings.Version, Settings.LastVersion );
+			Assert.Equal( 0, Settings.PlayedCount );
+
+			// Back from the background, a play more
+			EngineHost.SendApplicationPause( true );
+			EngineHost.SendApplicationPause( false );
+			Assert.Equal( 1, Settings.PlayedCount );
+		}
+		finally
+		{
+			Settings.LastVersion = lastVersion;
+			Settings.PlayedCount = played;
+		}
+	}
+
+	[Fact]
+	public void TheDevicesQualitySettingsApplyAtTheStart()
+	{
+		Boot();
+		// The race control's entry for a device of unknown generation: 30 frames a second
+		Assert.Equal( 30, Application.targetFrameRate );
+	}
+
+	[Fact]
+	public void FrameCaptureSavesEachFrameAtItsFixedRateWhileRecording()
+	{
+		VideoCapture capture = new GameObject( "Capture" ).AddComponent<VideoCapture>();
+		capture.m_name = "Trailer";
+		capture.m_framerate = 25;
+		Frames( 1 );
+		Assert.True( System.IO.Directory.Exists( System.IO.Path.Combine( m_dataPath, "Trailer" ) ) );
+
+		EngineHost.PressKey( KeyCode.Backspace );
 		Frames( 3 );
-		Assert.True( titleBuilt );
-		Assert.Equal( "TitleScreen", Application.loadedLevelName );
+		Assert.Equal( 0.04f, Time.deltaTime, 5 );
+		Assert.Contains( "[Application.CaptureScreenshot] " + m_dataPath + "/Trailer/Frame000001.png", EngineHost.Log );
+
+		EngineHost.PressKey( KeyCode.Backspace );
+		Frames( 1 );
+		Predicate<string> saved = _line => _line.StartsWith( "[Application.CaptureScreenshot]" );
+		int count = EngineHost.Log.FindAll( saved ).Count;
+		Frames( 2 );
+		Assert.Equal( count, EngineHost.Log.FindAll( saved ).Count );
+		Assert.Equal( EngineHost.FrameTime, Time.deltaTime, 5 );
 	}
 
 	[Fact]

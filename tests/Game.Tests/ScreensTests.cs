@@ -43,11 +43,43 @@ public class ScreensTests : GameTest
 		get { return GameObject.FindWithTag( "RaceControl" ); }
 	}
 
-	// Raises one of RaceManager's events as the race would
-	static void Raise( string _event, params object[] _args )
+	// Runs frames until the condition holds, at most _seconds
+	static void RunUntil( Func<bool> _condition, float _seconds )
 	{
-		FieldInfo field = typeof( RaceManager ).GetField( _event, BindingFlags.Instance | BindingFlags.NonPublic );
-		( (Delegate)field.GetValue( RaceControl.GetComponent<RaceManager>() ) ).DynamicInvoke( _args );
+		for ( float t = 0.0f; t < _seconds && !_condition(); t += EngineHost.FrameTime )
+		{
+			Frames( 1 );
+		}
+		Assert.True( _condition() );
+	}
+
+	RaceStats m_stats;
+	bool m_complete;
+
+	// The tour's first race chosen as the race selection does, the player's car driven by the AI
+	// (the debug menu's "AI Control Humans"), with the leaderboard given; run until it is launched
+	RaceManager StartRace( LeaderboardInfo _board )
+	{
+		PersistentState.Get().m_aiControlHumans = true;
+		GameObject raceControl = (GameObject)UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		Frames( 1 );
+		RaceEvent race = (RaceEvent)UnityEngine.Object.Instantiate( SinglePlayerTour( 0 ).m_races[0] );
+		race.m_leaderboard = _board;
+		RaceManager raceManager = raceControl.GetComponent<RaceManager>();
+		raceManager.OnRaceCompleteEvent += ( _sender, _args ) => m_complete = true;
+		raceManager.OnFinalisedRaceStats += _stats => m_stats = _stats;
+		raceControl.GetComponent<GameManager>().RaceSelected( race, true );
+		Run( 5.0f );
+		return raceManager;
+	}
+
+	// A race run to its end, its medals stamped and the results' options shown
+	RaceManager RaceToTheResults( LeaderboardInfo _board )
+	{
+		RaceManager raceManager = StartRace( _board );
+		RunUntil( () => m_complete, 90.0f );
+		Run( 5.0f );
+		return raceManager;
 	}
 
 	[Fact]
@@ -127,53 +159,32 @@ public class ScreensTests : GameTest
 		Assert.Equal( 2, raceManager.NumRaces );
 	}
 
-	// Until races run on the stage, RaceManager's results events stand for the race's end
 	[Fact]
 	public void ResultsShowTheMedalsWonAndTheFinishingOrder()
 	{
-		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
-		EngineHost.LoadScene( "InRaceGUI" );
-		Frames( 3 );
+		RaceToTheResults( null );
+		Press( "Continue" );
+		Run( 1.0f );
 
-		RaceStats stats = new RaceStats( SinglePlayerTour( 0 ).m_races[0] );
-		stats.m_award = RaceCampaignSave.AwardType.Silver;
-		stats.m_finishPosition = 2;
-		Raise( "OnFinalisedRaceStats", stats );
-		Raise( "OnClearResults", 4 );
-		Raise( "OnAddRaceResult", 1, "Ann", 1, 1, -1, 83.5f, 40.25f, 3 );
-		Raise( "OnAddRaceResult", 2, "Bob", 0, 0, 0, 1.25f, 40.5f, 2 );
-		// The medals page skipped
-		Raise( "OnDisplayResults", RaceManager.DisplayResults.Times );
-		Frames( 1 );
+		string[] medals = { "MedalBronze", "MedalSilver", "MedalGold" };
+		for ( int i = 0; i < medals.Length; ++i )
+		{
+			GameObject medal = GameObject.Find( medals[i] );
+			Assert.Equal( i < (int)m_stats.m_award, medal != null && medal.renderer.enabled );
+		}
+		Assert.Equal( "Player", Shown( "ResultRow" + m_stats.m_finishPosition + "Player" ) );
+		Assert.Matches( "^[0-9]:[0-9][0-9]\\.[0-9]{3}$", Shown( "ResultRow1RaceTime" ) );
+		Assert.StartsWith( "+", Shown( "ResultRow4RaceTime" ) );
 
-		Assert.True( GameObject.Find( "MedalSilver" ).renderer.enabled );
-		Assert.True( GameObject.Find( "MedalBronze" ).renderer.enabled );
-		Assert.Null( GameObject.Find( "MedalGold" ) );
-		Assert.Equal( "Ann", Shown( "ResultRow1Player" ) );
-		Assert.Equal( "1:23.500", Shown( "ResultRow1RaceTime" ) );
-		Assert.Equal( "Bob", Shown( "ResultRow2Player" ) );
-		Assert.Equal( "+1.250", Shown( "ResultRow2RaceTime" ) );
-		Assert.Null( GameObject.Find( "ResultRow3Player" ) );
-
-		Raise( "OnDisplayResults", RaceManager.DisplayResults.Hide );
-		Frames( 1 );
+		Press( "Continue" );
+		Frames( 2 );
 		Assert.Null( GameObject.Find( "ResultRow1Player" ) );
 	}
 
 	[Fact]
 	public void SharingTheResultHandsTheEndOfRaceBackWhenCaptured()
 	{
-		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
-		EngineHost.LoadScene( "InRaceGUI" );
-		Frames( 3 );
-		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
-		RaceStats stats = new RaceStats( SinglePlayerTour( 0 ).m_races[0] );
-		stats.m_award = RaceCampaignSave.AwardType.Gold;
-		stats.m_finishPosition = 1;
-		Raise( "OnFinalisedRaceStats", stats );
-		// The share button comes in with the times, after the medals are stamped
-		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );
-		Run( 4.0f );
+		RaceManager raceManager = RaceToTheResults( null );
 
 		Press( "Share" );
 		Run( 2.0f );
@@ -185,10 +196,7 @@ public class ScreensTests : GameTest
 	[Fact]
 	public void PauseMenuHoldsTheRaceUntilResumed()
 	{
-		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
-		EngineHost.LoadScene( "InRaceGUI" );
-		Frames( 3 );
-		Raise( "OnAllowPause", true );
+		StartRace( null );
 
 		Press( "Pause" );
 		Assert.Equal( 0.0f, Time.timeScale );
@@ -231,24 +239,12 @@ public class ScreensTests : GameTest
 	[Fact]
 	public void ResultsLeaderboardOpensOnceTheRacesTimeIsPosted()
 	{
-		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
-		EngineHost.LoadScene( "InRaceGUI" );
-		Frames( 3 );
-		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
 		LeaderboardInfo board = ScriptableObject.CreateInstance<LeaderboardInfo>();
 		board.m_id = "race.tour1race1";
-		RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
-		race.m_leaderboard = board;
-		typeof( RaceManager ).GetField( "m_currentRace", BindingFlags.Instance | BindingFlags.NonPublic ).SetValue( raceManager, race );
 		Func<bool> shown = () => EngineHost.Log.Exists( _line => _line.StartsWith( "[GameCenter] leaderboard race.tour1race1 shown" ) );
+		RaceToTheResults( board );
 
-		// The race's time queued for its board, as the race posts it, then the results
-		RaceControl.GetComponent<SocialManager>().UpdateScore( board, 8350, false );
-		Raise( "OnRaceCompleteEvent", raceManager, EventArgs.Empty );
-		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );
-		Run( 4.0f );
-
-		// Tapped, the time is sent first; the board opens once it is in
+		// Tapped, the race's time is sent first; the board opens once it is in
 		Press( "ResultsLeaderboard" );
 		Assert.False( shown() );
 		Frames( 2 );
@@ -330,5 +326,153 @@ public class ScreensTests : GameTest
 		{
 			Settings.PlayedCount = played;
 		}
+	}
+
+	[Fact]
+	public void BonusCampaignShowsItsTourAndTheDemoRacesItsTutorialStraightAway()
+	{
+		StartAtTitle();
+		Press( "Bonus" );
+		Run( 3.0f );
+		Assert.StartsWith( "2-1: Bonus tour", Shown( "TourDescription" ) );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+		Assert.Equal( "PIPELINE LOOP", Shown( "RacePlate1Name" ) );
+		Assert.Null( GameObject.Find( "RacePlate2" ) );
+		Press( "Back" );
+		Run( 3.0f );
+		Press( "Back" );
+		Run( 3.0f );
+
+		Press( "DemoTour" );
+		Run( 6.0f );
+		Assert.Equal( new[] { "Track01", "InRaceGUI_Tutorial3" }, EngineHost.LoadedScenes );
+		Assert.Equal( Stage.Campaign( Stage.c_demoCampaign ).m_tours[0].m_races[0], RaceControl.GetComponent<RaceManager>().CurrentRace );
+	}
+
+	[Fact]
+	public void DynamicCameraTurnedOffInTheDebugOptionsIsLeftOutOfTheRace()
+	{
+		bool dynamicCamera = Settings.DynamicCamera;
+		try
+		{
+			Settings.DynamicCamera = true;
+			StartAtTitle();
+			Press( "Options" );
+			Run( 3.0f );
+			Press( "DebugOptions" );
+			Run( 1.0f );
+			Press( "DynamicCamera" );
+			Press( "Back" );
+			Run( 3.0f );
+			Press( "DemoTour" );
+			Run( 6.0f );
+			Assert.Equal( "Track01", EngineHost.LoadedScenes[0] );
+			Assert.Null( UnityEngine.Object.FindObjectOfType<DynamicCamera>() );
+		}
+		finally
+		{
+			Settings.DynamicCamera = dynamicCamera;
+		}
+	}
+
+	[Fact]
+	public void DebugMenuLaunchesATrackWhoseFinishLineSpawnsTheMenusRacers()
+	{
+		StartAtTitle();
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "DebugOptions" );
+		Run( 1.0f );
+		Press( "DebugMenu" );
+		Run( 1.0f );
+		// No human player: the three AIs alone
+		EngineHost.ClickGUI( "-" );
+		Frames( 1 );
+		EngineHost.ClickGUI( "Track MAH 1" );
+		Run( 3.0f );
+
+		Assert.Equal( new[] { "Track_MAH_1" }, EngineHost.LoadedScenes );
+		Vehicle[] cars = UnityEngine.Object.FindObjectsOfType<Vehicle>();
+		Assert.Equal( 3, cars.Length );
+		Vector3 from = cars[0].transform.position;
+		Run( 2.0f );
+		Assert.True( ( cars[0].transform.position - from ).magnitude > 5.0f );
+		Assert.All( cars, _car => Assert.NotNull( _car.GetComponent<VehicleAIController>() ) );
+	}
+
+	[Fact]
+	public void BuyingAccessToAllAreasOpensTheLockedRace()
+	{
+		PlatformHost.MarkBought( "accessallareas" );
+		StartAtTitle();
+		Press( "Campaign" );
+		Run( 3.0f );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+		Press( "RacePlate3" );
+		Run( 2.0f );
+		Press( "RaceLockedPurchase" );
+		Run( 4.0f );
+
+		Press( "RacePlate3" );
+		Run( 3.0f );
+		Assert.Equal( SinglePlayerTour( 0 ).m_races[2], RaceControl.GetComponent<RaceManager>().CurrentRace );
+	}
+
+	[Fact]
+	public void BusyIconSpinsWhileTheToursScreenPlaysItsFanfare()
+	{
+		StartAtTitle();
+		GameObject icon = GameObject.Find( "PersistentGUI" ).GetComponent<PersistentGUI>().m_busyIcon.gameObject;
+		Assert.False( icon.active );
+		Press( "Campaign" );
+		RunUntil( () => EngineHost.LoadedScenes[0] == "TourSelection", 5.0f );
+		Frames( 2 );
+		Assert.True( icon.active );
+		Quaternion turned = icon.transform.rotation;
+		Frames( 2 );
+		Assert.True( Vector3.Angle( turned * Vector3.forward, icon.transform.forward ) > 1.0f );
+		Run( 1.0f );
+		Assert.False( icon.active );
+	}
+
+	[Fact]
+	public void ARaceIsRestartedReplayedLeftForItsTourAndQuitToTheTitle()
+	{
+		PersistentState.Get().m_aiControlHumans = true;
+		StartAtTitle();
+		RaceManager raceManager = RaceControl.GetComponent<RaceManager>();
+		int launches = 0;
+		raceManager.OnRaceLaunchEvent += ( _sender, _args ) => ++launches;
+		raceManager.OnRaceCompleteEvent += ( _sender, _args ) => m_complete = true;
+		Press( "Campaign" );
+		Run( 3.0f );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+		Press( "RacePlate1" );
+		RunUntil( () => launches == 1, 15.0f );
+
+		Run( 2.0f );
+		Press( "Restart" );
+		RunUntil( () => launches == 2, 15.0f );
+		RunUntil( () => m_complete, 90.0f );
+		Run( 5.0f );
+		Press( "Replay" );
+		RunUntil( () => launches == 3, 15.0f );
+
+		Run( 2.0f );
+		Press( "Pause" );
+		Press( "LeaveRace" );
+		Run( 4.0f );
+		Assert.Equal( new[] { "RaceSelection" }, EngineHost.LoadedScenes );
+
+		Press( "RacePlate1" );
+		RunUntil( () => launches == 4, 15.0f );
+		Run( 2.0f );
+		Press( "Pause" );
+		Press( "MainMenu" );
+		Run( 4.0f );
+		Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
 	}
 }
