@@ -341,8 +341,6 @@ public class ScreensTests : GameTest
 		Assert.Null( GameObject.Find( "RacePlate2" ) );
 		Press( "Back" );
 		Run( 3.0f );
-		Press( "Back" );
-		Run( 3.0f );
 
 		Press( "DemoTour" );
 		Run( 6.0f );
