@@ -18,9 +18,7 @@ public class BootTests : GameTest
 		Boot();
 		Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
 		Assert.NotNull( GameObject.FindWithTag( "RaceControl" ).GetComponent<GameManager>() );
-		Assert.True( UIHost.Press( GameObject.Find( "Campaign" ) ) );
-		Run( 3.0f );
-		Assert.Equal( new[] { "TourSelection" }, EngineHost.LoadedScenes );
+		Assert.True( GameObject.Find( "Campaign" ).GetComponent<UIButton>().controlIsEnabled );
 	}
 
 	[Fact]

@@ -162,17 +162,18 @@ public class TurnBasedTests : GameTest
 		// Raced, the opponent's ghost drives the player's recorded path; seen, the player leaves the
 		// race by the pause menu and the turn stays theirs
 		List<Vector3> shown = new List<Vector3>();
+		string[] leave = { "Pause", "LeaveRace" };
+		int pressed = 0;
 		RaceTurn( 2, () =>
 		{
 			GhostVehicle car = UnityEngine.Object.FindObjectOfType<GhostVehicle>();
-			GameObject pause = GameObject.Find( "LeaveRace" ) ?? GameObject.Find( "Pause" );
 			if ( car != null && shown.Count < 300 )
 			{
 				shown.Add( car.Position );
 			}
-			else if ( pause != null )
+			else if ( car != null && pressed < leave.Length && UIHost.Press( GameObject.Find( leave[pressed] ) ) )
 			{
-				UIHost.Press( pause );
+				++pressed;
 			}
 		} );
 		Assert.True( ( shown[299] - shown[0] ).magnitude > 20.0f );
