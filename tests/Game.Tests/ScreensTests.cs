@@ -1,5 +1,5 @@
 // The screens, driven from the title as the player's taps would (UIHost, the example's `press` and
-// `set`), on the example's stage and campaigns.
+// `set`), on the example's stage and campaigns; the in-race screens on a race of the stage.
 using System;
 using System.Reflection;
 using UnityEngine;
