@@ -51,7 +51,8 @@ namespace Example
 			manager.m_networkClientPrefab = (GameObject)Resources.Load( c_networkClientPrefab );
 		}
 
-		// Not the game's: shows where each networked car is, so that `show` tells that the other peer's car moves
+		// Not the game's: shows where each networked car is, so that `show` tells that the other
+		// peer's car moves
 		public sealed class NetworkCarsLabel : MonoBehaviour
 		{
 			void OnGUI()
