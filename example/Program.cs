@@ -19,6 +19,13 @@ namespace Example
 			{
 				EngineHost.PersistentDataPath = dataPath;
 			}
+			string cloudPath = Environment.GetEnvironmentVariable( "GAME_CLOUD_DIR" );
+			if ( !string.IsNullOrEmpty( cloudPath ) )
+			{
+				PlatformHost.CloudContainer = Path.GetFullPath( cloudPath );
+			}
+			// the device's game-service account stays signed out across starts once signed out
+			PlatformHost.GameCenterAccount = !File.Exists( SignedOutPath );
 			EngineHost.OnLog += ( _type, _text ) => Console.WriteLine( _text );
 			EngineHost.OnSceneLoaded += _name => Console.WriteLine( "[scene] " + _name );
 			Stage.Register();
@@ -41,6 +48,11 @@ namespace Example
 			}
 			EngineHost.Shutdown();
 			return 0;
+		}
+
+		static string SignedOutPath
+		{
+			get { return Path.Combine( Application.persistentDataPath, "GameServiceSignedOut" ); }
 		}
 
 		static float Number( string _text )
@@ -86,6 +98,14 @@ namespace Example
 						EngineHost.ClickGUI( rest );
 					}
 					break;
+				case "signin":
+					File.Delete( SignedOutPath );
+					PlatformHost.SignIn();
+					break;
+				case "signout":
+					File.WriteAllText( SignedOutPath, "" );
+					PlatformHost.SignOut();
+					break;
 				case "key":
 					EngineHost.PressKey( (KeyCode)Enum.Parse( typeof( KeyCode ), rest, true ) );
 					break;
@@ -129,6 +149,12 @@ namespace Example
 
 		static void Set( string _name, string _value )
 		{
+			// an immediate-mode text field showing that text when no object has that name
+			if ( GameObject.Find( _name ) == null && EngineHost.DrawnGUI.Contains( _name ) )
+			{
+				EngineHost.SetGUIText( _name, _value );
+				return;
+			}
 			GameObject go = Find( _name );
 			if ( go != null && !UIHost.Set( go, _value ) )
 			{

@@ -52,6 +52,8 @@ namespace Example
 
 			NetworkManager manager = new GameObject( "NetworkManager" ).AddComponent<NetworkManager>();
 			manager.m_networkClientPrefab = (GameObject)Resources.Load( c_networkClientPrefab );
+			// the port a host listens on, as the scene would set it: $GAME_LISTEN_PORT if set
+			int.TryParse( System.Environment.GetEnvironmentVariable( "GAME_LISTEN_PORT" ) ?? "25000", out manager.m_listenPort );
 		}
 
 		// Shows where each networked car is, so that `show` tells that the other peer's car moves

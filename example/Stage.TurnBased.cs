@@ -5,8 +5,8 @@
 // loads, and AddTurnBased, which gives the race control its match manager.
 //
 // The host plays the local player's opponent: whenever the turn passes to them, they run each
-// race left for them, up to one the local player has still to run, as the local player's last
-// run (its time and its ghost), and hand the turn back (or end the match).
+// race left for them that the local player has run, as the local player's run of that race (its
+// time and its ghost), and hand the turn back (or end the match).
 using UnityEngine;
 
 namespace Example
@@ -102,23 +102,20 @@ namespace Example
 			TurnBasedTournament match = new TurnBasedTournament( new[] { PlatformHost.PlayerAlias, TurnBasedHost.OtherPlayerAlias }, c_localPlayer, c_opponent, TurnBasedMatchState.InProgress );
 			match.FromBytes( _matchData );
 
-			ITBPlayerResults lastRun = null;
-			for ( int i = 0; i < match.NumRaces; ++i )
+			// each race left for the opponent that the local player has run: the local player's run of it
+			int next = c_opponent;
+			TurnBasedRace race;
+			while ( next == c_opponent && ( race = match.FindPendingRace( c_opponent ) ) != null && race.HasResults( c_localPlayer ) )
 			{
-				ITBRace race = match.GetRace( i );
+				ITBPlayerResults run = null;
 				for ( int j = 0; j < race.NumRaceResults; ++j )
 				{
 					if ( race.GetRaceResults( j ).Player.PlayerIndex == c_localPlayer )
 					{
-						lastRun = race.GetRaceResults( j );
+						run = race.GetRaceResults( j );
 					}
 				}
-			}
-
-			int next = c_opponent;
-			while ( next == c_opponent && lastRun != null )
-			{
-				next = match.AddResults( c_opponent, lastRun.RaceTime, lastRun.BestLap, lastRun.GhostData );
+				next = match.AddResults( c_opponent, run.RaceTime, run.BestLap, run.GhostData );
 			}
 			TurnBasedHost.TakeTurn( match.ToBytes(), next < 0 );
 		}

@@ -11,6 +11,9 @@ public static class PlatformHost
 	public static string PlayerAlias = "Player";
 	// the device is signed in to the cloud-documents service
 	public static bool CloudAccount = true;
+	// the folder of the cloud account's container, shared by the devices signed in to it; null for
+	// one of the device's own under the save folder
+	public static string CloudContainer;
 
 	// products the store account owns; nothing else is ever bought
 	internal static readonly HashSet<string> s_bought = new HashSet<string>();
@@ -63,6 +66,7 @@ public static class PlatformHost
 		PlayerID = "G:0000000001";
 		PlayerAlias = "Player";
 		CloudAccount = true;
+		CloudContainer = null;
 		s_bought.Clear();
 		GameCenterBinding.s_achievements.Clear();
 		GameCenterBinding.s_scores.Clear();

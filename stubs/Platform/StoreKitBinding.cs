@@ -1,10 +1,13 @@
 // Stand-in for the store plug-in's static binding. It takes no payment: a purchase fails unpaid
 // unless the account already owns the product (PlatformHost.MarkBought), and a restore brings back
-// only what the account owns. Answers come through StoreKitManager's events a frame later.
+// only what the account owns. Answers come through StoreKitManager's events a frame later, a
+// purchase's about a second later.
 using System.Collections.Generic;
 
 public static class StoreKitBinding
 {
+	private const float c_purchaseTime = 1.0f;
+
 	// transactions this device has received, as the plug-in saves them
 	internal static readonly List<StoreKitTransaction> s_savedTransactions = new List<StoreKitTransaction>();
 
@@ -27,6 +30,7 @@ public static class StoreKitBinding
 		} );
 	}
 
+	// a purchase is answered after about a second, as the store takes a while to answer
 	public static void purchaseProduct( string _productIdentifier, int _quantity )
 	{
 		StoreKitManager.Answer( () =>
@@ -37,7 +41,7 @@ public static class StoreKitBinding
 				return;
 			}
 			StoreKitManager.OnPurchaseSuccessful( Save(_productIdentifier, _quantity) );
-		} );
+		}, c_purchaseTime );
 	}
 
 	public static void restoreCompletedTransactions()

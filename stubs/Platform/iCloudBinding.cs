@@ -1,5 +1,6 @@
 // Stand-in for the cloud-documents plug-in's static binding: the account's container is a folder
-// under persistentDataPath whose Documents folder holds the documents, all of them downloaded.
+// (PlatformHost.CloudContainer, else one under persistentDataPath) whose Documents folder holds the
+// documents, all of them downloaded.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -20,7 +21,7 @@ public static class iCloudBinding
 			return null;
 		}
 		Directory.CreateDirectory( DocumentsPath() );
-		return Path.Combine( Application.persistentDataPath, "iCloud" );
+		return ContainerPath();
 	}
 
 	public static bool isFileInCloud( string _filename )
@@ -44,8 +45,13 @@ public static class iCloudBinding
 		}
 	}
 
+	private static string ContainerPath()
+	{
+		return PlatformHost.CloudContainer ?? Path.Combine( Application.persistentDataPath, "iCloud" );
+	}
+
 	private static string DocumentsPath()
 	{
-		return Path.Combine( Application.persistentDataPath, "iCloud", "Documents" );
+		return Path.Combine( ContainerPath(), "Documents" );
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game engine's Application (UnityEngine): scenes load by name from the host's
-// registry at the end of the frame; URLs, script calls and screenshots are logged.
+// registry at the end of the frame; URLs and script calls are logged; a screenshot is logged and
+// written as a blank PNG.
 namespace UnityEngine
 {
 	public enum NetworkReachability
@@ -113,9 +114,13 @@ namespace UnityEngine
 			Debug.Log( "[Application.ExternalEval] " + _script );
 		}
 
+		// Nothing is drawn: the screen's size in cleared pixels, written as the device's engine
+		// writes it, under persistentDataPath unless the name is a full path.
 		public static void CaptureScreenshot( string _filename )
 		{
 			Debug.Log( "[Application.CaptureScreenshot] " + _filename );
+			Texture2D frame = new Texture2D( Screen.width, Screen.height );
+			System.IO.File.WriteAllBytes( System.IO.Path.Combine( persistentDataPath, _filename ), frame.EncodeToPNG() );
 		}
 
 		public static void Quit()

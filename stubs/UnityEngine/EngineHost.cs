@@ -197,7 +197,7 @@ namespace UnityEngine
 			EngineHooks.RunRender();
 			DrawnGUI.Clear();
 			Engine.CallOnAll( "OnGUI" );
-			PendingGUIClick = null;
+			PendingGUIClick = s_pendingGUIText = null;
 			Coroutines.ResumeEndOfFrame();
 			Engine.ProcessDestroys();
 			Engine.ProcessLevelLoads();
@@ -272,6 +272,16 @@ namespace UnityEngine
 			s_pendingGUIClickSkip = _occurrence - 1;
 		}
 
+		// The text field showing this label holds the value instead after the next OnGUI pass.
+		internal static string s_pendingGUIText;
+		internal static string s_pendingGUITextValue;
+
+		public static void SetGUIText( string _label, string _value )
+		{
+			s_pendingGUIText = _label;
+			s_pendingGUITextValue = _value;
+		}
+
 		public static void Reset()
 		{
 			Engine.Reset();
@@ -281,7 +291,7 @@ namespace UnityEngine
 			Time.Reset();
 			Log.Clear();
 			DrawnGUI.Clear();
-			PendingGUIClick = null;
+			PendingGUIClick = s_pendingGUIText = null;
 			QuitRequested = false;
 			ThrowOnException = false;
 			s_nextFingerId = 0;

@@ -81,15 +81,12 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				bool active = r.gameObject.activeInHierarchy;
-				bool visible = active && r.enabled && cameras.Exists( c => c.Sees( r.gameObject.layer, r.bounds ) );
+				// a renderer whose object is deactivated is told it became invisible too
+				bool visible = r.gameObject.activeInHierarchy && r.enabled && cameras.Exists( c => c.Sees( r.gameObject.layer, r.bounds ) );
 				if ( visible != r.m_visible )
 				{
 					r.m_visible = visible;
-					if ( active )
-					{
-						Messages.Send( r.gameObject, visible ? "OnBecameVisible" : "OnBecameInvisible", null );
-					}
+					Messages.Send( r.gameObject, visible ? "OnBecameVisible" : "OnBecameInvisible", null );
 				}
 			}
 

@@ -1,7 +1,8 @@
 // Stand-in for the game engine's immediate-mode GUI (UnityEngine): GUI, GUILayout,
 // GUILayoutOption, GUIContent, GUIStyle, GUIStyleState, GUISkin, TextAnchor. Nothing is drawn: each
 // control records the text it shows in EngineHost.DrawnGUI, and a button, toggle or selection-grid
-// cell whose text is EngineHost.PendingGUIClick answers the click (once) in that OnGUI pass.
+// cell whose text is EngineHost.PendingGUIClick answers the click (once) in that OnGUI pass, and a
+// text field showing the label given to EngineHost.SetGUIText returns the host's text instead.
 using System;
 using System.Collections.Generic;
 
@@ -335,10 +336,23 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static string TextField( Rect _position, string _text ) { Show( _text ); return _text; }
-		public static string TextField( Rect _position, string _text, int _maxLength ) { Show( _text ); return _text; }
-		public static string TextField( Rect _position, string _text, GUIStyle _style ) { Show( _text ); return _text; }
-		public static string TextField( Rect _position, string _text, int _maxLength, GUIStyle _style ) { Show( _text ); return _text; }
+		public static string TextField( Rect _position, string _text ) { return TextField( _text ); }
+		public static string TextField( Rect _position, string _text, int _maxLength ) { return TextField( _text ); }
+		public static string TextField( Rect _position, string _text, GUIStyle _style ) { return TextField( _text ); }
+		public static string TextField( Rect _position, string _text, int _maxLength, GUIStyle _style ) { return TextField( _text ); }
+
+		// The field showing the host's pending label takes the host's text (once).
+		internal static string TextField( string _text )
+		{
+			Show( _text );
+			if ( enabled && !string.IsNullOrEmpty( _text ) && _text == EngineHost.s_pendingGUIText )
+			{
+				EngineHost.s_pendingGUIText = null;
+				changed = true;
+				return EngineHost.s_pendingGUITextValue;
+			}
+			return _text;
+		}
 	}
 
 	public static class GUILayout
@@ -373,9 +387,9 @@ namespace UnityEngine
 		public static int SelectionGrid( int _selected, GUIContent[] _content, int _xCount, params GUILayoutOption[] _options ) { return GUI.SelectionGrid( _selected, GUI.Texts( _content ) ); }
 		public static int Toolbar( int _selected, string[] _texts, params GUILayoutOption[] _options ) { return GUI.SelectionGrid( _selected, _texts ); }
 
-		public static string TextField( string _text, params GUILayoutOption[] _options ) { GUI.Show( _text ); return _text; }
-		public static string TextField( string _text, int _maxLength, params GUILayoutOption[] _options ) { GUI.Show( _text ); return _text; }
-		public static string TextField( string _text, GUIStyle _style, params GUILayoutOption[] _options ) { GUI.Show( _text ); return _text; }
+		public static string TextField( string _text, params GUILayoutOption[] _options ) { return GUI.TextField( _text ); }
+		public static string TextField( string _text, int _maxLength, params GUILayoutOption[] _options ) { return GUI.TextField( _text ); }
+		public static string TextField( string _text, GUIStyle _style, params GUILayoutOption[] _options ) { return GUI.TextField( _text ); }
 
 		public static void Space( float _pixels )
 		{

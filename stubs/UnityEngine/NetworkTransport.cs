@@ -2,7 +2,7 @@
 // Network's messages between programs over TCP, in length-prefixed binary frames on non-blocking
 // sockets polled from the frame loop. The server listens on every address at its port, numbers
 // the players that connect (1, 2, ...) and greets each with its number; a client connects to the
-// address it was given. While a session is open, frames are kept to real time, so that two
+// address it was given. While a session is open, time is kept to the wall clock, so that two
 // programs run at the same pace.
 using System;
 using System.Collections.Generic;
@@ -165,7 +165,9 @@ namespace UnityEngine
 			}
 		}
 
-		// While listening or connected, a frame takes at least the real time it stands for.
+		// While listening or connected, time follows the wall clock from the session's start: a
+		// program ahead sleeps, one behind runs its frames without sleeping until it has caught up;
+		// as the engine caps a frame at maximumDeltaTime, no more than that is made up.
 		void Pace()
 		{
 			if ( m_listener == null && m_server == null )
@@ -173,16 +175,21 @@ namespace UnityEngine
 				m_paceSimTime = -1.0;
 				return;
 			}
-			if ( m_paceSimTime >= 0.0 )
+			if ( m_paceSimTime < 0.0 )
 			{
-				double ahead = ( Time.s_realtime - m_paceSimTime ) - (double)( Stopwatch.GetTimestamp() - m_paceRealTime ) / Stopwatch.Frequency;
-				if ( ahead > 0.0 )
-				{
-					Thread.Sleep( (int)Math.Ceiling( ahead * 1000.0 ) );
-				}
+				m_paceSimTime = Time.s_realtime;
+				m_paceRealTime = Stopwatch.GetTimestamp();
+				return;
 			}
-			m_paceSimTime = Time.s_realtime;
-			m_paceRealTime = Stopwatch.GetTimestamp();
+			double ahead = ( Time.s_realtime - m_paceSimTime ) - (double)( Stopwatch.GetTimestamp() - m_paceRealTime ) / Stopwatch.Frequency;
+			if ( ahead > 0.0 )
+			{
+				Thread.Sleep( (int)Math.Ceiling( ahead * 1000.0 ) );
+			}
+			else if ( ahead < -Time.maximumDeltaTime )
+			{
+				m_paceRealTime += (long)( ( -ahead - Time.maximumDeltaTime ) * Stopwatch.Frequency );
+			}
 		}
 
 		void Accept()

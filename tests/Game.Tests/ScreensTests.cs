@@ -349,7 +349,7 @@ public class ScreensTests : GameTest
 		Assert.NotNull( GameObject.Find( "RaceLocked" ) );
 
 		// This store takes no payment: the bubble closes and the race stays locked
-		Run( 1.0f );
+		Run( 1.5f );
 		Assert.Contains( "[Platform] activity indicator hidden", EngineHost.Log );
 		Assert.Null( GameObject.Find( "RaceLocked" ) );
 		Press( "RacePlate3" );

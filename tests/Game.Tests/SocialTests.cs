@@ -206,7 +206,7 @@ public class SocialTests : GameTest
 		Assert.True( iap.Purchase( product, _status => status = _status ) );
 		// one purchase at a time
 		Assert.False( iap.Purchase( product, null ) );
-		Frames( 2 );
+		Run( 1.1f );
 
 		Assert.Equal( InAppPurchaseManager.PurchaseStatus.Failed, status );
 		Assert.False( iap.IsPurchased( product ) );
