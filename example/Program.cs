@@ -24,6 +24,8 @@ namespace Example
 			{
 				PlatformHost.CloudContainer = Path.GetFullPath( cloudPath );
 			}
+			// a device whose graphics run no image effects
+			EngineHost.SupportsImageEffects = string.IsNullOrEmpty( Environment.GetEnvironmentVariable( "GAME_NO_IMAGE_EFFECTS" ) );
 			// the device's game-service account stays signed out across starts once signed out
 			PlatformHost.GameCenterAccount = !File.Exists( SignedOutPath );
 			EngineHost.OnLog += ( _type, _text ) => Console.WriteLine( _text );

@@ -61,6 +61,8 @@ namespace UnityEngine
 		public static string PersistentDataPath = Path.Combine( Path.GetTempPath(), "racing-game-data" );
 		public static string ResourcesPath = Path.Combine( AppContext.BaseDirectory, "Resources" );
 		public static NetworkReachability InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		// whether the device's graphics run image effects
+		public static bool SupportsImageEffects = true;
 		public static string[] LayerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "", "", "", "GUI", "Popup", "Track", "Vehicle" };
 		public static bool QuitRequested;
 		// Tests may ask for an exception inside a script to fail them rather than only be logged.
@@ -294,6 +296,7 @@ namespace UnityEngine
 			PendingGUIClick = s_pendingGUIText = null;
 			QuitRequested = false;
 			ThrowOnException = false;
+			SupportsImageEffects = true;
 			s_nextFingerId = 0;
 			EngineHooks.RunReset();
 		}

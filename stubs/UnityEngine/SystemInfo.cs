@@ -1,4 +1,5 @@
-// Stand-in for the game engine's SystemInfo (UnityEngine): describes the machine the program runs on.
+// Stand-in for the game engine's SystemInfo (UnityEngine): describes the machine the program runs on
+// (whether it runs image effects as the host sets it).
 using System;
 
 namespace UnityEngine
@@ -11,7 +12,7 @@ namespace UnityEngine
 
 		public static bool supportsImageEffects
 		{
-			get { return true; }
+			get { return EngineHost.SupportsImageEffects; }
 		}
 
 		public static bool supportsRenderTextures
