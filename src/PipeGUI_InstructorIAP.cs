@@ -109,7 +109,8 @@ public class PipeGUI_InstructorIAP : MonoBehaviour
 		
 		if (m_loadscreen != null)
 		{
-			StartCoroutine(m_loadscreen.ShowSystemBusy(false, 0.2f));
+			// Run on the load screen: the bubble deactivates as it hides, which would stop the fade.
+			m_loadscreen.StartCoroutine(m_loadscreen.ShowSystemBusy(false, 0.2f));
 		}
 		
 		m_insideIAPBlock = false;

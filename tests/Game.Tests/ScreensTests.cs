@@ -352,6 +352,7 @@ public class ScreensTests : GameTest
 		Run( 1.5f );
 		Assert.Contains( "[Platform] activity indicator hidden", EngineHost.Log );
 		Assert.Null( GameObject.Find( "RaceLocked" ) );
+		Assert.Null( GameObject.Find( "InputDisabler" ) );
 		Press( "RacePlate3" );
 		Run( 2.0f );
 		Assert.NotNull( GameObject.Find( "RaceLocked" ) );
