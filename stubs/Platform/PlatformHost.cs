@@ -15,6 +15,9 @@ public static class PlatformHost
 	// signs one out by clearing it)
 	public static bool TwitterAccount = true;
 	public static bool FacebookAccount = true;
+	// the folder of the cloud account's container, shared by the devices signed in to it; null for
+	// one of the device's own under the save folder
+	public static string CloudContainer;
 
 	// products the store account owns; nothing else is ever bought
 	internal static readonly HashSet<string> s_bought = new HashSet<string>();
@@ -71,6 +74,7 @@ public static class PlatformHost
 		FacebookAccount = true;
 		TwitterBinding.s_loggedIn = false;
 		FacebookBinding.s_loggedIn = false;
+		CloudContainer = null;
 		s_bought.Clear();
 		GameCenterBinding.s_achievements.Clear();
 		GameCenterBinding.s_scores.Clear();

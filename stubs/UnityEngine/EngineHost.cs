@@ -61,6 +61,8 @@ namespace UnityEngine
 		public static string PersistentDataPath = Path.Combine( Path.GetTempPath(), "racing-game-data" );
 		public static string ResourcesPath = Path.Combine( AppContext.BaseDirectory, "Resources" );
 		public static NetworkReachability InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		// whether the device's graphics run image effects
+		public static bool SupportsImageEffects = true;
 		public static string[] LayerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "", "", "", "GUI", "Popup", "Track", "Vehicle" };
 		public static bool QuitRequested;
 		// Tests may ask for an exception inside a script to fail them rather than only be logged.
@@ -197,7 +199,7 @@ namespace UnityEngine
 			EngineHooks.RunRender();
 			DrawnGUI.Clear();
 			Engine.CallOnAll( "OnGUI" );
-			PendingGUIClick = null;
+			PendingGUIClick = s_pendingGUIText = null;
 			Coroutines.ResumeEndOfFrame();
 			Engine.ProcessDestroys();
 			Engine.ProcessLevelLoads();
@@ -272,6 +274,16 @@ namespace UnityEngine
 			s_pendingGUIClickSkip = _occurrence - 1;
 		}
 
+		// The text field showing this label holds the value instead after the next OnGUI pass.
+		internal static string s_pendingGUIText;
+		internal static string s_pendingGUITextValue;
+
+		public static void SetGUIText( string _label, string _value )
+		{
+			s_pendingGUIText = _label;
+			s_pendingGUITextValue = _value;
+		}
+
 		public static void Reset()
 		{
 			Engine.Reset();
@@ -281,9 +293,10 @@ namespace UnityEngine
 			Time.Reset();
 			Log.Clear();
 			DrawnGUI.Clear();
-			PendingGUIClick = null;
+			PendingGUIClick = s_pendingGUIText = null;
 			QuitRequested = false;
 			ThrowOnException = false;
+			SupportsImageEffects = true;
 			s_nextFingerId = 0;
 			EngineHooks.RunReset();
 		}

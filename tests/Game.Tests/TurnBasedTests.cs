@@ -5,7 +5,7 @@ using Xunit;
 
 // A match is between the local player (the first seat) and the opponent played through
 // TurnBasedHost: by the stage (example/Stage.TurnBased.cs, each of their turns repeats the player's
-// last run, its time and its ghost) when the stage is registered; the races are those of the
+// run of the same race, its time and its ghost) when the stage is registered; the races are those of the
 // example's turn-based campaign, all on the stage's track (example/Stage.Track.cs).
 public class TurnBasedTests : GameTest
 {
@@ -33,12 +33,12 @@ public class TurnBasedTests : GameTest
 		Frames( 1 );
 	}
 
-	// The player's turn on that race of the match view, their car driven by the AI (the debug
-	// menu's "AI Control Humans"), stepped through its results back to the view; _sample is called
-	// each frame of the race
-	static void RaceTurn( int _race, Action _sample )
+	// The player's turn on that race of the match view (or the replay the button starts), their car
+	// driven by the AI (the debug menu's "AI Control Humans"), stepped through its results back to
+	// the view; _sample is called each frame of the race
+	static void RaceTurn( string _button, Action _sample )
 	{
-		Press( "AsyncMatchView/TrackList/Race" + _race );
+		Press( _button );
 		Run( 3.0f );
 		for ( int frame = 0; EngineHost.LoadedScenes[0] != "AsyncMatchView"; ++frame )
 		{
@@ -87,7 +87,7 @@ public class TurnBasedTests : GameTest
 	}
 
 	[Fact]
-	public void TurnsPassBetweenThePlayersAndEachRaceCarriesTheOthersGhost()
+	public void TurnsPassBetweenThePlayersAndTheReplayCarriesBothGhosts()
 	{
 		Example.Stage.Register();
 		PersistentState.Get().m_aiControlHumans = true;
@@ -122,7 +122,7 @@ public class TurnBasedTests : GameTest
 		RaceEvent turn = TurnBasedUtils.CreateTurn( first, campaign );
 		Assert.Equal( new object[] { 1 << localColour, 0, true, true, 2 }, new object[] { turn.m_humanMask, turn.m_aiMask, turn.RecordPlayerGhost, turn.SameStartPosition, turn.m_numLaps } );
 		List<Vector3> path = new List<Vector3>();
-		RaceTurn( 1, () =>
+		RaceTurn( "AsyncMatchView/TrackList/Race1", () =>
 		{
 			foreach ( PhysicsVehicle car in UnityEngine.Object.FindObjectsOfType<PhysicsVehicle>() )
 			{
@@ -146,34 +146,26 @@ public class TurnBasedTests : GameTest
 		Assert.NotEqual( localColour, opponentColour );
 		Assert.Equal( "Rival", Shown( "AsyncMatchView/Standings/StandingName" + ( opponentColour + 1 ) ) );
 
-		// The next turn races the opponent's ghost of that race
+		// The opponent runs a race after the player: the next turn has no ghost yet
 		RaceEvent next = TurnBasedUtils.CreateTurn( manager.CurrentMatchData.GetRace( 1 ), campaign );
-		Assert.Equal( new object[] { 1 << localColour, 1 << opponentColour, 3 }, new object[] { next.m_humanMask, next.m_aiMask, next.m_numLaps } );
-		Assert.Equal( ghost, next.m_playerData[opponentColour].m_ghostData );
-		Assert.Equal( "Rival", next.m_playerData[opponentColour].m_name );
-		Assert.Null( next.m_playerData[localColour].m_ghostData );
+		Assert.Equal( new object[] { 1 << localColour, 0, 3 }, new object[] { next.m_humanMask, next.m_aiMask, next.m_numLaps } );
 
 		// The replay of the first race: both ghosts, numbered by their seats
 		RaceEvent replay = TurnBasedUtils.CreateReplay( first, campaign );
 		Assert.Equal( new object[] { 0, ( 1 << localColour ) | ( 1 << opponentColour ), false }, new object[] { replay.m_humanMask, replay.m_aiMask, replay.RecordPlayerGhost } );
 		Assert.Equal( ghost, replay.m_playerData[localColour].m_ghostData );
+		Assert.Equal( ghost, replay.m_playerData[opponentColour].m_ghostData );
+		Assert.Equal( "Rival", replay.m_playerData[opponentColour].m_name );
 		Assert.Equal( new[] { c_local, c_opponent }, new[] { replay.m_playerData[localColour].m_playerIndex, replay.m_playerData[opponentColour].m_playerIndex } );
 
-		// Raced, the opponent's ghost drives the player's recorded path; seen, the player leaves the
-		// race by the pause menu and the turn stays theirs
+		// Watched, the ghosts drive the player's recorded path, and the turn stays the player's
 		List<Vector3> shown = new List<Vector3>();
-		string[] leave = { "Pause", "LeaveRace" };
-		int pressed = 0;
-		RaceTurn( 2, () =>
+		RaceTurn( "WatchReplay", () =>
 		{
 			GhostVehicle car = UnityEngine.Object.FindObjectOfType<GhostVehicle>();
 			if ( car != null && shown.Count < 300 )
 			{
 				shown.Add( car.Position );
-			}
-			else if ( car != null && pressed < leave.Length && UIHost.Press( GameObject.Find( leave[pressed] ) ) )
-			{
-				++pressed;
 			}
 		} );
 		Assert.True( ( shown[299] - shown[0] ).magnitude > 20.0f );
