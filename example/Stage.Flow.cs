@@ -171,44 +171,12 @@ namespace Example
 			test.m_quickStart = true;
 		}
 
+		// The game's soak and load tests on the single-player campaign (src/SoakTestGUI.cs)
 		static void BuildSoakTest()
 		{
-			new GameObject( "SoakTest" ).AddComponent<SoakTestButtons>().m_campaign = Campaign( c_singlePlayerCampaign );
-		}
-
-		// Not the game's: the buttons that start the game manager's tests on a campaign (the race
-		// control is made when there is none, as after the debug menu)
-		public sealed class SoakTestButtons : MonoBehaviour
-		{
-			public RaceCampaign m_campaign;
-
-			GameManager m_gameManager;
-
-			void Start()
-			{
-				GameObject raceControl = GameObject.FindWithTag( "RaceControl" );
-				if ( raceControl == null )
-				{
-					raceControl = (GameObject)Instantiate( Resources.Load( c_raceControlPrefab ) );
-				}
-				m_gameManager = raceControl.GetComponent<GameManager>();
-			}
-
-			void OnGUI()
-			{
-				if ( GUILayout.Button( "Soak test first tour" ) )
-				{
-					m_gameManager.StartSoakTest( m_campaign, m_campaign.m_tours[0] );
-				}
-				if ( GUILayout.Button( "Soak test all tours" ) )
-				{
-					m_gameManager.StartSoakTest( m_campaign, null );
-				}
-				if ( GUILayout.Button( "Load test" ) )
-				{
-					m_gameManager.StartLoadTest( m_campaign );
-				}
-			}
+			SoakTestGUI soakTest = new GameObject( "SoakTest" ).AddComponent<SoakTestGUI>();
+			soakTest.m_raceControlPrefab = (GameObject)Resources.Load( c_raceControlPrefab );
+			soakTest.m_campaign = Campaign( c_singlePlayerCampaign );
 		}
 	}
 }

@@ -217,7 +217,7 @@ namespace Example
 			PipeGUI_RaceSelectionUIController controller = root.AddComponent<PipeGUI_RaceSelectionUIController>();
 			controller.m_scrollList = UiObject( "TourList", root ).AddComponent<UIScrollList>();
 			controller.m_scrollList.gameObject.AddComponent<NamePagesByTour>();
-			controller.m_listItemPrefab = RacePagePrefab();
+			controller.m_listItemPrefab = RacePagePrefab( controller );
 			controller.m_tourName = UiText( "TourName", root, "" );
 			UiButton( "Back", root, controller, "OnBackSelected", "Back" );
 			UiButton( "JumpToTour", root, controller, "OnJumpToTour", "Next tour" );
@@ -244,7 +244,8 @@ namespace Example
 			}
 		}
 
-		static GameObject RacePagePrefab()
+		// The page's leaderboard button is the screen's leaderboard toggle, as the root one is
+		static GameObject RacePagePrefab( PipeGUI_RaceSelectionUIController _controller )
 		{
 			GameObject page;
 			using ( EngineHost.CreatingAssets() )
@@ -263,7 +264,7 @@ namespace Example
 				// The race's details, with the leaderboard as the bubble's optional button
 				selection.m_raceInfo = UiSpeech( "RaceInfo", page, selection.m_instructor );
 				GameObject info = selection.m_raceInfo.gameObject;
-				selection.m_leaderboardButton = UiLabelledButton( "RaceInfoLeaderboard", info, selection, "", "Leaderboard" );
+				selection.m_leaderboardButton = UiLabelledButton( "RaceInfoLeaderboard", info, _controller, "OnLeaderboardToggle", "Leaderboard" );
 				selection.m_raceInfo.m_optionalButton = selection.m_leaderboardButton;
 				selection.m_raceName = UiText( "RaceName", info, "" );
 				selection.m_raceDescription = UiText( "RaceDescription", info, "" );
@@ -374,9 +375,11 @@ namespace Example
 				controller.AddComponent<InRaceGrappleButtons>().m_grappleButton = button.gameObject;
 			}
 
-			// The race clock, found by name
+			// The race clock, found by name: off unless the race turns it on
 			GameObject timerGO = UiObject( "PipeGUI_Timer", null );
 			RaceTimer timer = timerGO.AddComponent<RaceTimer>();
+			// A time trial enables it (TimeTrialManager)
+			timer.enabled = false;
 			timer.m_visuals = UiObject( "TimerBack", timerGO );
 			timer.m_visuals.AddComponent<MeshRenderer>();
 			timer.m_minutes = UiText( "TimerMinutes", timerGO, "" ).gameObject.AddComponent<PipeGUI_TimerNumber>();
@@ -421,8 +424,14 @@ namespace Example
 			times.m_bestLapTimeGUI = Timing( "BestLapTime", timing.gameObject );
 			times.m_stampEffectPrefab = StampEffectPrefab();
 
-			// Its medals are stamped in on the medals page, then the times come in
-			GameObject gradeGO = UiObject( "GradePlate", results );
+			// The medals page: the grade plate, a panel of its own shown for its first frames as the
+			// times' panel is, then brought in on the medals page; its medals are stamped in with
+			// their particles, then the times come in
+			GameObject gradeGO = UiPanel( "GradePlate", results, true ).gameObject;
+			PipeGUI_RaceResults_Panel medalsPanel = gradeGO.AddComponent<PipeGUI_RaceResults_Panel>();
+			medalsPanel.m_displayOn = RaceManager.DisplayResults.Medals;
+			medalsPanel.m_hideOnOthers = true;
+			medalsPanel.m_delayedDeactivate = true;
 			PipeGUI_Results_GradePlate grade = gradeGO.AddComponent<PipeGUI_Results_GradePlate>();
 			grade.m_awards = new PackedSprite[s_awardNames.Length];
 			for ( int i = 0; i < grade.m_awards.Length; ++i )
@@ -437,6 +446,18 @@ namespace Example
 			}
 			grade.m_stampEffectPrefab = StampEffectPrefab();
 			grade.m_notifyOnFanfareComplete = timing.gameObject;
+			PipeGUI_Results_ParticleTrigger particles = gradeGO.AddComponent<PipeGUI_Results_ParticleTrigger>();
+			using ( EngineHost.CreatingAssets() )
+			{
+				particles.m_effectPrefab1 = new GameObject( "MedalStars" );
+				particles.m_effectPrefab1.AddComponent<ParticleEmitter>();
+				particles.m_effectPrefab2 = new GameObject( "MedalFlash" );
+				ParticleSystem flash = particles.m_effectPrefab2.AddComponent<ParticleSystem>();
+				flash.enableEmission = false;
+				flash.startLifetime = 0.5f;
+				particles.m_effectPrefab3 = new GameObject( "MedalSticker" );
+				particles.m_effectPrefab3.AddComponent<ParticleEmitter>();
+			}
 
 			GameObject table = UiObject( "ResultsTable", results );
 			for ( int position = 1; position <= 4; ++position )
@@ -470,6 +491,7 @@ namespace Example
 			PipeGUI_ShareResult share = shareButton.gameObject.AddComponent<PipeGUI_ShareResult>();
 			shareButton.scriptWithMethodToInvoke = share;
 			share.m_text = UiText( "ShareLabel", shareButton.gameObject, "Share" ).gameObject;
+			share.m_particles = new[] { particles };
 			share.m_twitterPanel = UiPanel( "TwitterPanel", shareButton.gameObject, false );
 			share.m_twitterButton = UiButton( "Twitter", share.m_twitterPanel.gameObject, share, "OnTwitter", "Twitter" );
 			share.m_facebookPanel = UiPanel( "FacebookPanel", shareButton.gameObject, false );

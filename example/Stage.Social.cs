@@ -1,6 +1,7 @@
-// The social part of the stage: the store's product, and the services that the game's own object
-// (tagged RaceControl, holding GameManager and RaceManager) carries: the game service, the store
-// and the play counter. The builder of that object calls AddSocialServices on it.
+// The social part of the stage: the services that the game's own object (tagged RaceControl,
+// holding GameManager and RaceManager) carries: the game service, the store with its product (the
+// asset src/Resources/Store/AccessAllAreas) and the play counter. The builder of that object calls
+// AddSocialServices on it.
 using UnityEngine;
 
 namespace Example
@@ -8,14 +9,6 @@ namespace Example
 	public static partial class Stage
 	{
 		public const string c_accessAllAreasProduct = "Store/AccessAllAreas";
-
-		static partial void RegisterSocial()
-		{
-			ProductInfo accessAllAreas = ScriptableObject.CreateInstance<ProductInfo>();
-			accessAllAreas.m_id = "accessallareas";
-			accessAllAreas.m_handlerMethod = "AccessAllAreas";
-			EngineHost.RegisterResource( c_accessAllAreasProduct, accessAllAreas );
-		}
 
 		public static void AddSocialServices( GameObject _raceControl )
 		{
