@@ -171,6 +171,15 @@ namespace Example
 			test.m_quickStart = true;
 		}
 
+		// The debug options' async test scenes (src/TitleOptionsGUI.cs): the match's track selection
+		// given the turn-based campaign, which it hands to the game manager, so the match found
+		// opens on its own screens (a new one on the track selection, one under way on its view)
+		static void BuildAsyncTest()
+		{
+			BuildFreeplayTrackSelection();
+			GameObject.Find( "FreeplayTrackSelection" ).GetComponent<PipeGUI_TournamentTrackSelection>().m_testCampaign = Campaign( c_turnBasedCampaign );
+		}
+
 		// The game's soak and load tests on the single-player campaign (src/SoakTestGUI.cs)
 		static void BuildSoakTest()
 		{

@@ -16,9 +16,9 @@ namespace Example
 		static partial void RegisterTurnBased()
 		{
 			EngineHost.RegisterScene( "AsyncMatchSelection", BuildFreeplayTrackSelection );
-			EngineHost.RegisterScene( "AsyncLevelSelectTest", BuildFreeplayTrackSelection );
+			EngineHost.RegisterScene( "AsyncLevelSelectTest", BuildAsyncTest );
 			EngineHost.RegisterScene( "AsyncMatchView", BuildAsyncMatchView );
-			EngineHost.RegisterScene( "AsyncMatchViewTest", BuildAsyncMatchView );
+			EngineHost.RegisterScene( "AsyncMatchViewTest", BuildAsyncTest );
 			TurnBasedHost.OnOtherPlayersTurn += TakeOpponentsTurn;
 		}
 

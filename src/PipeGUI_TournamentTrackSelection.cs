@@ -47,10 +47,24 @@ public class PipeGUI_TournamentTrackSelection : MonoBehaviour
 	public UIScrollList m_trackList;
 	public GameObject m_listItemPrefab;
 	public UIButton m_nextButton;
+	/// <summary>
+	/// Given by a test scene of a match (the debug options' async test): the screen hands it to the
+	/// game manager as the title does, which opens the match found on the match's own screens.
+	/// </summary>
+	public RaceCampaign m_testCampaign;
 
 	private void Awake()
 	{
 		m_gameManager = GameObjectUtils.FindComponentWithTag<GameManager>("RaceControl");
+	}
+
+	private void Start()
+	{
+		if ((m_gameManager != null) && (m_testCampaign != null))
+		{
+			m_gameManager.OnCampaignSelected(m_testCampaign);
+			m_gameManager = null;
+		}
 	}
 
 	public void SetTour(RaceTour _tour)
