@@ -425,12 +425,11 @@ namespace Example
 			times.m_stampEffectPrefab = StampEffectPrefab();
 
 			// The medals page: the grade plate, a panel of its own shown for its first frames as the
-			// times' panel is, then brought in on the medals page; its medals are stamped in with
-			// their particles, then the times come in
+			// times' panel is, then brought in on the medals page (and kept until the results are
+			// hidden); its medals are stamped in with their particles, then the times come in
 			GameObject gradeGO = UiPanel( "GradePlate", results, true ).gameObject;
 			PipeGUI_RaceResults_Panel medalsPanel = gradeGO.AddComponent<PipeGUI_RaceResults_Panel>();
 			medalsPanel.m_displayOn = RaceManager.DisplayResults.Medals;
-			medalsPanel.m_hideOnOthers = true;
 			medalsPanel.m_delayedDeactivate = true;
 			PipeGUI_Results_GradePlate grade = gradeGO.AddComponent<PipeGUI_Results_GradePlate>();
 			grade.m_awards = new PackedSprite[s_awardNames.Length];

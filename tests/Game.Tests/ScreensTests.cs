@@ -217,7 +217,8 @@ public class ScreensTests : GameTest
 		Raise( "OnClearResults", 4 );
 		Raise( "OnAddRaceResult", 1, "Ann", 1, 1, -1, 83.5f, 40.25f, 3 );
 		Raise( "OnAddRaceResult", 2, "Bob", 0, 0, 0, 1.25f, 40.5f, 2 );
-		// The medals page skipped
+		// The medals page cut short: its medals snap into place
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Medals );
 		Raise( "OnDisplayResults", RaceManager.DisplayResults.Times );
 		Frames( 1 );
 

@@ -248,6 +248,48 @@ public class TurnBasedTests : GameTest
 		Assert.True( manager.IsCurrentPlayersTurn() );
 	}
 
+	static void Press( string _name )
+	{
+		Assert.True( UIHost.Press( GameObject.Find( _name ) ), _name );
+		Frames( 1 );
+	}
+
+	[Fact]
+	public void TheDebugOptionsAsyncTestMatchIsRacedAndBackGoesToTheTitle()
+	{
+		Example.Stage.Register();
+		EngineHost.ThrowOnException = true;
+		EngineHost.LoadScene( Example.Stage.c_firstScene );
+		Run( 2.0f );
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "DebugOptions" );
+		Run( 3.0f );
+		Press( "AsyncTest" );
+		Run( 5.0f );
+		Press( "Freeplay1" );
+		Press( "Next" );
+		Run( 4.0f );
+		Assert.Equal( "Your turn", Shown( "AsyncMatchView/TrackList/Race1/RaceStatus" ) );
+
+		// The turn raced, its result and ghost go to the opponent, who ends the match
+		Press( "Race1" );
+		Run( 5.0f );
+		Press( "RaceHelp" );
+		Run( 40.0f );
+		Press( "Continue" );
+		Run( 3.0f );
+		Press( "Continue" );
+		Run( 5.0f );
+		ITBPlayerResults local = OpponentsMatch().GetRace( 0 ).GetRaceResults( c_local );
+		Assert.True( local.RaceTime > 0.0f && local.GhostData.Length > 0 );
+		Assert.Equal( "Match finished", Shown( "Title" ) );
+
+		Press( "Back" );
+		Run( 4.0f );
+		Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
+	}
+
 	// A car driven along the track's south straight (Spline01), turning slowly, that crosses the
 	// line once on the way
 	class DrivenCar : Vehicle
