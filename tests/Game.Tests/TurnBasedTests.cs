@@ -222,4 +222,40 @@ public class TurnBasedTests : GameTest
 		Assert.Equal( 0, manager.CurrentMatchData.NumRaces );
 		Assert.True( manager.IsCurrentPlayersTurn() );
 	}
+
+	[Fact]
+	public void TheDebugOptionsAsyncTestMatchIsRacedAndBackGoesToTheTitle()
+	{
+		Example.Stage.Register();
+		EngineHost.ThrowOnException = true;
+		EngineHost.LoadScene( Example.Stage.c_firstScene );
+		Run( 2.0f );
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "DebugOptions" );
+		Run( 3.0f );
+		Press( "AsyncTest" );
+		Run( 5.0f );
+		Press( "Freeplay1" );
+		Press( "Next" );
+		Run( 4.0f );
+		Assert.Equal( "Your turn", Shown( "AsyncMatchView/TrackList/Race1/RaceStatus" ) );
+
+		// The turn raced, its result and ghost go to the opponent, who ends the match
+		Press( "Race1" );
+		Run( 5.0f );
+		Press( "RaceHelp" );
+		Run( 40.0f );
+		Press( "Continue" );
+		Run( 3.0f );
+		Press( "Continue" );
+		Run( 5.0f );
+		ITBPlayerResults local = GameObject.FindWithTag( "RaceControl" ).GetComponent<TurnBasedMatchManager>().CurrentMatchData.GetRace( 0 ).GetRaceResults( c_local );
+		Assert.True( local.RaceTime > 0.0f && local.GhostData.Length > 0 );
+		Assert.Equal( "Match finished", Shown( "Title" ) );
+
+		Press( "Back" );
+		Run( 4.0f );
+		Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
+	}
 }
