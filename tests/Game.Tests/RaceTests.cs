@@ -49,11 +49,11 @@ public class RaceTests : GameTest
 
 	// Prepares the race and, a frame later, starts it (by default a quick start), as GameManager
 	// does
-	void StartRace( RaceEvent _race, bool _quickStart = true )
+	void StartRace( RaceEvent _race, bool _quickStart = true, RaceCampaignSave.RaceEventSaveData _saveData = null )
 	{
 		m_raceManager.BroadcastMessage( "Event_ConfigureForHumanPlayers", _race.m_humanMask );
 		m_raceManager.OnRaceCompleteEvent += ( _sender, _args ) => m_raceComplete = true;
-		m_raceManager.PrepareRace( _race, null, _quickStart );
+		m_raceManager.PrepareRace( _race, _saveData, _quickStart );
 		Frames( 1 );
 		m_raceManager.RaceEvent_StartRace( _quickStart );
 	}
@@ -515,5 +515,55 @@ public class RaceTests : GameTest
 		Run( 1.0f );
 		Assert.True( countingDown );
 		Assert.Null( GameObject.Find( "RaceHelp" ) );
+	}
+
+	// A race of the single-player campaign as its data has it, the player alone with the AIs it
+	// names, and the race's save in a save of that campaign
+	RaceCampaignSave.RaceEventSaveData CampaignRace( int _tour, int _race, out RaceEvent _event )
+	{
+		RaceCampaign campaign = Stage.Campaign( Stage.c_singlePlayerCampaign );
+		RaceTour tour = campaign.m_tours[_tour];
+		_event = tour.m_races[_race];
+		_event.m_humanMask = 1;
+		_event.m_aiMask = ( 1 << _event.m_numRacers ) - 2;
+		RaceCampaignSave save = new GameObject( "Save" ).AddComponent<RaceCampaignSave>();
+		save.SetCampaign( campaign, null, false );
+		return save.GetSaveData( tour, _event );
+	}
+
+	[Fact]
+	public void SurvivalRaceOfTheCampaignEndsWhenThePlayerIsCaughtAndSavesTheTimeSurvived()
+	{
+		LoadRace();
+		RaceEvent race;
+		RaceCampaignSave.RaceEventSaveData save = CampaignRace( 1, 0, out race );
+		StartRace( race, true, save );
+
+		// Never touching: caught early, the time kept but short of every medal
+		Assert.True( RunUntil( () => m_raceComplete, 60.0f ) );
+		Assert.True( Car( 0 ).IsDead );
+		Run( 1.0f );
+		Assert.True( save.Played );
+		Assert.Equal( m_raceManager.GetVehicleTimeSinceStart( 0 ), save.BestTotalTime, 3 );
+		Assert.Equal( RaceCampaignSave.AwardType.None, save.Award );
+	}
+
+	[Fact]
+	public void BonusObjectivesAreJudgedAtTheRacesEndIntoItsSave()
+	{
+		LoadRace();
+		RaceEvent race;
+		RaceCampaignSave.RaceEventSaveData save = CampaignRace( 0, 0, out race );
+		// The AI drives the player's car, as in a soak test
+		PersistentState.Get().m_aiControlHumans = true;
+		RaceStats stats = null;
+		m_raceManager.OnFinalisedRaceStats += _stats => stats = _stats;
+		StartRace( race, true, save );
+
+		Assert.True( RunUntil( () => stats != null, 90.0f ) );
+		RaceCampaignSave.VehicleRaceSummary summary = stats.SaveSummary;
+		Assert.Equal( new[] { true, false }, new[] { summary.GetBonusObjectiveCompleted( 0 ), summary.GetBonusObjectiveCompleted( 1 ) } );
+		Assert.True( stats.m_bestLapTime <= 13.0f, "best lap " + stats.m_bestLapTime );
+		Assert.True( stats.m_stats.NumGrapplesFired > 6, stats.m_stats.NumGrapplesFired + " grapples" );
 	}
 }
