@@ -307,7 +307,7 @@ public class GameManager : MonoBehaviour
 	
 	public bool OnAccessAllAreas()
 	{
-		if(m_saveData == null)
+		if(m_saveManager == null)
 		{
 			return false;
 		}
@@ -1071,13 +1071,20 @@ public class GameManager : MonoBehaviour
 			m_nextScreen = ScreenType.FreeplayTrackSelection;
 			m_tour = m_campaign.m_tours[0];
 			
+			int numPlayers = Settings.FreePlayNumPlayers;
 			int numLaps = Settings.FreePlayNumLaps;
+			// Free play always uses four slots: humans take the low bits and AIs fill the rest up
+			// to four. For example, with 2 players and AIs enabled, humanMask is 0b0011 (3) and
+			// aiMask is 0b1111 - 0b0011 = 0b1100 (12). With AIs disabled, aiMask comes out as 0.
+			int numAIs = (Settings.FreePlayEnableAIs) ? (4 - numPlayers) : 0;
 			
-			// The seats and AI difficulty chosen on the free play player selection screen.
+			// For example, with 3 players humanMask is (1 << 3) - 1 = 7, which is 0b0111.
+			int humanMask = (1 << numPlayers) - 1;
+			int aiMask = ((1 << (numPlayers + numAIs)) - 1) - humanMask;
+			
 			_race.m_numLaps = numLaps;
-			_race.m_humanMask = m_freeplayHumanPlayerMask;
-			_race.m_aiMask = m_freeplayAIPlayerMask;
-			_race.m_aiDifficulty = m_freeplayAiDifficulty;
+			_race.m_humanMask = humanMask;
+			_race.m_aiMask = aiMask;
 			
 			StartCoroutine(RunRaceEvent(_race, _quickStart));
 		}
@@ -1188,8 +1195,8 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 		
-		// This assumes m_saveData is set whenever m_tour is set. Awards are ordered, so Mastered
-		// also meets the Complete test.
+		// This assumes m_saveData is set whenever m_tour is set. Awards are ordered, so Gold
+		// also meets the Bronze test.
 		RaceCampaignSave.RaceTourSaveData saveData = m_saveData.GetSaveData(m_tour);
 		if(saveData == null)
 		{

@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The game's music: plays a playlist's tracks in turn at the music volume setting, fading out
 /// the old music when told to change playlist, and breaks off for the end-of-race fanfare. It
-/// renames its object "__MusicPlayer", the name the race looks it up by.
+/// renames its object "__MusicPlayer", the name the race looks it up by. With the in-race music
+/// option off it is quiet from a race's start until the fanfare or the next playlist.
 /// </summary>
 [RequireComponent(typeof(AudioSource))]
 public class MusicPlayer : MonoBehaviour
@@ -21,6 +22,8 @@ public class MusicPlayer : MonoBehaviour
 	private bool		m_playingFanfare;
 	private float		m_fade = 1.0f;
 	private float		m_lastTime;
+	private bool		m_inRace;
+	private RaceManager	m_raceManager;
 
 	private void Awake()
 	{
@@ -33,12 +36,35 @@ public class MusicPlayer : MonoBehaviour
 		m_lastTime = Time.realtimeSinceStartup;
 	}
 
+	private void Start()
+	{
+		m_raceManager = GameObjectUtils.FindComponentWithTag<RaceManager>("RaceControl");
+		if (m_raceManager != null)
+		{
+			m_raceManager.OnRacePrepared += OnRacePrepared;
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (m_raceManager != null)
+		{
+			m_raceManager.OnRacePrepared -= OnRacePrepared;
+		}
+	}
+
+	private void OnRacePrepared()
+	{
+		m_inRace = true;
+	}
+
 	/// <summary>
 	/// Fades out what is playing and starts _playlist from its first track; nothing changes if
 	/// _playlist is already playing.
 	/// </summary>
 	public void TransitionToPlaylist(Playlist _playlist)
 	{
+		m_inRace = false;
 		if (_playlist == m_playlist && !m_playingFanfare && !m_transitioning)
 		{
 			return;
@@ -57,6 +83,7 @@ public class MusicPlayer : MonoBehaviour
 			return false;
 		}
 		m_transitioning = false;
+		m_inRace = false;
 		m_playingFanfare = true;
 		m_fade = 1.0f;
 		PlayClip(m_fanfare);
@@ -94,7 +121,7 @@ public class MusicPlayer : MonoBehaviour
 			PlayTrack();
 		}
 
-		m_source.volume = Settings.MusicVolume * Mathf.Max(0.0f, m_fade);
+		m_source.volume = (m_inRace && !Settings.InRaceMusic) ? 0.0f : Settings.MusicVolume * Mathf.Max(0.0f, m_fade);
 	}
 
 	private void PlayTrack()

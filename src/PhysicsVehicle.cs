@@ -50,6 +50,7 @@ public class PhysicsVehicle : Vehicle
 	bool m_timing;
 	bool m_pressing;
 	float m_ropeLength;
+	bool m_atWall;
 	GrapplePoint m_grapplePointOverride;
 	float m_oilSlickTime;
 	float m_proximityWeight;
@@ -186,7 +187,9 @@ public class PhysicsVehicle : Vehicle
 			Vector3 offset = next - m_trackPoint;
 			float lateral = Vector3.Dot(offset, m_trackNormal);
 			float limit = Mathf.Max(0.0f, m_trackWidth - c_edgeMargin);
-			if (Mathf.Abs(lateral) > limit)
+			bool wasAtWall = m_atWall;
+			m_atWall = Mathf.Abs(lateral) > limit;
+			if (m_atWall)
 			{
 				// At the wall the car is turned along it. Unless the rope turns it, the friction of
 				// the turn slows it: a slide round a right angle keeps about a quarter of the
@@ -196,12 +199,25 @@ public class PhysicsVehicle : Vehicle
 				float into = Vector3.Dot(heading, m_trackNormal) * side;
 				if (into > 0.0f)
 				{
+					// A car that was clear of the wall hits it
+					if (!wasAtWall && m_visuals != null)
+					{
+						Collision hit = new Collision();
+						hit.relativeVelocity = heading * m_speed;
+						m_visuals.SurroundCollisionEnter(hit);
+					}
 					heading -= m_trackNormal * (side * into);
 					heading = (heading.sqrMagnitude > 1e-6f) ? heading.normalized : m_trackTangent;
 					if (m_currentGrappleForce == 0.0f)
 					{
 						m_speed *= 1.0f - c_wallFriction * into;
 					}
+				}
+				// Held out by the wall, the rope pays out to the car, so it swings on from there
+				if (m_currentGrappleForce != 0.0f)
+				{
+					Vector3 fromPoint = m_trackPoint + m_trackNormal * lateral - m_grapplePoint.Position;
+					m_ropeLength = Mathf.Max(m_ropeLength, (fromPoint - m_up * Vector3.Dot(fromPoint, m_up)).magnitude);
 				}
 			}
 

@@ -87,6 +87,7 @@ public class PipeGUI_NameTimeLapPoints : MonoBehaviour {
 
 	private bool m_dataValid = false;
 	private RaceManager m_raceManager;
+	private RaceManager.DisplayResults m_display = RaceManager.DisplayResults.Hide;
 
 	// The finishing position (1 = winner) whose result this row of the table shows.
 	public int m_position;
@@ -150,12 +151,18 @@ public class PipeGUI_NameTimeLapPoints : MonoBehaviour {
 		if (_position == m_position)
 		{
 			SetData(_name, _colourIndex, _lapsBehind, _raceTime, _bestLap, _points);
+			// A racer who finishes while the table is up joins it
+			if (m_display != RaceManager.DisplayResults.Hide)
+			{
+				OnDisplayResults(m_display);
+			}
 		}
 	}
 
 	// Rows without a result stay hidden.
 	void OnDisplayResults(RaceManager.DisplayResults _display)
 	{
+		m_display = _display;
 		if (IsValid && (_display == RaceManager.DisplayResults.Times))
 		{
 			ShowTimes();

@@ -1125,6 +1125,11 @@ public class RaceCampaignSave : MonoBehaviour
         // skip parsing entirely.
         PlayerPrefs.SetString("Save_"+savedGameFilename, string.Empty);
         PlayerPrefs.Save();
+        // The cloud document goes too, so that CloudSync merges no old progress back.
+        if(CloudUtils.DocumentStoreAvailable)
+        {
+            File.Delete(CloudUtils.CloudFilePath(savedGameFilename));
+        }
         
         // If the game manager that owns the SaveManager is active then ask the 
         // manager to reload the data for this campaign.

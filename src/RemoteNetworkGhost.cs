@@ -105,9 +105,11 @@ public class RemoteNetworkGhost : MonoBehaviour
                 frame.position  = position;
                 frame.rotation  = rotation;
 
-                if (frameIndex > m_tailFrameIndex)
+                // A frame newer than the last received one but c_discontinuity or more behind the
+                // extrapolated tail is a break too.
+                if (frameIndex > m_tailFrameIndex || (m_tailFrameIndex - frameIndex >= c_discontinuity && m_tailFrameIndex - frameIndex < m_numExtrapolatedFrames))
                 {
-                    if (m_tailFrameIndex == 0 || ((frameIndex - m_tailFrameIndex) >= c_discontinuity))
+                    if (m_tailFrameIndex == 0 || Mathf.Abs(frameIndex - m_tailFrameIndex) >= c_discontinuity)
                     {
                         m_reset                     = true;
                         m_tailFrame                 = 0;
@@ -176,16 +178,10 @@ public class RemoteNetworkGhost : MonoBehaviour
                         // re-generate extrapolated frames up to now.
                         if (m_numExtrapolatedFrames > tailFrameOffset)
                         {
-                            int predictionError     = m_numExtrapolatedFrames - tailFrameOffset;
-
                             m_numExtrapolatedFrames = 0;
+                            m_tailFrame             = replaceFrame;
 
-                            if ((m_tailFrame -= predictionError) < 0)
-                            {
-                                m_tailFrame         += c_bufferSize;
-                            }
-
-                            for (int i=0; i!=predictionError; ++i)
+                            for (int i=0; i!=tailFrameOffset; ++i)
                             {
                                 ExtrapolateFrame();
                             }

@@ -156,9 +156,11 @@ public class TrackLeaderboard : MonoBehaviour
 			}
 			
 			m_playerNames[i].Text = text;
-			// Bars are reset to empty here and only move when Animate is called.
+			// Bars are reset to empty here and then grow to their standings in Animate.
 			m_sliders[i].Value = 0.0f;
 		}
+		
+		Animate();
 	}
 	
 	public void Animate()

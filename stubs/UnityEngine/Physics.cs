@@ -72,7 +72,7 @@ namespace UnityEngine
 	// What one side of a contact is told about the other.
 	public class Collision
 	{
-		public Vector3 relativeVelocity { get; internal set; }
+		public Vector3 relativeVelocity { get; set; }
 		public Collider collider { get; internal set; }
 		public Rigidbody rigidbody { get; internal set; }
 		public ContactPoint[] contacts { get; internal set; }
