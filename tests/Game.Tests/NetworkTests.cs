@@ -150,6 +150,25 @@ public class NetworkTests : GameTest
 	}
 
 	[Fact]
+	public void AfterTheClientStallsTheHostsGhostFollowsItsCarAgain()
+	{
+		HostAndJoin();
+		dynamic clientCar = m_client.Find( "LocalNetworkGhost" )[0];
+		GhostVehicle ghostOnHost = Find<GhostVehicle>()[0];
+		Both( 10 );
+		// 1.5 s in which the host runs on and hears nothing
+		Frames( 45 );
+
+		List<Vector3> clientTrail = new List<Vector3>();
+		for ( int i = 0; i < 60; ++i )
+		{
+			Both( 1 );
+			clientTrail.Add( Position( clientCar.rigidbody ) );
+		}
+		Assert.InRange( DistanceToRecent( clientTrail, ghostOnHost.transform.position ), 0.0f, 1.0f );
+	}
+
+	[Fact]
 	public void AClientThatLeavesIsRemovedAndTheNextToJoinGetsItsSlot()
 	{
 		HostAndJoin();

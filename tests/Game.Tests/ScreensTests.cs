@@ -115,6 +115,27 @@ public class ScreensTests : GameTest
 	}
 
 	[Fact]
+	public void InRaceMusicOffQuietsTheRaceButNotTheFanfare()
+	{
+		Settings.InRaceMusic = false;
+		StartAtTitle();
+		AudioSource music = GameObject.Find( "__MusicPlayer" ).audio;
+		Assert.True( music.volume > 0.0f );
+		Press( "Campaign" );
+		Run( 3.0f );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+		Press( "RacePlate1" );
+		Run( 5.0f );
+		Assert.Equal( 0.0f, music.volume );
+
+		RaceControl.GetComponent<RaceManager>().RaceComplete();
+		Frames( 2 );
+		Assert.Equal( "Fanfare", music.clip.name );
+		Assert.True( music.volume > 0.0f );
+	}
+
+	[Fact]
 	public void ResetAsksFirstAndEmptiesTheSavesOnYesOnly()
 	{
 		StartAtTitle();
@@ -144,6 +165,34 @@ public class ScreensTests : GameTest
 	}
 
 	[Fact]
+	public void ResetLeavesNoCloudCopyToMergeBackAfterARestart()
+	{
+		Settings.CloudSync = true;
+		StartAtTitle();
+		RaceCampaign campaign = Stage.Campaign( Stage.c_singlePlayerCampaign );
+		RaceTour tour = campaign.m_tours[0];
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( campaign );
+		save.CloudSync();
+		save.GetSaveData( tour, tour.m_races[0] ).UpdateSave( new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1, TotalTime = 60.0f, BestLap = 30.0f } );
+		save.UpdateSaveData();
+
+		// A new run of the program: reset on the options, then the cloud sync of the race selection
+		EngineHost.Shutdown();
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = m_dataPath;
+		Stage.Register();
+		StartAtTitle();
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "ResetGame" );
+		Press( "ConfirmYes" );
+		Run( 0.5f );
+		save = RaceControl.GetComponent<SaveManager>().GetSave( campaign );
+		save.CloudSync();
+		Assert.False( save.GetSaveData( tour, tour.m_races[0] ).Played );
+	}
+
+	[Fact]
 	public void LockedRaceOffersThePurchaseInsteadOfRacing()
 	{
 		StartAtTitle();
@@ -165,6 +214,20 @@ public class ScreensTests : GameTest
 		Press( "RacePlate1" );
 		Run( 3.0f );
 		Assert.Equal( SinglePlayerTour( 0 ).m_races[0], RaceControl.GetComponent<RaceManager>().CurrentRace );
+	}
+
+	[Fact]
+	public void RestoringFromTheOptionsUnlocksWhatTheAccountOwns()
+	{
+		StartAtTitle();
+		PlatformHost.MarkBought( ( (ProductInfo)Resources.Load( Stage.c_accessAllAreasProduct, typeof( ProductInfo ) ) ).ID );
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "RestoreIAP" );
+		Run( 1.0f );
+
+		RaceTour tour = SinglePlayerTour( 0 );
+		Assert.False( RaceControl.GetComponent<SaveManager>().GetSave( Stage.Campaign( Stage.c_singlePlayerCampaign ) ).GetSaveData( tour, tour.m_races[2] ).Locked );
 	}
 
 	[Fact]
@@ -233,6 +296,23 @@ public class ScreensTests : GameTest
 		Raise( "OnDisplayResults", RaceManager.DisplayResults.Hide );
 		Frames( 1 );
 		Assert.Null( GameObject.Find( "ResultRow1Player" ) );
+	}
+
+	[Fact]
+	public void ARacerFinishingWhileTheTimesAreUpJoinsTheTable()
+	{
+		UnityEngine.Object.Instantiate( Resources.Load( Stage.c_raceControlPrefab ) );
+		EngineHost.LoadScene( "InRaceGUI" );
+		Frames( 3 );
+		Raise( "OnClearResults", 3 );
+		Raise( "OnAddRaceResult", 1, "Ann", 1, 1, -1, 83.5f, 40.25f, 3 );
+		Raise( "OnDisplayResults", RaceManager.DisplayResults.Times );
+		Frames( 1 );
+		Assert.Null( GameObject.Find( "ResultRow2Player" ) );
+
+		Raise( "OnAddRaceResult", 2, "Bob", 0, 0, 0, 1.25f, 40.5f, 2 );
+		Frames( 1 );
+		Assert.Equal( "Bob", Shown( "ResultRow2Player" ) );
 	}
 
 	[Fact]

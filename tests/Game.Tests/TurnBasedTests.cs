@@ -200,6 +200,30 @@ public class TurnBasedTests : GameTest
 	}
 
 	[Fact]
+	public void StandingsBarsGrowToEachPlayersShareOfTheLeadersPoints()
+	{
+		TurnBasedMatchManager manager = StartMatch();
+		FinishTurn( manager, TurnBasedUtils.CreateTurn( manager.CurrentMatchData.GetRace( 0 ), Campaign ), 62.0f, 30.0f, s_localGhost );
+		Frames( 1 );
+		TurnBasedTournament opponents = OpponentsMatch();
+		opponents.AddResults( c_opponent, 60.0f, 29.0f, s_opponentGhost1 );
+		opponents.AddResults( c_opponent, 91.0f, 29.5f, s_opponentGhost2 );
+		Assert.True( TurnBasedHost.TakeTurn( opponents.ToBytes(), false ) );
+		Frames( 1 );
+		Run( 3.0f );
+
+		// One race of three done: the winner's bar fills a third
+		ITBRace first = manager.CurrentMatchData.GetRace( 0 );
+		Assert.Equal( 1.0f / 3.0f, Bar( first.GetRaceResults( 1 ).Player.ColourIndex ), 3 );
+		Assert.Equal( RaceCampaign.GetPointsForPosition( 2 ) / ( 3.0f * RaceCampaign.GetPointsForPosition( 1 ) ), Bar( first.GetRaceResults( 0 ).Player.ColourIndex ), 3 );
+	}
+
+	static float Bar( int _colour )
+	{
+		return GameObject.Find( "AsyncMatchView/Standings/StandingBar" + ( _colour + 1 ) ).GetComponent<UISlider>().Value;
+	}
+
+	[Fact]
 	public void ResigningEndsTheMatchForThePlayerWhoCanThenDeleteIt()
 	{
 		TurnBasedMatchManager manager = StartMatch();
