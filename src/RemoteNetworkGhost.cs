@@ -105,24 +105,33 @@ public class RemoteNetworkGhost : MonoBehaviour
                 frame.position  = position;
                 frame.rotation  = rotation;
 
-                // A frame newer than the last received one but c_discontinuity or more behind the
-                // extrapolated tail is a break too.
-                if (frameIndex > m_tailFrameIndex || (m_tailFrameIndex - frameIndex >= c_discontinuity && m_tailFrameIndex - frameIndex < m_numExtrapolatedFrames))
+                // Frames after the last received one may have been extrapolated already; the
+                // received frame goes after the last received one either way.
+                int tailFrameOffset         = m_tailFrameIndex - frameIndex;
+                int numFrames               = m_numExtrapolatedFrames - tailFrameOffset;
+
+                if (numFrames > 0)
                 {
-                    if (m_tailFrameIndex == 0 || Mathf.Abs(frameIndex - m_tailFrameIndex) >= c_discontinuity)
+                    // A jump of c_discontinuity or more from the last received frame, or from now
+                    // back to the received one, restarts the buffer.
+                    if (m_tailFrameIndex == 0 || numFrames >= c_discontinuity || tailFrameOffset >= c_discontinuity)
                     {
                         m_reset                     = true;
                         m_tailFrame                 = 0;
                         m_numExtrapolatedFrames     = 0;
                         m_numFrames                 = 1;
+                        m_tailFrameIndex            = frameIndex;
 
                         m_frames[0]                 = frame;
                     }
                     else
                     {
-                        // Frames between the old tail and the new one are filled in; e.g. a gap of
-                        // 3 adds 2 blended frames, then the received one.
-                        int numFrames               = frameIndex - m_tailFrameIndex;
+                        // Frames between the last received one and the new one are filled in; e.g. a
+                        // gap of 3 adds 2 blended frames, then the received one.
+                        if ((m_tailFrame -= m_numExtrapolatedFrames) < 0)
+                        {
+                            m_tailFrame             += c_bufferSize;
+                        }
                         int sourceFrame             = m_tailFrame;
 
                         for (int i = 1; ; ++i)
@@ -130,12 +139,6 @@ public class RemoteNetworkGhost : MonoBehaviour
                             if (++m_tailFrame == c_bufferSize)
                             {
                                 m_tailFrame         = 0;
-                            }
-                            // The count is capped one short of the buffer, so the head never
-                            // overlaps the tail.
-                            if (++m_numFrames >= c_bufferSize)
-                            {
-                                m_numFrames         = c_bufferSize - 1;
                             }
 
                             if (i == numFrames)
@@ -152,41 +155,38 @@ public class RemoteNetworkGhost : MonoBehaviour
                             m_frames[m_tailFrame].trackSplineIndex      = m_frames[sourceFrame].trackSplineIndex;
                         }
 
-                        m_frames[m_tailFrame]   = frame;
-                    }
+                        m_frames[m_tailFrame]       = frame;
+                        m_numExtrapolatedFrames     = 0;
 
-                    m_tailFrameIndex            = frameIndex;
-                    m_numExtrapolatedFrames     = 0;
-                }
-                else
-                {
-                    // An older or repeated frame overwrites its slot if still within the buffer.
-                    int tailFrameOffset         = m_tailFrameIndex - frameIndex;
-
-                    if (tailFrameOffset < c_bufferSize)
-                    {
-                        int replaceFrame        = (m_tailFrame - tailFrameOffset);
-
-                        if (replaceFrame < 0)
+                        if (tailFrameOffset < 0)
                         {
-                            replaceFrame        += c_bufferSize;
+                            // The frames after the old tail are new to play. The count is capped
+                            // one short of the buffer, so the head never overlaps the tail.
+                            m_numFrames             = Mathf.Min(m_numFrames - tailFrameOffset, c_bufferSize - 1);
+                            m_tailFrameIndex        = frameIndex;
                         }
-
-                        m_frames[replaceFrame]  = frame;
-
-                        // If we're ahead of the packet's time, 
-                        // re-generate extrapolated frames up to now.
-                        if (m_numExtrapolatedFrames > tailFrameOffset)
+                        else
                         {
-                            m_numExtrapolatedFrames = 0;
-                            m_tailFrame             = replaceFrame;
-
+                            // If we're ahead of the packet's time, 
+                            // re-generate extrapolated frames up to now.
                             for (int i=0; i!=tailFrameOffset; ++i)
                             {
                                 ExtrapolateFrame();
                             }
                         }
                     }
+                }
+                else if (tailFrameOffset < c_bufferSize)
+                {
+                    // An older or repeated frame overwrites its slot if still within the buffer.
+                    int replaceFrame        = (m_tailFrame - tailFrameOffset);
+
+                    if (replaceFrame < 0)
+                    {
+                        replaceFrame        += c_bufferSize;
+                    }
+
+                    m_frames[replaceFrame]  = frame;
                 }
             }
         }
