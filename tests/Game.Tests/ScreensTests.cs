@@ -96,6 +96,27 @@ public class ScreensTests : GameTest
 	}
 
 	[Fact]
+	public void InRaceMusicOffQuietsTheRaceButNotTheFanfare()
+	{
+		Settings.InRaceMusic = false;
+		StartAtTitle();
+		AudioSource music = GameObject.Find( "__MusicPlayer" ).audio;
+		Assert.True( music.volume > 0.0f );
+		Press( "Campaign" );
+		Run( 3.0f );
+		Press( "TourPlate1" );
+		Run( 3.0f );
+		Press( "RacePlate1" );
+		Run( 5.0f );
+		Assert.Equal( 0.0f, music.volume );
+
+		RaceControl.GetComponent<RaceManager>().RaceComplete();
+		Frames( 2 );
+		Assert.Equal( "Fanfare", music.clip.name );
+		Assert.True( music.volume > 0.0f );
+	}
+
+	[Fact]
 	public void ResetAsksFirstAndEmptiesTheSavesOnYesOnly()
 	{
 		StartAtTitle();
@@ -122,6 +143,48 @@ public class ScreensTests : GameTest
 		Assert.False( save.GetSaveData( tour, tour.m_races[0] ).Played );
 		Assert.NotEqual( saved, PlayerPrefs.GetString( "Save_SinglePlayer.rcsv" ) );
 		Assert.True( UIHost.Press( GameObject.Find( "Back" ) ) );
+	}
+
+	[Fact]
+	public void ResetLeavesNoCloudCopyToMergeBackAfterARestart()
+	{
+		Settings.CloudSync = true;
+		StartAtTitle();
+		RaceCampaign campaign = Stage.Campaign( Stage.c_singlePlayerCampaign );
+		RaceTour tour = campaign.m_tours[0];
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( campaign );
+		save.CloudSync();
+		save.GetSaveData( tour, tour.m_races[0] ).UpdateSave( new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1, TotalTime = 60.0f, BestLap = 30.0f } );
+		save.UpdateSaveData();
+
+		// A new run of the program: reset on the options, then the cloud sync of the race selection
+		EngineHost.Shutdown();
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = m_dataPath;
+		Stage.Register();
+		StartAtTitle();
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "ResetGame" );
+		Press( "ConfirmYes" );
+		Run( 0.5f );
+		save = RaceControl.GetComponent<SaveManager>().GetSave( campaign );
+		save.CloudSync();
+		Assert.False( save.GetSaveData( tour, tour.m_races[0] ).Played );
+	}
+
+	[Fact]
+	public void RestoringFromTheOptionsUnlocksWhatTheAccountOwns()
+	{
+		StartAtTitle();
+		PlatformHost.MarkBought( ( (ProductInfo)Resources.Load( Stage.c_accessAllAreasProduct, typeof( ProductInfo ) ) ).ID );
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "RestoreIAP" );
+		Run( 1.0f );
+
+		RaceTour tour = SinglePlayerTour( 0 );
+		Assert.False( RaceControl.GetComponent<SaveManager>().GetSave( Stage.Campaign( Stage.c_singlePlayerCampaign ) ).GetSaveData( tour, tour.m_races[2] ).Locked );
 	}
 
 	[Fact]
@@ -179,6 +242,20 @@ public class ScreensTests : GameTest
 		Press( "Continue" );
 		Frames( 2 );
 		Assert.Null( GameObject.Find( "ResultRow1Player" ) );
+	}
+
+	[Fact]
+	public void ARacerFinishingWhileTheTimesAreUpJoinsTheTable()
+	{
+		StartRace( null );
+		RunUntil( () => m_complete, 90.0f );
+		RunUntil( () => GameObject.Find( "Continue" ) != null, 10.0f );
+		Press( "Continue" );
+		Frames( 2 );
+		Assert.Null( GameObject.Find( "ResultRow4Player" ) );
+
+		Run( 10.0f );
+		Assert.NotNull( GameObject.Find( "ResultRow4Player" ) );
 	}
 
 	// Share captures the results and hands the end of the race back; Twitter posts the capture

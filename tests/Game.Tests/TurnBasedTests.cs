@@ -145,6 +145,9 @@ public class TurnBasedTests : GameTest
 		int opponentColour = opponentsRun.Player.ColourIndex;
 		Assert.NotEqual( localColour, opponentColour );
 		Assert.Equal( "Rival", Shown( "AsyncMatchView/Standings/StandingName" + ( opponentColour + 1 ) ) );
+		// One race of three done: the leader's bar grows to a third
+		Run( 2.0f );
+		Assert.Equal( 1.0f / 3.0f, Mathf.Max( Bar( localColour ), Bar( opponentColour ) ), 3 );
 
 		// The opponent runs a race after the player: the next turn has no ghost yet
 		RaceEvent next = TurnBasedUtils.CreateTurn( manager.CurrentMatchData.GetRace( 1 ), campaign );
@@ -172,6 +175,11 @@ public class TurnBasedTests : GameTest
 		Assert.All( shown, _point => Assert.True( DistanceToPath( path, _point ) < 0.3f, "ghost at " + _point ) );
 		Assert.True( manager.IsCurrentPlayersTurn() );
 		Assert.Equal( "Your turn", Shown( "AsyncMatchView/TrackList/Race2/RaceStatus" ) );
+	}
+
+	static float Bar( int _colour )
+	{
+		return GameObject.Find( "AsyncMatchView/Standings/StandingBar" + ( _colour + 1 ) ).GetComponent<UISlider>().Value;
 	}
 
 	[Fact]
