@@ -222,7 +222,8 @@ public class VisualsTests : GameTest
 		return Enumerable.Range( 0, raceManager.NumRacers ).Select( raceManager.GetVehicle ).ToArray();
 	}
 
-	// A car seen from its first frame sprays snow round a corner, which lays its skid marks
+	// A car seen from its first frame sprays snow round a corner, which lays its skid marks; its
+	// grapple is heard
 	[Fact]
 	public void CarOnScreenLaysSkidMarksAsItGrapples()
 	{
@@ -234,6 +235,7 @@ public class VisualsTests : GameTest
 			skidding = Object.FindObjectsOfType<SkidMark>().Any( m => m.IsActive );
 		}
 		Assert.True( skidding );
+		Assert.Contains( Object.FindObjectsOfType<AudioSource>(), _source => _source.clip != null && _source.clip.name == "Grapple" );
 	}
 
 	// ---- Effects and meshes ----
