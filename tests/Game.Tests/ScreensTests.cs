@@ -342,8 +342,8 @@ public class ScreensTests : GameTest
 		Assert.True( shown() );
 	}
 
-	[Fact]
-	public void PurchaseOfferHoldsTheBubbleUntilTheStoreAnswers()
+	// The first tour's last race, locked until the others are placed, chosen from the title
+	void OpenTheFirstToursLockedRace()
 	{
 		StartAtTitle();
 		Press( "Campaign" );
@@ -352,6 +352,12 @@ public class ScreensTests : GameTest
 		Run( 3.0f );
 		Press( "RacePlate3" );
 		Run( 2.0f );
+	}
+
+	[Fact]
+	public void PurchaseOfferHoldsTheBubbleUntilTheStoreAnswers()
+	{
+		OpenTheFirstToursLockedRace();
 		UIButton purchase = GameObject.Find( "RaceLockedPurchase" ).GetComponent<UIButton>();
 
 		// Asked, the store is waited on: the offer can't be taken again, the device shows it's busy
@@ -495,13 +501,7 @@ public class ScreensTests : GameTest
 	public void BuyingAccessToAllAreasOpensTheLockedRace()
 	{
 		PlatformHost.MarkBought( "accessallareas" );
-		StartAtTitle();
-		Press( "Campaign" );
-		Run( 3.0f );
-		Press( "TourPlate1" );
-		Run( 3.0f );
-		Press( "RacePlate3" );
-		Run( 2.0f );
+		OpenTheFirstToursLockedRace();
 		Press( "RaceLockedPurchase" );
 		Run( 4.0f );
 
