@@ -13,20 +13,6 @@ public class FlowTests : GameTest
 		Stage.Register();
 	}
 
-	static void Press( string _name )
-	{
-		GameObject go = GameObject.Find( _name );
-		Assert.True( go != null, "no active " + _name );
-		Assert.True( UIHost.Press( go ), _name + " is not an enabled control" );
-		Frames( 1 );
-	}
-
-	static string Shown( string _name )
-	{
-		GameObject go = GameObject.Find( _name );
-		return go != null ? go.GetComponent<SpriteText>().Text : null;
-	}
-
 	// The first race of the first tour's details, reached from the first scene
 	static void ShowFirstRaceDetails()
 	{

@@ -59,6 +59,22 @@ public abstract class GameTest : IDisposable
 		return raceManager;
 	}
 
+	// Taps the UI control on the active object of that name, as a finger would, and runs a frame
+	protected static void Press( string _name )
+	{
+		GameObject go = GameObject.Find( _name );
+		Assert.True( go != null, "no active " + _name );
+		Assert.True( UIHost.Press( go ), _name + " is not an enabled control" );
+		Frames( 1 );
+	}
+
+	// The text of the label on the active object of that name, null when there is none
+	protected static string Shown( string _name )
+	{
+		GameObject go = GameObject.Find( _name );
+		return go != null ? go.GetComponent<SpriteText>().Text : null;
+	}
+
 	protected static void Run( float _seconds )
 	{
 		EngineHost.Run( _seconds );

@@ -19,20 +19,6 @@ public class ScreensTests : GameTest
 		Run( 1.0f );
 	}
 
-	static void Press( string _name )
-	{
-		GameObject go = GameObject.Find( _name );
-		Assert.True( go != null, "no active " + _name );
-		Assert.True( UIHost.Press( go ), _name + " is not an enabled control" );
-		Frames( 1 );
-	}
-
-	static string Shown( string _name )
-	{
-		GameObject go = GameObject.Find( _name );
-		return go != null ? go.GetComponent<SpriteText>().Text : null;
-	}
-
 	static RaceTour SinglePlayerTour( int _index )
 	{
 		return Stage.Campaign( Stage.c_singlePlayerCampaign ).m_tours[_index];

@@ -27,12 +27,6 @@ public class TurnBasedTests : GameTest
 		return raceControl.GetComponent<TurnBasedMatchManager>();
 	}
 
-	static void Press( string _name )
-	{
-		Assert.True( UIHost.Press( GameObject.Find( _name ) ), _name );
-		Frames( 1 );
-	}
-
 	// The player's turn on that race of the match view (or the replay the button starts), their car
 	// driven by the AI (the debug menu's "AI Control Humans"), stepped through its results back to
 	// the view; _sample is called each frame of the race
@@ -79,11 +73,6 @@ public class TurnBasedTests : GameTest
 		EngineHost.LoadScene( "AsyncMatchView" );
 		Frames( 2 );
 		return manager;
-	}
-
-	static string Shown( string _name )
-	{
-		return GameObject.Find( _name ).GetComponent<SpriteText>().Text;
 	}
 
 	[Fact]
