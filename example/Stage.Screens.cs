@@ -342,7 +342,8 @@ namespace Example
 
 		static void BuildInRaceGUI()
 		{
-			UiCamera( false ).gameObject.AddComponent<UICamera>();
+			// With a UI manager: the results' streamers draw through a copy of its camera
+			UiCamera( true ).gameObject.AddComponent<UICamera>();
 
 			// Found by tag by RaceManager: the help before the race, the racer identifiers and the
 			// corner grapple buttons
@@ -413,7 +414,8 @@ namespace Example
 
 			// The medals page: the grade plate, a panel of its own shown for its first frames as the
 			// times' panel is, then brought in on the medals page (and kept until the results are
-			// hidden); its medals are stamped in with their particles, then the times come in
+			// hidden); its medals are stamped in with their particles and streamers, then the times
+			// come in
 			GameObject gradeGO = UiPanel( "GradePlate", results, true ).gameObject;
 			PipeGUI_RaceResults_Panel medalsPanel = gradeGO.AddComponent<PipeGUI_RaceResults_Panel>();
 			medalsPanel.m_displayOn = RaceManager.DisplayResults.Medals;
@@ -443,6 +445,9 @@ namespace Example
 				flash.startLifetime = 0.5f;
 				particles.m_effectPrefab3 = new GameObject( "MedalSticker" );
 				particles.m_effectPrefab3.AddComponent<ParticleEmitter>();
+				particles.m_streamersPrefab = new GameObject( "MedalStreamers" );
+				particles.m_streamersPrefab.AddComponent<Streamers>();
+				particles.m_streamersPrefab.AddComponent<MeshRenderer>().sharedMaterial = new Material( Shader.Find( "Diffuse" ) );
 			}
 
 			GameObject table = UiObject( "ResultsTable", results );
@@ -567,12 +572,12 @@ namespace Example
 			return go;
 		}
 
-		// The camera the GUI is seen through; with _dialogs a UI manager too, whose camera takes
+		// The camera the GUI is seen through; with _manager a UI manager too, whose camera takes
 		// input on the GUI layer and on the dialogs' Popup layer
-		static Camera UiCamera( bool _dialogs )
+		static Camera UiCamera( bool _manager )
 		{
 			Camera camera = new GameObject( "UICamera" ).AddComponent<Camera>();
-			if ( _dialogs )
+			if ( _manager )
 			{
 				UIManager manager = new GameObject( "UIManager" ).AddComponent<UIManager>();
 				EZCameraSettings settings = new EZCameraSettings();
