@@ -24,6 +24,18 @@ namespace Example
 			{
 				PlatformHost.CloudContainer = Path.GetFullPath( cloudPath );
 			}
+			string matchPath = Environment.GetEnvironmentVariable( "GAME_MATCH_DIR" );
+			if ( !string.IsNullOrEmpty( matchPath ) )
+			{
+				PlatformHost.MatchFolder = Path.GetFullPath( matchPath );
+			}
+			// the device's game-service player, its ID made from its name
+			string player = Environment.GetEnvironmentVariable( "GAME_PLAYER" );
+			if ( !string.IsNullOrEmpty( player ) )
+			{
+				PlatformHost.PlayerAlias = player;
+				PlatformHost.PlayerID = "G:" + player;
+			}
 			// a device whose graphics run no image effects
 			EngineHost.SupportsImageEffects = string.IsNullOrEmpty( Environment.GetEnvironmentVariable( "GAME_NO_IMAGE_EFFECTS" ) );
 			// the device's game-service account stays signed out across starts once signed out

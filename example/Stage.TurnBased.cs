@@ -3,10 +3,6 @@
 // match's races, each list item named Race1, Race2, ... so `press` reaches it, whose turn it is,
 // the standings, resign or delete, watch the replay), the debug forms of both that TitleOptionsGUI
 // loads, and AddTurnBased, which gives the race control its match manager.
-//
-// The host plays the local player's opponent: whenever the turn passes to them, they run each
-// race left for them that the local player has run, as the local player's run of that race (its
-// time and its ghost), and hand the turn back (or end the match).
 using UnityEngine;
 
 namespace Example
@@ -19,7 +15,6 @@ namespace Example
 			EngineHost.RegisterScene( "AsyncLevelSelectTest", BuildAsyncTest );
 			EngineHost.RegisterScene( "AsyncMatchView", BuildAsyncMatchView );
 			EngineHost.RegisterScene( "AsyncMatchViewTest", BuildAsyncTest );
-			TurnBasedHost.OnOtherPlayersTurn += TakeOpponentsTurn;
 		}
 
 		public static void AddTurnBased( GameObject _raceControl )
@@ -93,31 +88,6 @@ namespace Example
 					list.GetItem( i ).gameObject.name = "Race" + ( i + 1 );
 				}
 			}
-		}
-
-		static void TakeOpponentsTurn( byte[] _matchData )
-		{
-			const int c_localPlayer = 0;
-			const int c_opponent = 1;
-			TurnBasedTournament match = new TurnBasedTournament( new[] { PlatformHost.PlayerAlias, TurnBasedHost.OtherPlayerAlias }, c_localPlayer, c_opponent, TurnBasedMatchState.InProgress );
-			match.FromBytes( _matchData );
-
-			// each race left for the opponent that the local player has run: the local player's run of it
-			int next = c_opponent;
-			TurnBasedRace race;
-			while ( next == c_opponent && ( race = match.FindPendingRace( c_opponent ) ) != null && race.HasResults( c_localPlayer ) )
-			{
-				ITBPlayerResults run = null;
-				for ( int j = 0; j < race.NumRaceResults; ++j )
-				{
-					if ( race.GetRaceResults( j ).Player.PlayerIndex == c_localPlayer )
-					{
-						run = race.GetRaceResults( j );
-					}
-				}
-				next = match.AddResults( c_opponent, run.RaceTime, run.BestLap, run.GhostData );
-			}
-			TurnBasedHost.TakeTurn( match.ToBytes(), next < 0 );
 		}
 	}
 }

@@ -1,26 +1,32 @@
-// Stand-in for the game-service plug-in's turn-based binding: a plain store of matches kept by the
-// service in memory, each between the local player and one other player, whose seat is filled when
-// they take their first turn (the host plays them through TurnBasedHost). Requests are answered
-// through GameCenterTurnBasedManager's events a frame later, and fail when the player is not
-// signed in by then.
+// Stand-in for the game-service plug-in's turn-based binding: the service's matches are files in a
+// folder (PlatformHost.MatchFolder, else one under persistentDataPath), shared by the programs
+// started on the same folder, each of them one player (PlatformHost.PlayerID). A match is between
+// the player who opened it and one other, who takes the second seat on looking for a match once
+// the turn has come to it. Requests are answered through GameCenterTurnBasedManager's events a
+// frame later, and fail when the player is not signed in by then; a change another program makes
+// to one of the player's matches is told through matchUpdated.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using UnityEngine;
 
 public static class GameCenterTurnBasedBinding
 {
 	private const string c_notAuthenticated = "The local player is not authenticated";
+	private static readonly JsonSerializerOptions s_json = new JsonSerializerOptions { IncludeFields = true };
 
-	// every match, oldest first
-	internal static readonly List<GameCenterTurnBasedMatch> s_matches = new List<GameCenterTurnBasedMatch>();
-	private static int s_numMatchesMade;
+	// each match's file as this program last wrote or read it, by match ID
+	private static readonly Dictionary<string, string> s_seen = new Dictionary<string, string>();
 
 	public static bool isTurnBasedMultiplayerAvailable()
 	{
 		return true;
 	}
 
-	// the local player's latest match that has not ended, else a new one in which the local player
-	// takes the first turn
+	// the player's latest match that has not ended; else the oldest that another player opened
+	// whose empty seat has the turn, the player taking the seat; else a new match in which the
+	// player takes the first turn
 	public static void findMatch()
 	{
 		GameCenterTurnBasedManager.Answer( () =>
@@ -30,15 +36,25 @@ public static class GameCenterTurnBasedBinding
 				GameCenterTurnBasedManager.OnFindMatchFailed( c_notAuthenticated );
 				return;
 			}
-			GameCenterTurnBasedMatch match = LatestMatch();
-			if( match == null || match.isEnded )
+			List<GameCenterTurnBasedMatch> matches = Matches();
+			GameCenterTurnBasedMatch match = matches.FindLast( _match => IsPlayers(_match) && !_match.isEnded );
+			if( match == null )
+			{
+				match = matches.Find( _match => !_match.isEnded && _match.participants[_match.currentParticipant].playerID.Length == 0 );
+			}
+			if( match == null )
 			{
 				match = new GameCenterTurnBasedMatch();
-				match.matchID = "M" + (++s_numMatchesMade);
-				match.participants = new[] { new GameCenterTurnBasedMatch.Participant { playerID = PlatformHost.PlayerID, alias = PlatformHost.PlayerAlias }, new GameCenterTurnBasedMatch.Participant() };
-				s_matches.Add( match );
+				match.matchID = DateTime.UtcNow.Ticks.ToString();
+				match.participants = new[] { new GameCenterTurnBasedMatch.Participant(), new GameCenterTurnBasedMatch.Participant() };
 			}
-			GameCenterTurnBasedManager.OnMatchFound( match.Copy() );
+			if( !IsPlayers(match) )
+			{
+				match.participants[match.currentParticipant].playerID = PlatformHost.PlayerID;
+				match.participants[match.currentParticipant].alias = PlatformHost.PlayerAlias;
+				Write( match, true );
+			}
+			GameCenterTurnBasedManager.OnMatchFound( match );
 		} );
 	}
 
@@ -73,25 +89,17 @@ public static class GameCenterTurnBasedBinding
 		Update( _matchID, false, _match => _match.isEnded = true );
 	}
 
-	// the match is forgotten at once
+	// the match is forgotten at once; only an ended match is removed, so its file goes
 	public static void removeMatch( string _matchID )
 	{
-		s_matches.Remove( Find(_matchID) );
+		File.Delete( MatchPath(_matchID) );
+		s_seen.Remove( _matchID );
 	}
 
+	// the local player's latest match
 	internal static GameCenterTurnBasedMatch LatestMatch()
 	{
-		for( int i = s_matches.Count - 1; i >= 0; --i )
-		{
-			foreach( GameCenterTurnBasedMatch.Participant participant in s_matches[i].participants )
-			{
-				if( participant.playerID == PlatformHost.PlayerID )
-				{
-					return s_matches[i];
-				}
-			}
-		}
-		return null;
+		return Matches().FindLast( IsPlayers );
 	}
 
 	internal static bool IsLocalPlayersTurn( GameCenterTurnBasedMatch _match )
@@ -99,22 +107,109 @@ public static class GameCenterTurnBasedBinding
 		return _match.participants[_match.currentParticipant].playerID == PlatformHost.PlayerID;
 	}
 
-	internal static void Reset()
+	// keeps the match in its file; unless _seen, as another program would, so that this one is told
+	internal static void Write( GameCenterTurnBasedMatch _match, bool _seen )
 	{
-		s_matches.Clear();
-		s_numMatchesMade = 0;
+		string text = JsonSerializer.Serialize( _match, s_json );
+		string path = MatchPath( _match.matchID );
+		File.WriteAllText( path + ".tmp", text );
+		File.Move( path + ".tmp", path, true );
+		if( _seen )
+		{
+			s_seen[_match.matchID] = text;
+		}
 	}
 
-	private static GameCenterTurnBasedMatch Find( string _matchID )
+	// tells the game of each of the player's matches whose file changed since this program last saw
+	// it; true while the player's latest match in progress waits on another player
+	internal static bool Poll()
 	{
-		return s_matches.Find( _match => _match.matchID == _matchID );
+		bool waiting = false;
+		string[] paths = Directory.GetFiles( Folder(), "*.match" );
+		Array.Sort( paths, StringComparer.Ordinal );
+		foreach( string path in paths )
+		{
+			string matchID = Path.GetFileNameWithoutExtension( path );
+			string text = Read( path ), seen;
+			if( text == null )
+			{
+				continue;
+			}
+			bool known = s_seen.TryGetValue( matchID, out seen );
+			s_seen[matchID] = text;
+			GameCenterTurnBasedMatch match = JsonSerializer.Deserialize<GameCenterTurnBasedMatch>( text, s_json );
+			if( !IsPlayers(match) )
+			{
+				continue;
+			}
+			if( !match.isEnded )
+			{
+				waiting = !IsLocalPlayersTurn( match );
+			}
+			if( known && text != seen && GameCenterBinding.isPlayerAuthenticated() )
+			{
+				GameCenterTurnBasedManager.OnMatchUpdated( match );
+			}
+		}
+		return waiting;
+	}
+
+	internal static void Reset()
+	{
+		s_seen.Clear();
+	}
+
+	private static bool IsPlayers( GameCenterTurnBasedMatch _match )
+	{
+		return Array.Exists( _match.participants, _participant => _participant.playerID == PlatformHost.PlayerID );
+	}
+
+	private static string Folder()
+	{
+		return Directory.CreateDirectory( PlatformHost.MatchFolder ?? Path.Combine(Application.persistentDataPath, "Matches") ).FullName;
+	}
+
+	private static string MatchPath( string _matchID )
+	{
+		return Path.Combine( Folder(), _matchID + ".match" );
+	}
+
+	// null when another program has just removed it
+	private static string Read( string _path )
+	{
+		try
+		{
+			return File.ReadAllText( _path );
+		}
+		catch( IOException )
+		{
+			return null;
+		}
+	}
+
+	// every match, oldest first, each as this program now sees it
+	private static List<GameCenterTurnBasedMatch> Matches()
+	{
+		List<GameCenterTurnBasedMatch> matches = new List<GameCenterTurnBasedMatch>();
+		string[] paths = Directory.GetFiles( Folder(), "*.match" );
+		Array.Sort( paths, StringComparer.Ordinal );
+		foreach( string path in paths )
+		{
+			string text = Read( path );
+			if( text != null )
+			{
+				s_seen[Path.GetFileNameWithoutExtension(path)] = text;
+				matches.Add( JsonSerializer.Deserialize<GameCenterTurnBasedMatch>(text, s_json) );
+			}
+		}
+		return matches;
 	}
 
 	private static void Update( string _matchID, bool _inTurn, Action<GameCenterTurnBasedMatch> _change )
 	{
 		GameCenterTurnBasedManager.Answer( () =>
 		{
-			GameCenterTurnBasedMatch match = Find( _matchID );
+			GameCenterTurnBasedMatch match = Matches().Find( _match => _match.matchID == _matchID );
 			string error = null;
 			if( !GameCenterBinding.isPlayerAuthenticated() )
 			{
@@ -135,11 +230,8 @@ public static class GameCenterTurnBasedBinding
 			}
 
 			_change( match );
-			GameCenterTurnBasedManager.OnMatchUpdated( match.Copy() );
-			if( !match.isEnded && !IsLocalPlayersTurn(match) )
-			{
-				TurnBasedHost.OnTurnPassed( match );
-			}
+			Write( match, true );
+			GameCenterTurnBasedManager.OnMatchUpdated( match );
 		} );
 	}
 }

@@ -18,6 +18,9 @@ public static class PlatformHost
 	// the folder of the cloud account's container, shared by the devices signed in to it; null for
 	// one of the device's own under the save folder
 	public static string CloudContainer;
+	// the folder of the turn-based service's matches, shared by the programs that play them; null
+	// for one of the device's own under the save folder
+	public static string MatchFolder;
 
 	// products the store account owns; nothing else is ever bought
 	internal static readonly HashSet<string> s_bought = new HashSet<string>();
@@ -75,6 +78,7 @@ public static class PlatformHost
 		TwitterBinding.s_loggedIn = false;
 		FacebookBinding.s_loggedIn = false;
 		CloudContainer = null;
+		MatchFolder = null;
 		s_bought.Clear();
 		GameCenterBinding.s_achievements.Clear();
 		GameCenterBinding.s_scores.Clear();

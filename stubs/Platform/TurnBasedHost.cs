@@ -1,16 +1,11 @@
-// Not the service's API: the host's handle on the turn-based match stand-in. The example and the
-// tests play the local player's opponent through it: they are told when the turn passes to the
-// opponent, read the match data, and take the opponent's turn with new data (which fills the
-// opponent's seat on their first turn).
-using System;
-
+// Not the service's API: the host's handle on the turn-based match stand-in. The tests play the
+// local player's opponent through it as another program on the same match folder would: they read
+// the match data and take the opponent's turn with new data (which fills the opponent's seat on
+// their first turn); the game is told as of another program's turn.
 public static class TurnBasedHost
 {
 	public static string OtherPlayerID = "G:0000000002";
 	public static string OtherPlayerAlias = "Rival";
-
-	// raised with the match data when the local player passes the turn to the opponent
-	public static event Action<byte[]> OnOtherPlayersTurn;
 
 	// the data of the local player's latest match, null when there is none or it has none
 	public static byte[] MatchData
@@ -32,8 +27,7 @@ public static class TurnBasedHost
 	}
 
 	// the opponent ends their turn in the local player's latest match with _matchData: the turn
-	// passes back to the local player, or the match ends; the game is told a frame later. False
-	// when it is not the opponent's turn.
+	// passes back to the local player, or the match ends. False when it is not the opponent's turn.
 	public static bool TakeTurn( byte[] _matchData, bool _endMatch )
 	{
 		if( !IsOtherPlayersTurn )
@@ -47,17 +41,8 @@ public static class TurnBasedHost
 		match.matchData = _matchData;
 		match.isEnded = _endMatch;
 		match.currentParticipant = ( match.currentParticipant + 1 ) % match.participants.Length;
-		GameCenterTurnBasedMatch copy = match.Copy();
-		GameCenterTurnBasedManager.Answer( () => GameCenterTurnBasedManager.OnMatchUpdated( copy ) );
+		GameCenterTurnBasedBinding.Write( match, false );
 		return true;
-	}
-
-	internal static void OnTurnPassed( GameCenterTurnBasedMatch _match )
-	{
-		if( OnOtherPlayersTurn != null )
-		{
-			OnOtherPlayersTurn( _match.matchData );
-		}
 	}
 
 	internal static void Reset()
@@ -65,6 +50,5 @@ public static class TurnBasedHost
 		GameCenterTurnBasedBinding.Reset();
 		OtherPlayerID = "G:0000000002";
 		OtherPlayerAlias = "Rival";
-		OnOtherPlayersTurn = null;
 	}
 }

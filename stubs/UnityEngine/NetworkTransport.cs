@@ -6,11 +6,9 @@
 // programs run at the same pace.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace UnityEngine
 {
@@ -37,8 +35,7 @@ namespace UnityEngine
 		bool m_welcomed;
 		string m_host;
 		int m_port;
-		double m_paceSimTime = -1.0;
-		long m_paceRealTime;
+		readonly WallClock m_clock = new WallClock();
 
 		public bool Listen( int _port, int _maxConnections )
 		{
@@ -129,12 +126,13 @@ namespace UnityEngine
 			}
 			m_welcomed = false;
 			m_nextPlayer = 0;
-			m_paceSimTime = -1.0;
+			m_clock.Pace( false );
 		}
 
 		public void Poll()
 		{
-			Pace();
+			// While listening or connected, time follows the wall clock from the session's start
+			m_clock.Pace( m_listener != null || m_server != null );
 			while ( m_listener != null && m_listener.Poll( 0, SelectMode.SelectRead ) )
 			{
 				Accept();
@@ -162,33 +160,6 @@ namespace UnityEngine
 				{
 					Network.ConnectionFailed( m_host, m_port, NetworkConnectionError.ConnectionFailed );
 				}
-			}
-		}
-
-		// While listening or connected, time follows the wall clock from the session's start: a
-		// program ahead sleeps, one behind runs its frames without sleeping until it has caught up;
-		// as the engine caps a frame at maximumDeltaTime, no more than that is made up.
-		void Pace()
-		{
-			if ( m_listener == null && m_server == null )
-			{
-				m_paceSimTime = -1.0;
-				return;
-			}
-			if ( m_paceSimTime < 0.0 )
-			{
-				m_paceSimTime = Time.s_realtime;
-				m_paceRealTime = Stopwatch.GetTimestamp();
-				return;
-			}
-			double ahead = ( Time.s_realtime - m_paceSimTime ) - (double)( Stopwatch.GetTimestamp() - m_paceRealTime ) / Stopwatch.Frequency;
-			if ( ahead > 0.0 )
-			{
-				Thread.Sleep( (int)Math.Ceiling( ahead * 1000.0 ) );
-			}
-			else if ( ahead < -Time.maximumDeltaTime )
-			{
-				m_paceRealTime += (long)( ( -ahead - Time.maximumDeltaTime ) * Stopwatch.Frequency );
 			}
 		}
 

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// A match is between the local player (the first seat) and the opponent played through
-// TurnBasedHost: by the stage (example/Stage.TurnBased.cs, each of their turns repeats the player's
-// run of the same race, its time and its ghost) when the stage is registered; the races are those of the
-// example's turn-based campaign, all on the stage's track (example/Stage.Track.cs).
+// A match is between the player who opens it (the first seat) and the next player to look for one
+// once their turn has come: another player signed in on the device, or an opponent played through
+// TurnBasedHost as another program would; the races are those of the example's turn-based
+// campaign, all on the stage's track (example/Stage.Track.cs).
 public class TurnBasedTests : GameTest
 {
 	const int c_local = 0;
@@ -76,7 +76,7 @@ public class TurnBasedTests : GameTest
 	}
 
 	[Fact]
-	public void TurnsPassBetweenThePlayersAndTheReplayCarriesBothGhosts()
+	public void TheNextPlayerTakesTheSecondSeatRacesTheFirstsGhostAndTheReplayCarriesBoth()
 	{
 		Example.Stage.Register();
 		PersistentState.Get().m_aiControlHumans = true;
@@ -99,7 +99,8 @@ public class TurnBasedTests : GameTest
 		Press( "Freeplay3" );
 		Press( "Next" );
 		Run( 4.0f );
-		TurnBasedMatchManager manager = GameObject.FindWithTag( "RaceControl" ).GetComponent<TurnBasedMatchManager>();
+		GameObject raceControl = GameObject.FindWithTag( "RaceControl" );
+		TurnBasedMatchManager manager = raceControl.GetComponent<TurnBasedMatchManager>();
 		Assert.Equal( "Your turn!", Shown( "Title" ) );
 		Assert.Equal( "Your turn", Shown( "AsyncMatchView/TrackList/Race1/RaceStatus" ) );
 		Assert.Equal( "Race 3 of 3", Shown( "AsyncMatchView/TrackList/Race3/RaceNumber" ) );
@@ -107,50 +108,81 @@ public class TurnBasedTests : GameTest
 		// The first turn races nobody's ghost and records the player's own, which goes with it
 		RaceCampaign campaign = Campaign;
 		ITBRace first = manager.CurrentMatchData.GetRace( 0 );
-		int localColour = first.LocalPlayer.ColourIndex;
 		RaceEvent turn = TurnBasedUtils.CreateTurn( first, campaign );
-		Assert.Equal( new object[] { 1 << localColour, 0, true, true, 2 }, new object[] { turn.m_humanMask, turn.m_aiMask, turn.RecordPlayerGhost, turn.SameStartPosition, turn.m_numLaps } );
+		Assert.Equal( new object[] { 1 << first.LocalPlayer.ColourIndex, 0, true, true, 2 }, new object[] { turn.m_humanMask, turn.m_aiMask, turn.RecordPlayerGhost, turn.SameStartPosition, turn.m_numLaps } );
 		List<Vector3> path = new List<Vector3>();
-		RaceTurn( "AsyncMatchView/TrackList/Race1", () =>
+		Action samplePath = () =>
 		{
 			foreach ( PhysicsVehicle car in UnityEngine.Object.FindObjectsOfType<PhysicsVehicle>() )
 			{
 				path.Add( car.Position );
 			}
-		} );
+		};
+		RaceTurn( "AsyncMatchView/TrackList/Race1", samplePath );
+		Assert.False( manager.IsCurrentPlayersTurn() );
+		Assert.Equal( "Waiting for your opponent", Shown( "AsyncMatchView/TrackList/Race1/RaceStatus" ) );
+		ITBPlayerResults firstRun = manager.CurrentMatchData.GetRace( 0 ).GetRaceResults( 0 );
+		Assert.InRange( firstRun.RaceTime, 10.0f, 90.0f );
 
-		// The opponent ran that race as the player did and opened the next: the turn is back
+		// Another player signs in on the device: the view goes back to the title, and looking for a
+		// match they take its second seat, whose turn it is
+		PlatformHost.SignOut();
+		Run( 2.0f );
+		Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
+		PlatformHost.PlayerID = "G:0000000002";
+		PlatformHost.PlayerAlias = "Rival";
+		PlatformHost.SignIn();
+		Press( "FreePlay" );
+		Press( "TurnBased" );
+		Run( 4.0f );
+		Assert.Equal( "Your turn!", Shown( "Title" ) );
+
+		// Their turn races the first player's ghost, which finishes in its recorded time
+		Dictionary<string, float> finished = new Dictionary<string, float>();
+		raceControl.GetComponent<RaceManager>().OnAddRaceResult += ( _position, _name, _playerIndex, _colourIndex, _lapsBehind, _raceTime, _bestLap, _points ) => finished[_name] = _raceTime;
+		bool ghostRaced = false;
+		RaceTurn( "AsyncMatchView/TrackList/Race1", () =>
+		{
+			samplePath();
+			ghostRaced |= UnityEngine.Object.FindObjectOfType<GhostVehicle>() != null;
+		} );
+		Assert.True( ghostRaced );
+		Assert.InRange( finished["Player"], firstRun.RaceTime - 0.05f, firstRun.RaceTime + 0.05f );
+
+		// The race complete, the second player runs the next one: the turn stays theirs
 		Assert.True( manager.IsCurrentPlayersTurn() );
 		Assert.Equal( "Your turn!", Shown( "Title" ) );
 		Assert.Equal( "Completed: watch the replay", Shown( "AsyncMatchView/TrackList/Race1/RaceStatus" ) );
 		Assert.Equal( "Your turn", Shown( "AsyncMatchView/TrackList/Race2/RaceStatus" ) );
+		// (each player's colours: their own is the one chosen in their settings)
 		first = manager.CurrentMatchData.GetRace( 0 );
-		ITBPlayerResults localRun = first.GetRaceResults( 0 );
-		ITBPlayerResults opponentsRun = first.GetRaceResults( 1 );
-		byte[] ghost = localRun.GhostData;
-		Assert.Equal( 0, ghost.Length % 4 );
-		Assert.InRange( localRun.RaceTime, 10.0f, 90.0f );
-		Assert.Equal( new object[] { "Rival", localRun.RaceTime, ghost }, new object[] { opponentsRun.Player.Name, opponentsRun.RaceTime, opponentsRun.GhostData } );
-		int opponentColour = opponentsRun.Player.ColourIndex;
-		Assert.NotEqual( localColour, opponentColour );
-		Assert.Equal( "Rival", Shown( "AsyncMatchView/Standings/StandingName" + ( opponentColour + 1 ) ) );
+		ITBPlayerResults[] runs = { first.GetRaceResults( 0 ), first.GetRaceResults( 1 ) };
+		if ( runs[0].Player.PlayerIndex != c_local )
+		{
+			Array.Reverse( runs );
+		}
+		ITBPlayerResults secondRun = runs[1];
+		int firstColour = runs[0].Player.ColourIndex;
+		int secondColour = secondRun.Player.ColourIndex;
+		Assert.NotEqual( firstColour, secondColour );
+		Assert.Equal( "Player", Shown( "AsyncMatchView/Standings/StandingName" + ( firstColour + 1 ) ) );
 		// One race of three done: the leader's bar grows to a third
 		Run( 2.0f );
-		Assert.Equal( 1.0f / 3.0f, Mathf.Max( Bar( localColour ), Bar( opponentColour ) ), 3 );
+		Assert.Equal( 1.0f / 3.0f, Mathf.Max( Bar( firstColour ), Bar( secondColour ) ), 3 );
 
-		// The opponent runs a race after the player: the next turn has no ghost yet
+		// Nobody has run the next race: it has no ghost yet
 		RaceEvent next = TurnBasedUtils.CreateTurn( manager.CurrentMatchData.GetRace( 1 ), campaign );
-		Assert.Equal( new object[] { 1 << localColour, 0, 3 }, new object[] { next.m_humanMask, next.m_aiMask, next.m_numLaps } );
+		Assert.Equal( new object[] { 1 << secondColour, 0, 3 }, new object[] { next.m_humanMask, next.m_aiMask, next.m_numLaps } );
 
 		// The replay of the first race: both ghosts, numbered by their seats
 		RaceEvent replay = TurnBasedUtils.CreateReplay( first, campaign );
-		Assert.Equal( new object[] { 0, ( 1 << localColour ) | ( 1 << opponentColour ), false }, new object[] { replay.m_humanMask, replay.m_aiMask, replay.RecordPlayerGhost } );
-		Assert.Equal( ghost, replay.m_playerData[localColour].m_ghostData );
-		Assert.Equal( ghost, replay.m_playerData[opponentColour].m_ghostData );
-		Assert.Equal( "Rival", replay.m_playerData[opponentColour].m_name );
-		Assert.Equal( new[] { c_local, c_opponent }, new[] { replay.m_playerData[localColour].m_playerIndex, replay.m_playerData[opponentColour].m_playerIndex } );
+		Assert.Equal( new object[] { 0, ( 1 << firstColour ) | ( 1 << secondColour ), false }, new object[] { replay.m_humanMask, replay.m_aiMask, replay.RecordPlayerGhost } );
+		Assert.Equal( firstRun.GhostData, replay.m_playerData[firstColour].m_ghostData );
+		Assert.Equal( secondRun.GhostData, replay.m_playerData[secondColour].m_ghostData );
+		Assert.Equal( new[] { "Player", "Rival" }, new[] { replay.m_playerData[firstColour].m_name, replay.m_playerData[secondColour].m_name } );
+		Assert.Equal( new[] { c_local, c_opponent }, new[] { replay.m_playerData[firstColour].m_playerIndex, replay.m_playerData[secondColour].m_playerIndex } );
 
-		// Watched, the ghosts drive the player's recorded path, and the turn stays the player's
+		// Watched, the ghosts drive the recorded paths, and the turn stays the player's
 		List<Vector3> shown = new List<Vector3>();
 		RaceTurn( "WatchReplay", () =>
 		{
@@ -238,7 +270,7 @@ public class TurnBasedTests : GameTest
 		Run( 4.0f );
 		Assert.Equal( "Your turn", Shown( "AsyncMatchView/TrackList/Race1/RaceStatus" ) );
 
-		// The turn raced, its result and ghost go to the opponent, who ends the match
+		// The turn raced, its result and ghost go to the opponent
 		Press( "Race1" );
 		Run( 5.0f );
 		Press( "RaceHelp" );
@@ -249,6 +281,14 @@ public class TurnBasedTests : GameTest
 		Run( 5.0f );
 		ITBPlayerResults local = GameObject.FindWithTag( "RaceControl" ).GetComponent<TurnBasedMatchManager>().CurrentMatchData.GetRace( 0 ).GetRaceResults( c_local );
 		Assert.True( local.RaceTime > 0.0f && local.GhostData.Length > 0 );
+		Assert.Equal( "Waiting for players", Shown( "Title" ) );
+
+		// The opponent's program files their run and ends the match: the view is told
+		TurnBasedTournament match = new TurnBasedTournament( new[] { "Player", "Rival" }, c_opponent, c_opponent, TurnBasedMatchState.InProgress );
+		Assert.True( match.FromBytes( TurnBasedHost.MatchData ) );
+		Assert.Equal( -1, match.AddResults( c_opponent, local.RaceTime + 1.0f, local.BestLap, local.GhostData ) );
+		Assert.True( TurnBasedHost.TakeTurn( match.ToBytes(), true ) );
+		Run( 1.0f );
 		Assert.Equal( "Match finished", Shown( "Title" ) );
 
 		Press( "Back" );
