@@ -124,29 +124,18 @@ public static class GameCenterTurnBasedBinding
 	// it; true while the player's latest match in progress waits on another player
 	internal static bool Poll()
 	{
+		List<GameCenterTurnBasedMatch> changed = new List<GameCenterTurnBasedMatch>();
 		bool waiting = false;
-		string[] paths = Directory.GetFiles( Folder(), "*.match" );
-		Array.Sort( paths, StringComparer.Ordinal );
-		foreach( string path in paths )
+		foreach( GameCenterTurnBasedMatch match in Matches(changed) )
 		{
-			string matchID = Path.GetFileNameWithoutExtension( path );
-			string text = Read( path ), seen;
-			if( text == null )
-			{
-				continue;
-			}
-			bool known = s_seen.TryGetValue( matchID, out seen );
-			s_seen[matchID] = text;
-			GameCenterTurnBasedMatch match = JsonSerializer.Deserialize<GameCenterTurnBasedMatch>( text, s_json );
-			if( !IsPlayers(match) )
-			{
-				continue;
-			}
-			if( !match.isEnded )
+			if( IsPlayers(match) && !match.isEnded )
 			{
 				waiting = !IsLocalPlayersTurn( match );
 			}
-			if( known && text != seen && GameCenterBinding.isPlayerAuthenticated() )
+		}
+		foreach( GameCenterTurnBasedMatch match in changed )
+		{
+			if( IsPlayers(match) && GameCenterBinding.isPlayerAuthenticated() )
 			{
 				GameCenterTurnBasedManager.OnMatchUpdated( match );
 			}
@@ -187,20 +176,28 @@ public static class GameCenterTurnBasedBinding
 		}
 	}
 
-	// every match, oldest first, each as this program now sees it
-	private static List<GameCenterTurnBasedMatch> Matches()
+	// every match, oldest first, each as this program now sees it; with _changed, those whose file
+	// changed since this program last saw it are added to it
+	private static List<GameCenterTurnBasedMatch> Matches( List<GameCenterTurnBasedMatch> _changed = null )
 	{
 		List<GameCenterTurnBasedMatch> matches = new List<GameCenterTurnBasedMatch>();
 		string[] paths = Directory.GetFiles( Folder(), "*.match" );
 		Array.Sort( paths, StringComparer.Ordinal );
 		foreach( string path in paths )
 		{
-			string text = Read( path );
-			if( text != null )
+			string matchID = Path.GetFileNameWithoutExtension( path );
+			string text = Read( path ), seen;
+			if( text == null )
 			{
-				s_seen[Path.GetFileNameWithoutExtension(path)] = text;
-				matches.Add( JsonSerializer.Deserialize<GameCenterTurnBasedMatch>(text, s_json) );
+				continue;
 			}
+			GameCenterTurnBasedMatch match = JsonSerializer.Deserialize<GameCenterTurnBasedMatch>( text, s_json );
+			matches.Add( match );
+			if( s_seen.TryGetValue(matchID, out seen) && seen != text && _changed != null )
+			{
+				_changed.Add( match );
+			}
+			s_seen[matchID] = text;
 		}
 		return matches;
 	}
