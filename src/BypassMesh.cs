@@ -125,6 +125,12 @@ public class BypassMesh : BypassMeshBase
 		{
 			if ((m_dirty & Elements.Vertices) != 0)
 			{
+				if ((m_dirty & Elements.Indices) != 0)
+				{
+					// The old triangles may reference vertices past a smaller new array, which the
+					// engine would reject; they are cleared here and set again below.
+					m_mesh.triangles = null;
+				}
 				m_mesh.vertices = m_vertices;
 			}
 			if ((m_dirty & Elements.Colours) != 0)
