@@ -142,7 +142,7 @@ public class DynamicMesh
 		if (m_vertices == null)
 		{
 			m_vertices = m_newMesh.vertices;
-			if (m_vertices == null)
+			if (m_vertices.Length != m_numVertices)
 			{
 				m_vertices = new Vector3[m_numVertices];
 			}
@@ -155,7 +155,7 @@ public class DynamicMesh
 		if (m_colours == null)
 		{
 			m_colours = m_newMesh.colors;
-			if (m_colours == null)
+			if (m_colours.Length != m_numVertices)
 			{
 				m_colours = new Color[m_numVertices];
 			}
@@ -168,7 +168,7 @@ public class DynamicMesh
 		if (m_uvs == null)
 		{
 			m_uvs = m_newMesh.uv;
-			if (m_uvs == null)
+			if (m_uvs.Length != m_numVertices)
 			{
 				m_uvs = new Vector2[m_numVertices];
 			}
@@ -183,6 +183,7 @@ public class DynamicMesh
 	{
 		if ((m_dynamic & Attributes.Vertices) == 0)
 		{
+			SetDirty(Attributes.Vertices);
 			SyncBoth();
 			m_vertices = null;
 		}
@@ -192,6 +193,7 @@ public class DynamicMesh
 	{
 		if ((m_dynamic & Attributes.Colours) == 0)
 		{
+			SetDirty(Attributes.Colours);
 			SyncBoth();
 			m_colours = null;
 		}
@@ -201,6 +203,7 @@ public class DynamicMesh
 	{
 		if ((m_dynamic & Attributes.UV) == 0)
 		{
+			SetDirty(Attributes.UV);
 			SyncBoth();
 			m_uvs = null;
 		}
