@@ -277,7 +277,7 @@ public class ParticleSys : MonoBehaviour
 		if (!m_animateColour)
 		{
 			// Without animation, each particle's colour is written once into its four vertices
-			// here. The slot keeps that colour until a new particle is emitted into it.
+			// here; they follow the particle when it is moved into a dead particle's slot.
 			uint IDX = (uint)(idx * 4);
 			m_colours[IDX] = _colour;
 			++IDX;
@@ -410,7 +410,7 @@ public class ParticleSys : MonoBehaviour
 				{
 					// Moves the particle back along the body's path by how late in the frame it
 					// was due, so a fast vehicle leaves an even trail instead of clumps.
-					pos += m_rigidbody.velocity * -m_emitTime;
+					pos += m_rigidbody.velocity * m_emitTime;
 					vel += m_rigidbody.velocity * m_particleEmitter.emitterVelocityScale;
 				}
 
@@ -469,6 +469,8 @@ public class ParticleSys : MonoBehaviour
 					{
 						int lastIdx = m_numParticles-1;
 						m_particles[i] = m_particles[lastIdx]; // copy data from last particle to this
+						Array.Copy(m_colours, lastIdx * 4, m_colours, i * 4, 4); // and its vertex colours
+						m_coloursUpdated = true;
 						
 						// The dead particle's id is removed before the moved particle's id is
 						// remapped to i. Reversing the order would delete the moved id.
@@ -516,6 +518,8 @@ public class ParticleSys : MonoBehaviour
 					if (i < m_numParticles-1)
 					{
 						m_particles[i] = m_particles[m_numParticles - 1]; // copy data from last particle to this
+						Array.Copy(m_colours, (m_numParticles - 1) * 4, m_colours, i * 4, 4); // and its vertex colours
+						m_coloursUpdated = true;
 						--i; // adjust i so that we don't miss particles with higher values
 					}
 					m_numParticles--;
