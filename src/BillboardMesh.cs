@@ -145,6 +145,7 @@ public class BillboardMesh : MonoBehaviour
 		m_meshFilter = null;
 		m_meshRenderer = null;
 		m_mesh.Clear();
+		Destroy(m_mesh);
 		m_mesh = null;
 	}
 

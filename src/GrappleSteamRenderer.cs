@@ -96,8 +96,9 @@ public class GrappleSteamRenderer : MonoBehaviour
 
 		m_mesh.triangles = tris;
 
-		// The component only runs while a burst is live; Emit switches it back on.
-		enabled = false;
+		// The component only runs while a burst is live (one may be emitted before Start); Emit
+		// switches it back on.
+		enabled = System.Array.Exists(m_data, _data => _data.m_time < c_maxTime);
 	}
 
 	/// <summary>

@@ -65,8 +65,8 @@ public class RenderSettings : MonoBehaviour
 
 	private void Awake()
 	{
-		// The most recently woken instance becomes the static accessor; OnDestroy clears it even
-		// when a newer instance has replaced it.
+		// The most recently woken instance becomes the static accessor; OnDestroy clears it only
+		// while it is still this one.
 		s_this = this;
 	}
 
@@ -297,12 +297,15 @@ public class RenderSettings : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		s_this = null;
+		if (s_this == this)
+		{
+			s_this = null;
 
-		// Zeroed so that scenes without this component do not animate with stale wind or highlight
-		// data.
-		Shader.SetGlobalVector("g_windData", Vector4.zero);
-		Shader.SetGlobalVector("g_highlightDirection", Vector4.zero);
+			// Zeroed so that scenes without this component do not animate with stale wind or
+			// highlight data.
+			Shader.SetGlobalVector("g_windData", Vector4.zero);
+			Shader.SetGlobalVector("g_highlightDirection", Vector4.zero);
+		}
 	}
 
 	public void EmitTrackSnowParticle(Vector3 _position, Vector3 _velocity, float _size, float _energy, Color _colour, float _rotation)
