@@ -378,6 +378,23 @@ public class VisualsTests : GameTest
 	}
 
 	[Fact]
+	public void BypassMeshDrawsASmallerVertexArrayGivenWithNewIndices()
+	{
+		BypassMesh mesh = new BypassMesh();
+		mesh.vertices = new Vector3[6];
+		mesh.triangles = new ushort[] { 0, 1, 2, 3, 4, 5 };
+		mesh.DrawRange( Matrix4x4.identity, 0, 6 );
+
+		Vector3[] smaller = { Vector3.zero, Vector3.right, Vector3.up };
+		mesh.vertices = smaller;
+		mesh.triangles = new ushort[] { 0, 1, 2 };
+		mesh.DrawRange( Matrix4x4.identity, 0, 3 );
+		Mesh drawn = DrawnMeshes().Last();
+		Assert.Equal( smaller, drawn.vertices );
+		Assert.Equal( new[] { 0, 1, 2 }, drawn.triangles );
+	}
+
+	[Fact]
 	public void ParticleSystemDrawsItsLiveParticlesAndKeepsTheirIdsAsOthersDie()
 	{
 		new GameObject( "Camera" ).AddComponent<Camera>();
@@ -407,6 +424,7 @@ public class VisualsTests : GameTest
 		drawn = Assert.Single( DrawnMeshes() );
 		Assert.Equal( 6, drawn.triangles.Length );
 		AssertNear( new Vector3( EngineHost.FrameTime, 5.0f, 0.0f ), Centre( drawn.vertices, 0, 4 ), 1e-4f );
+		Assert.All( drawn.colors.Take( 4 ), _colour => Assert.Equal( s_blue, _colour ) );
 
 		// A full pool takes no more
 		for ( int i = 0; i < 3; ++i )
@@ -414,6 +432,49 @@ public class VisualsTests : GameTest
 			Assert.NotEqual( -1, particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 1.0f, Color.white, 0.0f, 0.0f ) );
 		}
 		Assert.Equal( -1, particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 1.0f, Color.white, 0.0f, 0.0f ) );
+	}
+
+	[Fact]
+	public void ParticleMovedIntoADeadOnesPlaceKeepsItsColour()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		GameObject sparks = new GameObject( "Sparks" );
+		sparks.AddComponent<ParticleRenderer>().sharedMaterial = new Material( Shader.Find( "Particles/Additive" ) );
+		ParticleSys particles = sparks.AddComponent<ParticleSys>();
+		particles.m_maxParticles = 2;
+		Frames( 1 );
+
+		particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 0.1f, Color.red, 0.0f, 0.0f );
+		particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 1.0f, s_blue, 0.0f, 0.0f );
+		Run( 0.2f );
+		Mesh drawn = Assert.Single( DrawnMeshes() );
+		Assert.All( drawn.colors.Take( 4 ), _colour => Assert.Equal( s_blue, _colour ) );
+	}
+
+	[Fact]
+	public void ParticlesEmittedLateInTheFrameLieBackAlongTheMovingBodysPath()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		GameObject car = new GameObject( "Car" );
+		Rigidbody body = car.AddComponent<Rigidbody>();
+		body.useGravity = false;
+		body.velocity = new Vector3( 1.0f / EngineHost.FrameTime, 0.0f, 0.0f );
+		GameObject exhaust = new GameObject( "Exhaust" );
+		exhaust.transform.parent = car.transform;
+		exhaust.AddComponent<ParticleRenderer>().sharedMaterial = new Material( Shader.Find( "Particles/Additive" ) );
+		ParticleEmitter emitter = exhaust.AddComponent<ParticleEmitter>();
+		emitter.minEmission = emitter.maxEmission = 4.0f / EngineHost.FrameTime;
+		emitter.emitterVelocityScale = 0.0f;
+		exhaust.AddComponent<ParticleSys>().m_maxParticles = 8;
+		Frames( 1 );
+
+		// The first was due a frame ago, where the car was a frame's travel (1) back; none ahead of it
+		Vector3[] vertices = Assert.Single( DrawnMeshes() ).vertices;
+		AssertNear( car.transform.position - Vector3.right, Centre( vertices, 0, 4 ), 1e-3f );
+		for ( int i = 0; i < 4; ++i )
+		{
+			Assert.True( Centre( vertices, i * 4, 4 ).x <= car.transform.position.x + 1e-3f );
+		}
 	}
 
 	[Fact]
@@ -590,6 +651,28 @@ public class VisualsTests : GameTest
 		Assert.Equal( new[] { Vector3.zero, Vector3.right, Vector3.one }, first.vertices );
 		Assert.Equal( Color.red, first.colors[0] );
 		Assert.Equal( a, second.vertices );
+	}
+
+	[Fact]
+	public void DynamicMeshUnlockPutsAnAttributeThatIsNotDynamicIntoBothMeshes()
+	{
+		DynamicMesh dynamic = new DynamicMesh( 3, 1, DynamicMesh.Attributes.Colours );
+		Vector3[] vertices = dynamic.LockVertices();
+		vertices[2] = Vector3.up;
+		dynamic.UnlockVertices();
+		Vector2[] uvs = dynamic.LockUVs();
+		uvs[1] = Vector2.one;
+		dynamic.UnlockUVs();
+
+		Mesh first = dynamic.Mesh;
+		dynamic.SetDirtyColours();
+		Mesh second = dynamic.Mesh;
+		Assert.NotSame( first, second );
+		foreach ( Mesh mesh in new[] { first, second } )
+		{
+			Assert.Equal( new[] { Vector3.zero, Vector3.zero, Vector3.up }, mesh.vertices );
+			Assert.Equal( Vector2.one, mesh.uv[1] );
+		}
 	}
 
 	// ---- Sound and music ----
