@@ -64,8 +64,8 @@ public class LightmapSampler : MonoBehaviour
 			for (int it = 0; it != materials.Length; ++it)
 			{
 				Material material = materials[it];
-				// A null material slot would throw here.
-				if (material.HasProperty(p_lightmap))
+				// An empty material slot is left as it is.
+				if (material != null && material.HasProperty(p_lightmap))
 				{
 					Material clone = null;
 
@@ -210,8 +210,8 @@ public class LightmapSampler : MonoBehaviour
 
 		int lightmapIndex = lighting.lightmapIndex;
 
-		// A negative lightmap index is not excluded here.
-		if (m_lightmapTextures != null && lightmapIndex < m_lightmapTextures.Length)
+		// A negative lightmap index means the lighting has no baked lightmap.
+		if (m_lightmapTextures != null && lightmapIndex >= 0 && lightmapIndex < m_lightmapTextures.Length)
 		{
 			float _u = (0.5f / _width) * trackUVScaleOffset.x * lightmapTilingOffset.x;
 			// Track U at the centre line (offset 0.5) is scaled into the tile of the lightmap
@@ -270,7 +270,7 @@ public class LightmapSampler : MonoBehaviour
 
 		int lightmapIndex = lighting.lightmapIndex;
 
-		if (m_lightmapTextures != null && lightmapIndex < m_lightmapTextures.Length)
+		if (m_lightmapTextures != null && lightmapIndex >= 0 && lightmapIndex < m_lightmapTextures.Length)
 		{
 			Vector3 trackVectorRight = _trackHub.transform.right;
 			float matrixEntry = trackUVScaleOffset.x * lightmapTilingOffset.x;

@@ -446,6 +446,36 @@ public class VisualsTests : GameTest
 		Assert.Equal( boost, lit.b, 3 );
 	}
 
+	// A body with an empty material slot beside its lightmapped one, on the south straight's bake,
+	// then on the north straight and a hub that have none
+	[Fact]
+	public void LightmapSamplerTakesTheTracksBakeAndPassesOverTrackWithoutOne()
+	{
+		Stage.BuildTrack();
+		Texture2D bake = new Texture2D( 1, 1 );
+		LightmapSettings.lightmaps = new[] { new LightmapData { lightmapFar = bake } };
+		Material body = new Material( Shader.Find( "LightmappedCar" ) );
+		body.SetTexture( "_Lightmap", null );
+		GameObject car = new GameObject( "Car" );
+		car.AddComponent<MeshRenderer>().sharedMaterials = new[] { null, body };
+		LightmapSampler sampler = car.AddComponent<LightmapSampler>();
+		Frames( 1 );
+		TrackSpline south = GameObject.Find( "Spline01" ).GetComponent<TrackSpline>();
+		TrackSpline north = GameObject.Find( "Spline02" ).GetComponent<TrackSpline>();
+		TrackHub hub = GameObject.Find( "HubA" ).GetComponent<TrackHub>();
+		north.Lighting.lightmapIndex = -1;
+		hub.Lighting.lightmapIndex = -1;
+
+		sampler.UpdateForTrackSpline( south, 0.5f );
+		Material lit = car.renderer.sharedMaterials[1];
+		Assert.NotSame( body, lit );
+		Assert.Same( bake, lit.GetTexture( "_Lightmap" ) );
+		sampler.UpdateForTrackSpline( north, 0.5f );
+		sampler.UpdateForTrackSpline( south, 0.5f );
+		sampler.UpdateForTrackHub( hub );
+		Assert.Same( bake, lit.GetTexture( "_Lightmap" ) );
+	}
+
 	[Fact]
 	public void ScrollingMaterialsAnimateTheirOwnCopyOfTheMaterial()
 	{
