@@ -64,13 +64,15 @@ public class Shadow : MonoBehaviour
 	{
 		// Register with the shadow manager.
 		m_manager = ShadowManager.Register();
-		// A second registration is made for each extra night light. The count must match
-		// m_shadowData.Length in Start, because OnDestroy unregisters once per entry.
+		++m_numRegistrations;
+		// A second registration is made for each extra night light. The count should match
+		// m_shadowData.Length in Start; OnDestroy unregisters as many as were made here.
 		if( SceneSettings.RenderSettings.m_night && s_enableNightShadows )
 		{
 			for( int i = 1; i < s_numNightShadows; i++ )
 			{
 				m_manager = ShadowManager.Register();
+				++m_numRegistrations;
 			}
 		}
 
@@ -81,10 +83,9 @@ public class Shadow : MonoBehaviour
 	private void OnDestroy()
 	{
 		// Unregister from the shadow manager.
-		for( int i = 0; i < m_shadowData.Length; ++i )
+		for( int i = 0; i < m_numRegistrations; ++i )
 		{
-			// The number of unregister calls follows the array length, not the number of
-			// registrations, so the two counts must stay equal.
+			// One unregister call for each registration made in Awake, even if Start never ran.
 			m_manager.Unregister();
 		}
 		m_manager = null;
@@ -95,8 +96,7 @@ public class Shadow : MonoBehaviour
 	{
 		if( SceneSettings.RenderSettings.m_night && s_enableNightShadows )
 		{
-			// The array size is fixed here, but only index 0 gets a light angle and a colour from
-			// Start and SetAlpha.
+			// One entry for each night light; Start and SetAlpha give each a light angle and a colour.
 			m_shadowData = new ShadowData[ s_numNightShadows ];
 		}
 		else
@@ -111,7 +111,11 @@ public class Shadow : MonoBehaviour
 			lightAngleY = go.transform.rotation.eulerAngles.y;
 		}
 
-		SetLightAngleY( lightAngleY, 0 );
+		// The night lights stand evenly round the car, the first along the main light.
+		for( int i = 0; i < m_shadowData.Length; ++i )
+		{
+			SetLightAngleY( lightAngleY + ( 360.0f * i ) / m_shadowData.Length, i );
+		}
 		// SetAlpha is called again because an earlier call, made before m_shadowData existed, only
 		// stored the alpha.
 		SetAlpha( m_alpha );
@@ -175,7 +179,10 @@ public class Shadow : MonoBehaviour
 		m_alpha = _alpha;
 		if( m_shadowData != null )
 		{
-			SetLightTargetMul( Mathf.Lerp( 1.0f, 0.3f, _alpha ), 0 );
+			for( int i = 0; i < m_shadowData.Length; ++i )
+			{
+				SetLightTargetMul( Mathf.Lerp( 1.0f, 0.3f, _alpha ), i );
+			}
 		}
 	}
 
@@ -475,4 +482,5 @@ public class Shadow : MonoBehaviour
 	private int            m_distributor      = 0;
 	private bool           m_renderEnable     = true;
 	private float          m_alpha            = 1.0f;
+	private int            m_numRegistrations = 0;
 }

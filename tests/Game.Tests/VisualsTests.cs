@@ -185,6 +185,37 @@ public class VisualsTests : GameTest
 		Assert.True( ( quad[1] - quad[0] ).magnitude > 1.0f && ( quad[2] - quad[0] ).magnitude > 1.0f );
 	}
 
+	// At night with night shadows on, each night light's shadow is a quad on the ground in the
+	// shadow's colour
+	[Fact]
+	public void NightShadowsEachDropAQuadOnTheGround()
+	{
+		bool nightShadows = Shadow.s_enableNightShadows;
+		try
+		{
+			Shadow.s_enableNightShadows = true;
+			new GameObject( "RenderSettings" ).AddComponent<RenderSettings>().m_night = true;
+			GameObject box = new GameObject( "Box" );
+			box.transform.position = new Vector3( 10.0f, 2.0f, 20.0f );
+			Shadow shadow = box.AddComponent<Shadow>();
+			Frames( 1 );
+
+			shadow.SetTrackData( null, 0.0f, null, 0 );
+			Frames( 1 );
+
+			Mesh mesh = Object.FindObjectOfType<ShadowManager>().GetComponent<MeshFilter>().sharedMesh;
+			Vector3[] quads = mesh.vertices.Take( 8 ).ToArray();
+			Assert.All( quads, _corner => Assert.Equal( 2.0f, _corner.y, 3 ) );
+			Assert.True( ( quads[5] - quads[4] ).magnitude > 1.0f && ( quads[6] - quads[4] ).magnitude > 1.0f );
+			Assert.Equal( mesh.colors[0].r, mesh.colors[4].r );
+			Assert.True( mesh.colors[4].r > 0.0f );
+		}
+		finally
+		{
+			Shadow.s_enableNightShadows = nightShadows;
+		}
+	}
+
 	[Fact]
 	public void SkidMarkBeginsOnAnOilSlickAndFades()
 	{
