@@ -10,8 +10,8 @@ public class LightAttachment : MonoBehaviour
 	public	GameObject m_attachment;
 
 	/// <summary>
-	/// Each attachment runs this in turn. The batch is built only by the last one to start, when
-	/// every enabled, linked attachment is initialised, so it is built once.
+	/// Each attachment runs this in turn. The batch is built only by the last linked one to start,
+	/// when every enabled, linked attachment is initialised, so it is built once.
 	/// </summary>
 	void Start()
 	{
@@ -41,7 +41,7 @@ public class LightAttachment : MonoBehaviour
 			}
 		}
 
-		if (canBatch && batchedObjects > 0)
+		if (canBatch && batchedObjects > 0 && m_attachment != null)
 		{
 			GameObject batchObject = new GameObject("LightAttachment Batch Object");
 			batchObject.transform.position = Vector3.zero;
@@ -89,9 +89,13 @@ public class LightAttachment : MonoBehaviour
 						Vector3 vec		= end - start;
 						Vector3 forward = vec.normalized;
 
-						// The cross product with world forward is zero when the beam runs along Z,
-						// which leaves no cross-section for that beam.
+						// The cross product with world forward is zero when the beam runs along Z;
+						// world up then lies across that beam.
 						Vector3 up		= Vector3.Cross(forward, Vector3.forward).normalized;
+						if (up == Vector3.zero)
+						{
+							up = Vector3.up;
+						}
 						Vector3 right	= Vector3.Cross(up, forward);
 
 						//pull back end point so that it's inside the light

@@ -349,6 +349,8 @@ public class VisualsTests : GameTest
 			masts[i].m_attachment = new GameObject( "Lamp" + i );
 			masts[i].m_attachment.transform.position = new Vector3( 10.0f * i, 8.0f, 0.0f );
 		}
+		// A mount with no lamp, started after the masts, adds no beam of its own
+		new GameObject( "Mount" ).AddComponent<LightAttachment>();
 		Frames( 1 );
 
 		// Aimed along the light's yaw (east), 30 long and 7 wide, brightest a third of the way
