@@ -48,10 +48,12 @@ public class LineMeshAnimator : MonoBehaviour
 
 		m_lineMeshBase.SetUVRectHorizontal(m_atlas.GetFrameUVRect(anim.m_beginFrame));
 
-		// The timer only runs while the object is visible; OnBecameVisible restarts it.
+		// The timer only runs while the object is visible; OnBecameVisible restarts it. A timer
+		// left from an animation already playing is cancelled first.
 		if (renderer.isVisible)
 		{
 			float timeInterval = 1.0f / m_atlas.m_animations[m_animationIndex].m_frameRate;
+			CancelInvoke(c_nextFrame);
 			InvokeRepeating(c_nextFrame, timeInterval, timeInterval);
 		}
 	}

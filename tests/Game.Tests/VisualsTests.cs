@@ -151,6 +151,27 @@ public class VisualsTests : GameTest
 		Assert.True( trail.gameObject.active );
 	}
 
+	// A line mesh's flipbook (the snow spray's) played again while it is in view keeps its rate
+	[Fact]
+	public void LineMeshAnimationPlayedAgainInViewKeepsItsFrameRate()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		SimpleAtlas atlas = ScriptableObject.CreateInstance<SimpleAtlas>();
+		atlas.m_framesY = 8;
+		atlas.m_animations = new[] { new SimpleAtlas.Animation { m_beginFrame = 0, m_endFrame = 8, m_frameRate = 10.0f } };
+		TrailMesh spray = TrailMesh.Create( new Vector3( 0.0f, 0.0f, 10.0f ), atlas.GetFrameUVRect( 0 ), Color.white, 4 );
+		LineMeshAnimator animator = spray.gameObject.AddComponent<LineMeshAnimator>();
+		animator.SetAtlas( atlas );
+		animator.PlayAnimation( 0 );
+		Frames( 2 );
+		Assert.True( spray.renderer.isVisible );
+
+		// Two frames at ten a second: the third row of the sheet
+		animator.PlayAnimation( 0 );
+		Run( 0.25f );
+		Assert.Equal( atlas.GetFrameUVRect( 2 ).yMin, spray.GetComponent<MeshFilter>().sharedMesh.uv[0].y, 4 );
+	}
+
 	[Fact]
 	public void CarsShadowQuadLiesUnderIt()
 	{
