@@ -25,13 +25,14 @@ public class TrackLightingTweak : MonoBehaviour
 			{
 				Tweak tweak = m_tweaks[i];
 			
-				if (_t >= tweak.m_startT && _t <= tweak.m_endT)
+				// The ends add nothing, so they are left out, and with them a tweak whose
+				// m_startT equals its m_endT.
+				if (_t > tweak.m_startT && _t < tweak.m_endT)
 				{
 					float halfDuration = (tweak.m_endT - tweak.m_startT) * 0.5f;
 					float mid = (tweak.m_endT + tweak.m_startT) * 0.5f;
 
-					// bias runs from -1 at m_startT to 1 at m_endT; a tweak with m_startT equal to
-					// m_endT divides by zero here.
+					// bias runs from -1 at m_startT to 1 at m_endT.
 					float bias = (_t - mid) / halfDuration;
 
 					result += (1.0f - (bias * bias)) * tweak.m_height;
