@@ -70,7 +70,7 @@ public class TrackLighting : MonoBehaviour
 		return result;
 	}
 	
-	public void OnReverseTrack() { m_reversed = true; }
+	public void OnReverseTrack() { m_reversed = !m_reversed; }
 	public bool Reversed { get { return m_reversed; } }
 
 	private bool m_reversed;
