@@ -1527,6 +1527,11 @@ public class VehicleVisuals : MonoBehaviour
 			VehicleTypes.Wheel wheel = (Vector3.Dot(sideOffset, right) > 0.0f) ? VehicleTypes.Wheel.FL : VehicleTypes.Wheel.FR;
 			m_currentOilSlickSide = wheel;
 			
+			// A mark still drawn from an earlier slick is ended, so it fades and goes back to the pool.
+			if (m_currentOilSlickMark != null)
+			{
+				m_currentOilSlickMark.End(c_skidMarkFadeTime);
+			}
 			m_currentOilSlickMark = m_skidMarkManager.GetFreeSkidMark();
 		}
 	}
