@@ -11,8 +11,7 @@ public class PlayerIdentifier : MonoBehaviour
 	public static float[] s_zOffset = new float[4];
 
 	/// <summary>
-	/// Computed once at type initialisation from the widths at that moment, both zero, so assigning
-	/// s_width or s_height later does not change these halves.
+	/// Taken again from s_width and s_height when the meshes are built.
 	/// </summary>
 	private static float s_halfWidth = s_width * 0.5f;
 	private static float s_halfHeight = s_height * 0.5f;
@@ -47,6 +46,8 @@ public class PlayerIdentifier : MonoBehaviour
 
 		if (s_mesh == null)
 		{
+			s_halfWidth = s_width * 0.5f;
+			s_halfHeight = s_height * 0.5f;
 			s_mesh = new Mesh[4];
 			for (int i = 0; i < 4; ++i)
 			{
