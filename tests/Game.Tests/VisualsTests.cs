@@ -151,6 +151,27 @@ public class VisualsTests : GameTest
 		Assert.True( trail.gameObject.active );
 	}
 
+	// A line mesh's flipbook (the snow spray's) played again while it is in view keeps its rate
+	[Fact]
+	public void LineMeshAnimationPlayedAgainInViewKeepsItsFrameRate()
+	{
+		new GameObject( "Camera" ).AddComponent<Camera>();
+		SimpleAtlas atlas = ScriptableObject.CreateInstance<SimpleAtlas>();
+		atlas.m_framesY = 8;
+		atlas.m_animations = new[] { new SimpleAtlas.Animation { m_beginFrame = 0, m_endFrame = 8, m_frameRate = 10.0f } };
+		TrailMesh spray = TrailMesh.Create( new Vector3( 0.0f, 0.0f, 10.0f ), atlas.GetFrameUVRect( 0 ), Color.white, 4 );
+		LineMeshAnimator animator = spray.gameObject.AddComponent<LineMeshAnimator>();
+		animator.SetAtlas( atlas );
+		animator.PlayAnimation( 0 );
+		Frames( 2 );
+		Assert.True( spray.renderer.isVisible );
+
+		// Two frames at ten a second: the third row of the sheet
+		animator.PlayAnimation( 0 );
+		Run( 0.25f );
+		Assert.Equal( atlas.GetFrameUVRect( 2 ).yMin, spray.GetComponent<MeshFilter>().sharedMesh.uv[0].y, 4 );
+	}
+
 	[Fact]
 	public void CarsShadowQuadLiesUnderIt()
 	{
@@ -183,6 +204,37 @@ public class VisualsTests : GameTest
 		}
 		Assert.True( DistanceXZ( Centre( quad, 0, 4 ), box.transform.position ) < Shadow.s_casterHalfWidth * 2.0f );
 		Assert.True( ( quad[1] - quad[0] ).magnitude > 1.0f && ( quad[2] - quad[0] ).magnitude > 1.0f );
+	}
+
+	// At night with night shadows on, each night light's shadow is a quad on the ground in the
+	// shadow's colour
+	[Fact]
+	public void NightShadowsEachDropAQuadOnTheGround()
+	{
+		bool nightShadows = Shadow.s_enableNightShadows;
+		try
+		{
+			Shadow.s_enableNightShadows = true;
+			new GameObject( "RenderSettings" ).AddComponent<RenderSettings>().m_night = true;
+			GameObject box = new GameObject( "Box" );
+			box.transform.position = new Vector3( 10.0f, 2.0f, 20.0f );
+			Shadow shadow = box.AddComponent<Shadow>();
+			Frames( 1 );
+
+			shadow.SetTrackData( null, 0.0f, null, 0 );
+			Frames( 1 );
+
+			Mesh mesh = Object.FindObjectOfType<ShadowManager>().GetComponent<MeshFilter>().sharedMesh;
+			Vector3[] quads = mesh.vertices.Take( 8 ).ToArray();
+			Assert.All( quads, _corner => Assert.Equal( 2.0f, _corner.y, 3 ) );
+			Assert.True( ( quads[5] - quads[4] ).magnitude > 1.0f && ( quads[6] - quads[4] ).magnitude > 1.0f );
+			Assert.Equal( mesh.colors[0].r, mesh.colors[4].r );
+			Assert.True( mesh.colors[4].r > 0.0f );
+		}
+		finally
+		{
+			Shadow.s_enableNightShadows = nightShadows;
+		}
 	}
 
 	[Fact]
@@ -318,6 +370,8 @@ public class VisualsTests : GameTest
 			masts[i].m_attachment = new GameObject( "Lamp" + i );
 			masts[i].m_attachment.transform.position = new Vector3( 10.0f * i, 8.0f, 0.0f );
 		}
+		// A mount with no lamp, started after the masts, adds no beam of its own
+		new GameObject( "Mount" ).AddComponent<LightAttachment>();
 		Frames( 1 );
 
 		// Aimed along the light's yaw (east), 30 long and 7 wide, brightest a third of the way
@@ -505,6 +559,36 @@ public class VisualsTests : GameTest
 		Assert.Equal( across * boost, lit.r, 1 );
 		Assert.Equal( along * boost, lit.g, 1 );
 		Assert.Equal( boost, lit.b, 3 );
+	}
+
+	// A body with an empty material slot beside its lightmapped one, on the south straight's bake,
+	// then on the north straight and a hub that have none
+	[Fact]
+	public void LightmapSamplerTakesTheTracksBakeAndPassesOverTrackWithoutOne()
+	{
+		Stage.BuildTrack();
+		Texture2D bake = new Texture2D( 1, 1 );
+		LightmapSettings.lightmaps = new[] { new LightmapData { lightmapFar = bake } };
+		Material body = new Material( Shader.Find( "LightmappedCar" ) );
+		body.SetTexture( "_Lightmap", null );
+		GameObject car = new GameObject( "Car" );
+		car.AddComponent<MeshRenderer>().sharedMaterials = new[] { null, body };
+		LightmapSampler sampler = car.AddComponent<LightmapSampler>();
+		Frames( 1 );
+		TrackSpline south = GameObject.Find( "Spline01" ).GetComponent<TrackSpline>();
+		TrackSpline north = GameObject.Find( "Spline02" ).GetComponent<TrackSpline>();
+		TrackHub hub = GameObject.Find( "HubA" ).GetComponent<TrackHub>();
+		north.Lighting.lightmapIndex = -1;
+		hub.Lighting.lightmapIndex = -1;
+
+		sampler.UpdateForTrackSpline( south, 0.5f );
+		Material lit = car.renderer.sharedMaterials[1];
+		Assert.NotSame( body, lit );
+		Assert.Same( bake, lit.GetTexture( "_Lightmap" ) );
+		sampler.UpdateForTrackSpline( north, 0.5f );
+		sampler.UpdateForTrackSpline( south, 0.5f );
+		sampler.UpdateForTrackHub( hub );
+		Assert.Same( bake, lit.GetTexture( "_Lightmap" ) );
 	}
 
 	[Fact]
