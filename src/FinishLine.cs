@@ -260,8 +260,8 @@ public class FinishLine : MonoBehaviour
                         {
                             int tx = (i < 2) ? 0 : 1;
                             int ty = (i % 2);
-                            float minX = ty * 0.5f;
-                            float minY = tx * 0.5f;
+                            float minX = tx * 0.5f;
+                            float minY = ty * 0.5f;
                             float width = 0.5f;
                             float height = 0.5f;
                             touch = new Rect(minX, minY, width, height);

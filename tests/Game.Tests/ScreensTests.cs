@@ -484,6 +484,43 @@ public class ScreensTests : GameTest
 	}
 
 	[Fact]
+	public void DebugMenusFourPlayersEachGrappleFromTheirOwnQuarterOfTheScreen()
+	{
+		EngineHost.SetScreen( 800, 600 );
+		StartAtTitle();
+		Press( "Options" );
+		Run( 3.0f );
+		Press( "DebugOptions" );
+		Run( 1.0f );
+		Press( "DebugMenu" );
+		Run( 1.0f );
+		// Four humans, no AI
+		for ( int i = 0; i < 3; ++i )
+		{
+			EngineHost.ClickGUI( "+" );
+			Frames( 1 );
+		}
+		EngineHost.ClickGUI( "Track MAH 1" );
+		Run( 3.0f );
+
+		PhysicsVehicle[] cars = new PhysicsVehicle[4];
+		foreach ( PhysicsVehicle car in UnityEngine.Object.FindObjectsOfType<PhysicsVehicle>() )
+		{
+			cars[car.PlayerIndex] = car;
+		}
+		// Bottom left, top left, bottom right, top right
+		Vector2[] quarters = { new Vector2( 200, 150 ), new Vector2( 200, 450 ), new Vector2( 600, 150 ), new Vector2( 600, 450 ) };
+		for ( int i = 0; i < quarters.Length; ++i )
+		{
+			EngineHost.TouchBegin( quarters[i].x, quarters[i].y );
+			Frames( 2 );
+			Assert.Equal( new[] { i == 0, i == 1, i == 2, i == 3 }, Array.ConvertAll( cars, _car => _car.IsPressing ) );
+			EngineHost.TouchEnd();
+			Frames( 2 );
+		}
+	}
+
+	[Fact]
 	public void BuyingAccessToAllAreasOpensTheLockedRace()
 	{
 		PlatformHost.MarkBought( "accessallareas" );
