@@ -27,10 +27,8 @@ public class FleeManager : MonoBehaviour
 		if (m_raceManager != null)
 		{
 			m_raceManager.OnRaceLaunchEvent += OnRaceStart;
+			m_raceManager.EnableTimer = m_displayTimer;
 		}
-		
-		// Runs even when no RaceManager was found, and then throws.
-		m_raceManager.EnableTimer = m_displayTimer;
 	}
 	
 	void OnDestroy()

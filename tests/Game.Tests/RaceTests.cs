@@ -199,6 +199,24 @@ public class RaceTests : GameTest
 	}
 
 	[Fact]
+	public void PursuerOnATrackWithoutRaceControlSetsOffByItself()
+	{
+		EngineHost.RegisterScene( "PursuerTrack", () =>
+		{
+			Stage.BuildTrack();
+			Stage.AddRaceObjects();
+			UnityEngine.Object.Instantiate( Resources.Load( Stage.c_survivalPrefab ) );
+		} );
+		EngineHost.LoadScene( "PursuerTrack" );
+		EngineHost.ThrowOnException = true;
+		Frames( 2 );
+		FleePursuer pursuer = UnityEngine.Object.FindObjectOfType<FleePursuer>();
+		Vector3 from = pursuer.Position;
+		Run( 2.0f );
+		Assert.True( ( pursuer.Position - from ).magnitude > 5.0f );
+	}
+
+	[Fact]
 	public void HazardsBoostSkidSlowAndKillTheCarThatMeetsThem()
 	{
 		LoadRace( () =>
