@@ -3,6 +3,8 @@ using Singletonhood;
 
 public class GameObserver : MonoBehaviour
 {
+	bool m_paused;
+
 	/// <summary>
 	/// Counts one play at startup and one each time the app resumes from pause.
 	/// </summary>
@@ -11,12 +13,14 @@ public class GameObserver : MonoBehaviour
 		OnGameRun();
 	}
 	
+	// The engine also sends an unpause as the object starts; only one after a pause is a resume.
 	void OnApplicationPause(bool _pause)
 	{
-		if (_pause == false)
+		if (_pause == false && m_paused)
 		{
 			OnGameRun();
 		}
+		m_paused = _pause;
 	}
 	
 	private void OnGameRun()

@@ -31,6 +31,8 @@ public class BootTests : GameTest
 			Settings.LastVersion = "0.9";
 			Settings.PlayedCount = 7;
 			Boot();
+			// The engine's unpause as the object starts is no play more
+			EngineHost.SendApplicationPause( false );
 			Assert.Equal( Singletonhood.AppSettings.Version, Settings.LastVersion );
 			Assert.Equal( 0, Settings.PlayedCount );
 
