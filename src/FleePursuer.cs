@@ -507,9 +507,8 @@ public class FleePursuer
             switch (m_state)
             {
             case State.Survival:
-                // Leaving Survival stores only the current stint, overwriting any earlier carry
-                // rather than adding to it.
-                m_accumulatedSurvivalTier = m_timeInState / m_survivalCatchupTierTime;
+                // Leaving Survival adds the current stint to the tiers carried from earlier ones.
+                m_accumulatedSurvivalTier += m_timeInState / m_survivalCatchupTierTime;
                 break;
             }
 
