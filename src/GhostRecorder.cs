@@ -59,6 +59,8 @@ public class GhostRecorder : MonoBehaviour
         m_record        = true;
         m_numFrames     = 0;
         m_lastBitfield  = 0;
+        m_onLapEvent    = false;
+        m_onBoostEvent  = false;
         // The stream is only replaced when a new recording begins, so ToByteArray still returns
         // the last recording after EndRecord.
         m_bitStream     = new BitOutputStream(16384);
