@@ -210,9 +210,7 @@ public class MenuScript : MonoBehaviour
 
                 ++numTracksInCurrentColumn;
 
-                // The check runs after the increment, so each column actually holds six buttons,
-                // not five.
-                if( numTracksInCurrentColumn > maxTracksPerColumn )
+                if( numTracksInCurrentColumn >= maxTracksPerColumn )
                 {
                     curX += xStep;
                     curY = firstTrackY;
