@@ -665,6 +665,7 @@ public class RaceManager : MonoBehaviour
     void RaceEvent_RaceAborted()
     {
         m_allowAbort = false;
+        Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
         if (OnRaceAbortedEvent != null)
         {
@@ -1281,7 +1282,7 @@ public class RaceManager : MonoBehaviour
                 {
                     bestIndex = pi;
                 }
-                else if (cmpResult > 1)
+                else if (cmpResult > 0)
                 {
                     break;
                 }
