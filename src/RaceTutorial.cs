@@ -56,6 +56,13 @@ public class RaceTutorial : MonoBehaviour {
             m_raceManager.PostponeLaunch -= PostponeLaunch;
             m_raceManager.OnRaceCompleteEvent -= OnRaceComplete;
         }
+        if ( m_controller != null ) {
+            m_controller.OnButtonDownEvent -= OnButtonDown;
+            m_controller.OnButtonUpEvent -= OnButtonUp;
+        }
+        if ( m_vehicle != null ) {
+            m_vehicle.OnLapEvent -= OnLapComplete;
+        }
         if ( m_hintPopup != null ) {
             m_hintPopup.Target = null;
             GameObject.Destroy( m_hintPopup.gameObject );
@@ -92,6 +99,9 @@ public class RaceTutorial : MonoBehaviour {
         if ( m_controller != null ) {
             m_controller.OnButtonDownEvent -= OnButtonDown;
             m_controller.OnButtonUpEvent -= OnButtonUp;
+        }
+        if ( m_vehicle != null ) {
+            m_vehicle.OnLapEvent -= OnLapComplete;
         }
         m_vehicle = null;
         m_controller = null;
