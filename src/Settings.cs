@@ -2,42 +2,42 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// Player options held in static fields and stored in PlayerPrefs. The first read of any option
-/// loads them all.
+/// Player options held in static fields and stored in PlayerPrefs. The first read or write of any
+/// option loads them all.
 /// </summary>
 public static class Settings
 {
 	public static event EventHandler OnSettingsUpdated;
 
 	/// <summary>
-	/// Getters load lazily before returning. Setters only save and raise the event when the value
+	/// Getters and setters load lazily first. Setters only save and raise the event when the value
 	/// actually changes.
 	/// </summary>
-	public static bool   DynamicCamera      { get { LazyLoad(); return m_dynamicCamera;         } set { if( m_dynamicCamera         != value ) { m_dynamicCamera         = value; SettingsUpdated(); } } }
+	public static bool   DynamicCamera      { get { LazyLoad(); return m_dynamicCamera;         } set { LazyLoad(); if( m_dynamicCamera         != value ) { m_dynamicCamera         = value; SettingsUpdated(); } } }
 	/// <summary>
 	/// DynamicCamera, this option, DevFreeplay, VehicleType and CloudSync are never written by Save
 	/// or read by Load. Their values last only for this session.
 	/// </summary>
-	public static bool   DynamicCameraTrackAI{ get { LazyLoad(); return m_cameraTrackAIPlayers; } set { if( m_cameraTrackAIPlayers != value ) { m_cameraTrackAIPlayers = value; SettingsUpdated(); } } }
-	public static bool   DevFreeplay      { get { LazyLoad(); return m_devFreeplay;         } set { if( m_devFreeplay         != value ) { m_devFreeplay         = value; SettingsUpdated(); } } }
-	public static string VehicleType        { get { LazyLoad(); return m_vehicleType;           } set { if( m_vehicleType           != value ) { m_vehicleType           = value; SettingsUpdated(); } } }
-	public static int    FreePlayNumPlayers { get { LazyLoad(); return m_freePlayNumPlayers;    } set { if( m_freePlayNumPlayers    != value ) { m_freePlayNumPlayers    = value; SettingsUpdated(); } } }
-	public static int    FreePlayNumLaps    { get { LazyLoad(); return m_freePlayNumLaps;       } set { if( m_freePlayNumLaps       != value ) { m_freePlayNumLaps       = value; SettingsUpdated(); } } }
-	public static bool   FreePlayEnableAIs  { get { LazyLoad(); return m_freePlayEnableAIs;     } set { if( m_freePlayEnableAIs     != value ) { m_freePlayEnableAIs     = value; SettingsUpdated(); } } }
-	public static float  SoundVolume        { get { LazyLoad(); return m_soundVolume;           } set { if( m_soundVolume           != value ) { m_soundVolume           = value; SettingsUpdated(); } } }
-	public static float  MusicVolume        { get { LazyLoad(); return m_musicVolume;           } set { if( m_musicVolume           != value ) { m_musicVolume           = value; SettingsUpdated(); } } }
-	public static bool   CloudSync          { get { LazyLoad(); return m_cloudSync;             } set { if( m_cloudSync             != value ) { m_cloudSync             = value; SettingsUpdated(); } } }
-	public static bool   InRaceMusic        { get { LazyLoad(); return m_inRaceMusic;           } set { if( m_inRaceMusic           != value ) { m_inRaceMusic           = value; SettingsUpdated(); } } }
-	public static bool   HighlightPlayer    { get { LazyLoad(); return m_highlightPlayer;       } set { if( m_highlightPlayer       != value ) { m_highlightPlayer       = value; SettingsUpdated(); } } }
+	public static bool   DynamicCameraTrackAI{ get { LazyLoad(); return m_cameraTrackAIPlayers; } set { LazyLoad(); if( m_cameraTrackAIPlayers != value ) { m_cameraTrackAIPlayers = value; SettingsUpdated(); } } }
+	public static bool   DevFreeplay      { get { LazyLoad(); return m_devFreeplay;         } set { LazyLoad(); if( m_devFreeplay         != value ) { m_devFreeplay         = value; SettingsUpdated(); } } }
+	public static string VehicleType        { get { LazyLoad(); return m_vehicleType;           } set { LazyLoad(); if( m_vehicleType           != value ) { m_vehicleType           = value; SettingsUpdated(); } } }
+	public static int    FreePlayNumPlayers { get { LazyLoad(); return m_freePlayNumPlayers;    } set { LazyLoad(); if( m_freePlayNumPlayers    != value ) { m_freePlayNumPlayers    = value; SettingsUpdated(); } } }
+	public static int    FreePlayNumLaps    { get { LazyLoad(); return m_freePlayNumLaps;       } set { LazyLoad(); if( m_freePlayNumLaps       != value ) { m_freePlayNumLaps       = value; SettingsUpdated(); } } }
+	public static bool   FreePlayEnableAIs  { get { LazyLoad(); return m_freePlayEnableAIs;     } set { LazyLoad(); if( m_freePlayEnableAIs     != value ) { m_freePlayEnableAIs     = value; SettingsUpdated(); } } }
+	public static float  SoundVolume        { get { LazyLoad(); return m_soundVolume;           } set { LazyLoad(); if( m_soundVolume           != value ) { m_soundVolume           = value; SettingsUpdated(); } } }
+	public static float  MusicVolume        { get { LazyLoad(); return m_musicVolume;           } set { LazyLoad(); if( m_musicVolume           != value ) { m_musicVolume           = value; SettingsUpdated(); } } }
+	public static bool   CloudSync          { get { LazyLoad(); return m_cloudSync;             } set { LazyLoad(); if( m_cloudSync             != value ) { m_cloudSync             = value; SettingsUpdated(); } } }
+	public static bool   InRaceMusic        { get { LazyLoad(); return m_inRaceMusic;           } set { LazyLoad(); if( m_inRaceMusic           != value ) { m_inRaceMusic           = value; SettingsUpdated(); } } }
+	public static bool   HighlightPlayer    { get { LazyLoad(); return m_highlightPlayer;       } set { LazyLoad(); if( m_highlightPlayer       != value ) { m_highlightPlayer       = value; SettingsUpdated(); } } }
 	/// <summary>
 	/// The stored value is clamped to 0..3, but the change test uses the unclamped value. For
 	/// example, with a stored 3, setting 7 stores 3 again and still saves and raises the event.
 	/// </summary>
-	public static int    PlayerColour       { get { LazyLoad(); return m_playerColour;          } set { if( m_playerColour          != value ) { m_playerColour          = Mathf.Clamp( value, 0, 3 ); SettingsUpdated(); } } }
-	public static TouchInputManager.SinglePlayerMode SinglePlayerInputMode{ get { LazyLoad(); return m_singlePlayerInputMode; } set { if( m_singlePlayerInputMode != value ) { m_singlePlayerInputMode = value; SettingsUpdated(); } } }
-	public static string LastVersion        { get { LazyLoad(); return m_lastVersion;           } set { if( m_lastVersion           != value ) { m_lastVersion           = value; SettingsUpdated(); } } }
-	public static int    PlayedCount        { get { LazyLoad(); return m_playedCount;           } set { if( m_playedCount           != value ) { m_playedCount           = value; SettingsUpdated(); } } }
-	public static int    Rated              { get { LazyLoad(); return m_rated;                 } set { if( m_rated                 != value ) { m_rated                 = value; SettingsUpdated(); } } }
+	public static int    PlayerColour       { get { LazyLoad(); return m_playerColour;          } set { LazyLoad(); if( m_playerColour          != value ) { m_playerColour          = Mathf.Clamp( value, 0, 3 ); SettingsUpdated(); } } }
+	public static TouchInputManager.SinglePlayerMode SinglePlayerInputMode{ get { LazyLoad(); return m_singlePlayerInputMode; } set { LazyLoad(); if( m_singlePlayerInputMode != value ) { m_singlePlayerInputMode = value; SettingsUpdated(); } } }
+	public static string LastVersion        { get { LazyLoad(); return m_lastVersion;           } set { LazyLoad(); if( m_lastVersion           != value ) { m_lastVersion           = value; SettingsUpdated(); } } }
+	public static int    PlayedCount        { get { LazyLoad(); return m_playedCount;           } set { LazyLoad(); if( m_playedCount           != value ) { m_playedCount           = value; SettingsUpdated(); } } }
+	public static int    Rated              { get { LazyLoad(); return m_rated;                 } set { LazyLoad(); if( m_rated                 != value ) { m_rated                 = value; SettingsUpdated(); } } }
 
 	/// <summary>
 	/// The setting is stored as an int, with 0 meaning false and anything else true. The default is
@@ -48,11 +48,11 @@ public static class Settings
 	/// The value is written when the key is missing or differs. The write of the key is followed by
 	/// Save(), which also writes every typed field.
 	/// </summary>
-	public static void SetBool( string name, bool val )              { int v = val? 1 : 0; if( PlayerPrefs.HasKey( name ) == false || PlayerPrefs.GetInt( name ) != v ) { PlayerPrefs.SetInt( name, v ); SettingsUpdated(); } }
+	public static void SetBool( string name, bool val )              { LazyLoad(); int v = val? 1 : 0; if( PlayerPrefs.HasKey( name ) == false || PlayerPrefs.GetInt( name ) != v ) { PlayerPrefs.SetInt( name, v ); SettingsUpdated(); } }
 	public static int  GetInt ( string name, int def )               { LazyLoad(); return PlayerPrefs.GetInt(name, def); }
-	public static void SetInt ( string name, int val )               { if( PlayerPrefs.HasKey( name ) == false || PlayerPrefs.GetInt( name ) != val ) { PlayerPrefs.SetInt( name, val ); SettingsUpdated(); } }
+	public static void SetInt ( string name, int val )               { LazyLoad(); if( PlayerPrefs.HasKey( name ) == false || PlayerPrefs.GetInt( name ) != val ) { PlayerPrefs.SetInt( name, val ); SettingsUpdated(); } }
 	public static string GetString( string name, string def )        { LazyLoad(); return PlayerPrefs.GetString(name,def); }
-	public static void SetString( string name, string val )          { if( PlayerPrefs.HasKey( name ) == false || PlayerPrefs.GetString( name ) != val ) { PlayerPrefs.SetString( name, val ); SettingsUpdated(); } }
+	public static void SetString( string name, string val )          { LazyLoad(); if( PlayerPrefs.HasKey( name ) == false || PlayerPrefs.GetString( name ) != val ) { PlayerPrefs.SetString( name, val ); SettingsUpdated(); } }
 
 	/// <summary>
 	/// Save runs before the event fires, so listeners that read PlayerPrefs see the new values.
@@ -115,8 +115,8 @@ public static class Settings
 	}
 
 	/// <summary>
-	/// The first getter call pays for Load. The setters do not call it, so a set made before any
-	/// get is overwritten by Load on the next get.
+	/// The first getter or setter call pays for Load, so a save never writes defaults over the
+	/// stored values.
 	/// </summary>
 	private static void LazyLoad()
 	{

@@ -24,9 +24,12 @@ public class SaveTests : GameTest
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = m_dataPath;
 		RestartSettings();
+		// a setting written before any is read leaves the stored ones as they are
+		Settings.SetInt( "Freeplay_AIDifficulty", 2 );
 
 		Assert.Equal( TouchInputManager.SinglePlayerMode.Edges, Settings.SinglePlayerInputMode );
 		Assert.Equal( 0.25f, Settings.SoundVolume );
+		Assert.Equal( 2, Settings.GetInt( "Freeplay_AIDifficulty", 0 ) );
 		RestartSettings();
 	}
 
