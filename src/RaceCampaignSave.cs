@@ -120,6 +120,7 @@ public class RaceCampaignSave : MonoBehaviour
         public void SerialiseProperties(IPropertySerialiser _serialiser)
         {
             _serialiser.TrySerialise(c_bestPositionPropertyName, ref m_bestPosition);
+            _serialiser.TrySerialise(c_bonusTasksPropertyName, ref m_bonusTasks);
             _serialiser.TrySerialise(c_bestLapTimePropertyName, ref m_bestLapTime);
             _serialiser.TrySerialise(c_bestTotalTimePropertyName, ref m_bestTotalTime);
         }
@@ -135,6 +136,11 @@ public class RaceCampaignSave : MonoBehaviour
             if(_serialiser.TryRead(c_bestPositionPropertyName, out bestPosition))
             {
                 TryUpdatePosition(bestPosition);
+            }
+            int bonusTasks;
+            if(_serialiser.TryRead(c_bonusTasksPropertyName, out bonusTasks))
+            {
+                m_bonusTasks |= bonusTasks;
             }
             float bestLapTime;
             if(_serialiser.TryRead(c_bestLapTimePropertyName, out bestLapTime))

@@ -34,6 +34,30 @@ public class SaveTests : GameTest
 	}
 
 	[Fact]
+	public void CompletedBonusTasksAreKeptInTheSaveAndItsCloudCopy()
+	{
+		Settings.CloudSync = true;
+		RaceCampaign campaign = Example.Stage.Campaign( Example.Stage.c_singlePlayerCampaign );
+		RaceEvent race = campaign.m_tours[0].m_races[0];
+		RaceCampaignSave save = new GameObject( "Save" ).AddComponent<RaceCampaignSave>();
+		save.SetCampaign( campaign, null );
+		save.CloudSync();
+		save.GetSaveData( campaign.m_tours[0], race ).SetBonusTaskComplete( 1, true );
+		save.UpdateSaveData();
+
+		save.Reload();
+		Assert.True( save.GetSaveData( campaign.m_tours[0], race ).GetBonusTaskComplete( 1 ) );
+		Assert.False( save.GetSaveData( campaign.m_tours[0], race ).GetBonusTaskComplete( 0 ) );
+
+		// another device on the same cloud account, with no local progress
+		PlayerPrefs.DeleteAll();
+		RaceCampaignSave fresh = new GameObject( "Save" ).AddComponent<RaceCampaignSave>();
+		fresh.SetCampaign( campaign, null );
+		fresh.CloudSync();
+		Assert.True( fresh.GetSaveData( campaign.m_tours[0], race ).GetBonusTaskComplete( 1 ) );
+	}
+
+	[Fact]
 	public void LocStringFormatsArgumentsFromTheTable()
 	{
 		LocString text = new LocString();
