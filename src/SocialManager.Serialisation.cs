@@ -237,6 +237,7 @@ public partial class SocialManager : MonoBehaviour
 					catch( Exception ex )
 					{
 						Debug.LogError( ex.ToString() );
+						return;
 					}
 				}
 			}
