@@ -24,10 +24,37 @@ public class SaveTests : GameTest
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = m_dataPath;
 		RestartSettings();
+		// a setting written before any is read leaves the stored ones as they are
+		Settings.SetInt( "Freeplay_AIDifficulty", 2 );
 
 		Assert.Equal( TouchInputManager.SinglePlayerMode.Edges, Settings.SinglePlayerInputMode );
 		Assert.Equal( 0.25f, Settings.SoundVolume );
+		Assert.Equal( 2, Settings.GetInt( "Freeplay_AIDifficulty", 0 ) );
 		RestartSettings();
+	}
+
+	[Fact]
+	public void CompletedBonusTasksAreKeptInTheSaveAndItsCloudCopy()
+	{
+		Settings.CloudSync = true;
+		RaceCampaign campaign = Example.Stage.Campaign( Example.Stage.c_singlePlayerCampaign );
+		RaceEvent race = campaign.m_tours[0].m_races[0];
+		RaceCampaignSave save = new GameObject( "Save" ).AddComponent<RaceCampaignSave>();
+		save.SetCampaign( campaign, null );
+		save.CloudSync();
+		save.GetSaveData( campaign.m_tours[0], race ).SetBonusTaskComplete( 1, true );
+		save.UpdateSaveData();
+
+		save.Reload();
+		Assert.True( save.GetSaveData( campaign.m_tours[0], race ).GetBonusTaskComplete( 1 ) );
+		Assert.False( save.GetSaveData( campaign.m_tours[0], race ).GetBonusTaskComplete( 0 ) );
+
+		// another device on the same cloud account, with no local progress
+		PlayerPrefs.DeleteAll();
+		RaceCampaignSave fresh = new GameObject( "Save" ).AddComponent<RaceCampaignSave>();
+		fresh.SetCampaign( campaign, null );
+		fresh.CloudSync();
+		Assert.True( fresh.GetSaveData( campaign.m_tours[0], race ).GetBonusTaskComplete( 1 ) );
 	}
 
 	[Fact]
