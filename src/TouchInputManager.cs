@@ -123,14 +123,13 @@ public class TouchInputManager : MonoBehaviour
                         break;
                     case Corner.BottomRight: 
                     case Corner.TopRight: 
-                        // Each side is a full-height strip widthPercentage wide, anchored at the
-                        // left or right edge.
-                        x = 1.0f - widthPercentage;
+                        // Each side is a full-height half of the screen.
+                        x = 0.5f;
                         mask = CornerMask.BottomRight | CornerMask.TopRight;
                         break;
                     }
 
-                    m_playerTouchRegions[index] = new TouchRegion( new Rect( x, 0f, widthPercentage, 1f ));
+                    m_playerTouchRegions[index] = new TouchRegion( new Rect( x, 0f, 0.5f, 1f ));
                     m_playerCorners[index] = mask;
                     ++index;
                 }

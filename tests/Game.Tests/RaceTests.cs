@@ -423,6 +423,12 @@ public class RaceTests : GameTest
 		EngineHost.TouchEnd();
 		Frames( 2 );
 		Assert.False( Car( 1 ).IsPressing );
+		// Each has half the screen: a touch left of the middle is the first player's
+		EngineHost.TouchBegin( 300, 300 );
+		Frames( 2 );
+		Assert.True( Car( 0 ).IsPressing );
+		Assert.False( Car( 1 ).IsPressing );
+		EngineHost.TouchEnd();
 	}
 
 	[Fact]
