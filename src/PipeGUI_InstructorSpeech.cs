@@ -51,9 +51,11 @@ public class PipeGUI_InstructorSpeech : MonoBehaviour
 		
 		foreach (LocString message in _messages)
 		{
-			// The nested calls Enable and Disable themselves, so the speech object is deactivated
-			// between LocStrings.
-			yield return StartCoroutine(DisplayAndWaitBreakLines(message.Text, _closePrompt, _showOptionalButton));
+			// Each line of each LocString is its own bubble; the speech stays enabled between them.
+			foreach (string line in message.Text.Split('\n'))
+			{
+				yield return StartCoroutine(DisplayAndWaitImpl(line, _closePrompt));
+			}
 		}
 		
 		Disable();

@@ -405,6 +405,18 @@ public class ScreensTests : GameTest
 			Run( 3.0f );
 			Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
 			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
+
+			// The same messages spoken line by line: each in turn, one tap each
+			PipeGUI_InstructorWelcome welcome = GameObject.Find( "Welcome" ).GetComponent<PipeGUI_InstructorWelcome>();
+			welcome.StartCoroutine( welcome.m_speech.DisplayAndWaitBreakLines( welcome.m_messages, "Tap" ) );
+			Frames( 1 );
+			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome1" ), Shown( "WelcomeSpeechText" ) );
+			Press( "WelcomeSpeech" );
+			Run( 0.5f );
+			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome2" ), Shown( "WelcomeSpeechText" ) );
+			Press( "WelcomeSpeech" );
+			Run( 0.5f );
+			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
 		}
 		finally
 		{
