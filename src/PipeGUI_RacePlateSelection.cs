@@ -290,7 +290,7 @@ public class PipeGUI_RacePlateSelection : MonoBehaviour
 		// plates with no change just take the new data.
 		for (int index = 0; index < m_plates.Length; ++index)
 		{
-            PipeGUI_TrackPlateWidget widget = m_plates[index].gameObject.GetComponent<PipeGUI_TrackPlateWidget>();
+            PipeGUI_TrackPlateWidget widget = m_plates[index];
 			
 			if ((widget != null) && (index < m_tour.m_races.Length))
 			{

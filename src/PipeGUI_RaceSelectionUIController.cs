@@ -111,6 +111,8 @@ public class PipeGUI_RaceSelectionUIController : MonoBehaviour
 		}
 		
 		UIScrollList scrollList = m_scrollList;
+		// A campaign set again replaces the pages of the one before.
+		scrollList.ClearList(true);
 		
 		for (int i = 0; i < m_campaign.m_tours.Length; ++i)
 		{

@@ -328,14 +328,20 @@ public class ScreensTests : GameTest
 		Assert.True( shown() );
 	}
 
-	// The first tour's last race, locked until the others are placed, chosen from the title
-	void OpenTheFirstToursLockedRace()
+	// The first tour's races, chosen from the title
+	static void OpenTheFirstTour()
 	{
 		StartAtTitle();
 		Press( "Campaign" );
 		Run( 3.0f );
 		Press( "TourPlate1" );
 		Run( 3.0f );
+	}
+
+	// The first tour's last race, locked until the others are placed, chosen from the title
+	void OpenTheFirstToursLockedRace()
+	{
+		OpenTheFirstTour();
 		Press( "RacePlate3" );
 		Run( 2.0f );
 	}
@@ -493,6 +499,37 @@ public class ScreensTests : GameTest
 		Run( 2.0f );
 		Assert.True( ( cars[0].transform.position - from ).magnitude > 5.0f );
 		Assert.All( cars, _car => Assert.NotNull( _car.GetComponent<VehicleAIController>() ) );
+	}
+
+	[Fact]
+	public void RaceSelectionSetToAnotherCampaignShowsOnlyItsTours()
+	{
+		// Set again, to another campaign, the list holds that campaign's pages alone
+		OpenTheFirstTour();
+		RaceCampaign bonus = Stage.Campaign( Stage.c_bonusCampaign );
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( bonus );
+		PipeGUI_RaceSelectionUIController controller = GameObject.Find( "RaceSelection" ).GetComponent<PipeGUI_RaceSelectionUIController>();
+		controller.SetCampaign( bonus, save, bonus.m_tours[0], save.GetSaveData( bonus.m_tours[0] ) );
+		Frames( 2 );
+		Assert.Equal( bonus.m_tours.Length, controller.m_scrollList.Count );
+		Assert.Equal( bonus.m_tours[0].DisplayName.ToUpper(), Shown( "TourName" ) );
+	}
+
+	[Fact]
+	public void RacePlatesTakeInputAgainAfterAFanfareOverAnEmptyPlateSlot()
+	{
+		// The page's last plate slot left empty, as Refresh allows: the fanfare still hands the
+		// plates back their taps
+		OpenTheFirstTour();
+		UIScrollList list = GameObject.Find( "TourList" ).GetComponent<UIScrollList>();
+		PipeGUI_RacePlateSelection page = ( (Component)list.SnappedItem ).GetComponent<PipeGUI_RacePlateSelection>();
+		page.m_plates[page.m_plates.Length - 1] = null;
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( Stage.Campaign( Stage.c_singlePlayerCampaign ) );
+		page.PlayFanfare( save.GetSaveData( SinglePlayerTour( 0 ) ), null, null );
+		Run( 2.0f );
+		Press( "RacePlate1Info" );
+		Run( 2.0f );
+		Assert.NotNull( GameObject.Find( "RaceInfo" ) );
 	}
 
 	[Fact]
