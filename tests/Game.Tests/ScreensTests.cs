@@ -208,6 +208,17 @@ public class ScreensTests : GameTest
 		Assert.Equal( 2, raceManager.NumRaces );
 	}
 
+	// The medals the race's award earned are shown, the others not
+	void AssertMedalsWonShown()
+	{
+		string[] medals = { "MedalBronze", "MedalSilver", "MedalGold" };
+		for ( int i = 0; i < medals.Length; ++i )
+		{
+			GameObject medal = GameObject.Find( medals[i] );
+			Assert.Equal( i < (int)m_stats.m_award, medal != null && medal.renderer.enabled );
+		}
+	}
+
 	[Fact]
 	public void ResultsShowTheMedalsWonAndTheFinishingOrder()
 	{
@@ -215,12 +226,7 @@ public class ScreensTests : GameTest
 		Press( "Continue" );
 		Run( 1.0f );
 
-		string[] medals = { "MedalBronze", "MedalSilver", "MedalGold" };
-		for ( int i = 0; i < medals.Length; ++i )
-		{
-			GameObject medal = GameObject.Find( medals[i] );
-			Assert.Equal( i < (int)m_stats.m_award, medal != null && medal.renderer.enabled );
-		}
+		AssertMedalsWonShown();
 		Assert.Equal( "Player", Shown( "ResultRow" + m_stats.m_finishPosition + "Player" ) );
 		Assert.Matches( "^[0-9]:[0-9][0-9]\\.[0-9]{3}$", Shown( "ResultRow1RaceTime" ) );
 		Assert.StartsWith( "+", Shown( "ResultRow4RaceTime" ) );
@@ -239,6 +245,9 @@ public class ScreensTests : GameTest
 		Press( "Continue" );
 		Frames( 2 );
 		Assert.Null( GameObject.Find( "ResultRow4Player" ) );
+		// On before the fanfare stamped them, the medals won are shown all the same
+		Assert.True( m_stats.m_award > 0 );
+		AssertMedalsWonShown();
 
 		Run( 10.0f );
 		Assert.NotNull( GameObject.Find( "ResultRow4Player" ) );
