@@ -231,8 +231,8 @@ public class PipeGUI_AsyncMatchView : MonoBehaviour
 			ITBTournament currentTour = m_turnBasedMatchManager.CurrentMatchData;
 			SetTour(currentTour);
 
-			// if it's the player's turn, play the alert
-			if(FindPlayerTurn() != null)
+			// if there's a match and it's the player's turn, play the alert
+			if(m_tournament != null && FindPlayerTurn() != null)
 			{
 				PlayAlert();
 			}
@@ -299,8 +299,8 @@ public class PipeGUI_AsyncMatchView : MonoBehaviour
 
 	void OnResignDeleteSelected()
 	{
-		// do nothing if we don't have a match manager
-		if(m_turnBasedMatchManager == null)
+		// do nothing if we don't have a match manager or a match
+		if(m_turnBasedMatchManager == null || m_tournament == null)
 		{
 			return;
 		}
