@@ -14,7 +14,7 @@ public static class UIUtils
 	/// </summary>
 	public static void MakeListCountEqual(UIScrollList _list, int _count, GameObject _prefab)
 	{
-		while (_list.Count > _count)
+		while (_list.Count > Mathf.Max(_count, 0))
 		{
 			_list.RemoveItem(_list.Count -1, true);	
 		}
