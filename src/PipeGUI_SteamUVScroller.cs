@@ -47,4 +47,10 @@ public class PipeGUI_SteamUVScroller : MonoBehaviour
 		m_tex2ST.w = Mathf.Repeat(m_tex2ST.w + m_scrollRate2.y * dt, 1f);
 		m_clonedMaterial.SetVector("_MainTex2_ST", m_tex2ST);
     }
+
+	private void OnDestroy()
+	{
+		// The clone is this scroller's own, so it goes with it.
+		Destroy(m_clonedMaterial);
+	}
 }
