@@ -208,6 +208,17 @@ public class ScreensTests : GameTest
 		Assert.Equal( 2, raceManager.NumRaces );
 	}
 
+	// The medals the race's award earned are shown, the others not
+	void AssertMedalsWonShown()
+	{
+		string[] medals = { "MedalBronze", "MedalSilver", "MedalGold" };
+		for ( int i = 0; i < medals.Length; ++i )
+		{
+			GameObject medal = GameObject.Find( medals[i] );
+			Assert.Equal( i < (int)m_stats.m_award, medal != null && medal.renderer.enabled );
+		}
+	}
+
 	[Fact]
 	public void ResultsShowTheMedalsWonAndTheFinishingOrder()
 	{
@@ -215,12 +226,7 @@ public class ScreensTests : GameTest
 		Press( "Continue" );
 		Run( 1.0f );
 
-		string[] medals = { "MedalBronze", "MedalSilver", "MedalGold" };
-		for ( int i = 0; i < medals.Length; ++i )
-		{
-			GameObject medal = GameObject.Find( medals[i] );
-			Assert.Equal( i < (int)m_stats.m_award, medal != null && medal.renderer.enabled );
-		}
+		AssertMedalsWonShown();
 		Assert.Equal( "Player", Shown( "ResultRow" + m_stats.m_finishPosition + "Player" ) );
 		Assert.Matches( "^[0-9]:[0-9][0-9]\\.[0-9]{3}$", Shown( "ResultRow1RaceTime" ) );
 		Assert.StartsWith( "+", Shown( "ResultRow4RaceTime" ) );
@@ -239,6 +245,9 @@ public class ScreensTests : GameTest
 		Press( "Continue" );
 		Frames( 2 );
 		Assert.Null( GameObject.Find( "ResultRow4Player" ) );
+		// On before the fanfare stamped them, the medals won are shown all the same
+		Assert.True( m_stats.m_award > 0 );
+		AssertMedalsWonShown();
 
 		Run( 10.0f );
 		Assert.NotNull( GameObject.Find( "ResultRow4Player" ) );
@@ -328,14 +337,20 @@ public class ScreensTests : GameTest
 		Assert.True( shown() );
 	}
 
-	// The first tour's last race, locked until the others are placed, chosen from the title
-	void OpenTheFirstToursLockedRace()
+	// The first tour's races, chosen from the title
+	static void OpenTheFirstTour()
 	{
 		StartAtTitle();
 		Press( "Campaign" );
 		Run( 3.0f );
 		Press( "TourPlate1" );
 		Run( 3.0f );
+	}
+
+	// The first tour's last race, locked until the others are placed, chosen from the title
+	void OpenTheFirstToursLockedRace()
+	{
+		OpenTheFirstTour();
 		Press( "RacePlate3" );
 		Run( 2.0f );
 	}
@@ -404,6 +419,18 @@ public class ScreensTests : GameTest
 			Press( "Back" );
 			Run( 3.0f );
 			Assert.Equal( new[] { "TitleScreen" }, EngineHost.LoadedScenes );
+			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
+
+			// The same messages spoken line by line: each in turn, one tap each
+			PipeGUI_InstructorWelcome welcome = GameObject.Find( "Welcome" ).GetComponent<PipeGUI_InstructorWelcome>();
+			welcome.StartCoroutine( welcome.m_speech.DisplayAndWaitBreakLines( welcome.m_messages, "Tap" ) );
+			Frames( 1 );
+			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome1" ), Shown( "WelcomeSpeechText" ) );
+			Press( "WelcomeSpeech" );
+			Run( 0.5f );
+			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome2" ), Shown( "WelcomeSpeechText" ) );
+			Press( "WelcomeSpeech" );
+			Run( 0.5f );
 			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
 		}
 		finally
@@ -518,6 +545,37 @@ public class ScreensTests : GameTest
 			EngineHost.TouchEnd();
 			Frames( 2 );
 		}
+	}
+
+	[Fact]
+	public void RaceSelectionSetToAnotherCampaignShowsOnlyItsTours()
+	{
+		// Set again, to another campaign, the list holds that campaign's pages alone
+		OpenTheFirstTour();
+		RaceCampaign bonus = Stage.Campaign( Stage.c_bonusCampaign );
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( bonus );
+		PipeGUI_RaceSelectionUIController controller = GameObject.Find( "RaceSelection" ).GetComponent<PipeGUI_RaceSelectionUIController>();
+		controller.SetCampaign( bonus, save, bonus.m_tours[0], save.GetSaveData( bonus.m_tours[0] ) );
+		Frames( 2 );
+		Assert.Equal( bonus.m_tours.Length, controller.m_scrollList.Count );
+		Assert.Equal( bonus.m_tours[0].DisplayName.ToUpper(), Shown( "TourName" ) );
+	}
+
+	[Fact]
+	public void RacePlatesTakeInputAgainAfterAFanfareOverAnEmptyPlateSlot()
+	{
+		// The page's last plate slot left empty, as Refresh allows: the fanfare still hands the
+		// plates back their taps
+		OpenTheFirstTour();
+		UIScrollList list = GameObject.Find( "TourList" ).GetComponent<UIScrollList>();
+		PipeGUI_RacePlateSelection page = ( (Component)list.SnappedItem ).GetComponent<PipeGUI_RacePlateSelection>();
+		page.m_plates[page.m_plates.Length - 1] = null;
+		RaceCampaignSave save = RaceControl.GetComponent<SaveManager>().GetSave( Stage.Campaign( Stage.c_singlePlayerCampaign ) );
+		page.PlayFanfare( save.GetSaveData( SinglePlayerTour( 0 ) ), null, null );
+		Run( 2.0f );
+		Press( "RacePlate1Info" );
+		Run( 2.0f );
+		Assert.NotNull( GameObject.Find( "RaceInfo" ) );
 	}
 
 	[Fact]
