@@ -401,10 +401,9 @@ public class ScreensTests : GameTest
 		// A new run of the program, its first since it was installed
 		typeof( PipeGUI_InstructorWelcome ).GetField( "s_openedThisPlaythrough", BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, false );
 		int played = Settings.PlayedCount;
-		try
+		// Each message in turn, one tap each, then the bubble goes
+		void TapThroughTheWelcome()
 		{
-			Settings.PlayedCount = 0;
-			StartAtTitle();
 			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome1" ), Shown( "WelcomeSpeechText" ) );
 			Press( "WelcomeSpeech" );
 			Run( 0.5f );
@@ -412,6 +411,12 @@ public class ScreensTests : GameTest
 			Press( "WelcomeSpeech" );
 			Run( 0.5f );
 			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
+		}
+		try
+		{
+			Settings.PlayedCount = 0;
+			StartAtTitle();
+			TapThroughTheWelcome();
 
 			// Back at the title later in the run, it is not shown again
 			Press( "Options" );
@@ -425,13 +430,7 @@ public class ScreensTests : GameTest
 			PipeGUI_InstructorWelcome welcome = GameObject.Find( "Welcome" ).GetComponent<PipeGUI_InstructorWelcome>();
 			welcome.StartCoroutine( welcome.m_speech.DisplayAndWaitBreakLines( welcome.m_messages, "Tap" ) );
 			Frames( 1 );
-			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome1" ), Shown( "WelcomeSpeechText" ) );
-			Press( "WelcomeSpeech" );
-			Run( 0.5f );
-			Assert.Equal( Localisation.Strings.GetString( "ID_Welcome2" ), Shown( "WelcomeSpeechText" ) );
-			Press( "WelcomeSpeech" );
-			Run( 0.5f );
-			Assert.Null( GameObject.Find( "WelcomeSpeech" ) );
+			TapThroughTheWelcome();
 		}
 		finally
 		{

@@ -448,14 +448,21 @@ public class VisualsTests : GameTest
 		Assert.Equal( new[] { 0, 1, 2 }, drawn.triangles );
 	}
 
-	[Fact]
-	public void ParticleSystemDrawsItsLiveParticlesAndKeepsTheirIdsAsOthersDie()
+	// A camera and a particle system of _maxParticles sparks in view of it
+	static ParticleSys Sparks( int _maxParticles )
 	{
 		new GameObject( "Camera" ).AddComponent<Camera>();
 		GameObject sparks = new GameObject( "Sparks" );
 		sparks.AddComponent<ParticleRenderer>().sharedMaterial = new Material( Shader.Find( "Particles/Additive" ) );
 		ParticleSys particles = sparks.AddComponent<ParticleSys>();
-		particles.m_maxParticles = 4;
+		particles.m_maxParticles = _maxParticles;
+		return particles;
+	}
+
+	[Fact]
+	public void ParticleSystemDrawsItsLiveParticlesAndKeepsTheirIdsAsOthersDie()
+	{
+		ParticleSys particles = Sparks( 4 );
 		particles.MaintainIds();
 		Frames( 1 );
 
@@ -491,11 +498,7 @@ public class VisualsTests : GameTest
 	[Fact]
 	public void ParticleMovedIntoADeadOnesPlaceKeepsItsColour()
 	{
-		new GameObject( "Camera" ).AddComponent<Camera>();
-		GameObject sparks = new GameObject( "Sparks" );
-		sparks.AddComponent<ParticleRenderer>().sharedMaterial = new Material( Shader.Find( "Particles/Additive" ) );
-		ParticleSys particles = sparks.AddComponent<ParticleSys>();
-		particles.m_maxParticles = 2;
+		ParticleSys particles = Sparks( 2 );
 		Frames( 1 );
 
 		particles.Emit( Vector3.zero, Vector3.zero, 1.0f, 0.1f, Color.red, 0.0f, 0.0f );
