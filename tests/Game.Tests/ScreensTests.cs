@@ -484,8 +484,8 @@ public class ScreensTests : GameTest
 		}
 	}
 
-	[Fact]
-	public void DebugMenuLaunchesATrackWhoseFinishLineSpawnsTheMenusRacers()
+	// The debug menu, reached from the title through the options
+	static void OpenTheDebugMenu()
 	{
 		StartAtTitle();
 		Press( "Options" );
@@ -494,6 +494,12 @@ public class ScreensTests : GameTest
 		Run( 1.0f );
 		Press( "DebugMenu" );
 		Run( 1.0f );
+	}
+
+	[Fact]
+	public void DebugMenuLaunchesATrackWhoseFinishLineSpawnsTheMenusRacers()
+	{
+		OpenTheDebugMenu();
 		// No human player: the three AIs alone
 		EngineHost.ClickGUI( "-" );
 		Frames( 1 );
@@ -513,13 +519,7 @@ public class ScreensTests : GameTest
 	public void DebugMenusFourPlayersEachGrappleFromTheirOwnQuarterOfTheScreen()
 	{
 		EngineHost.SetScreen( 800, 600 );
-		StartAtTitle();
-		Press( "Options" );
-		Run( 3.0f );
-		Press( "DebugOptions" );
-		Run( 1.0f );
-		Press( "DebugMenu" );
-		Run( 1.0f );
+		OpenTheDebugMenu();
 		// Four humans, no AI
 		for ( int i = 0; i < 3; ++i )
 		{

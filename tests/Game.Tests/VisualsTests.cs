@@ -185,10 +185,10 @@ public class VisualsTests : GameTest
 		Assert.True( ( quad[1] - quad[0] ).magnitude > 1.0f && ( quad[2] - quad[0] ).magnitude > 1.0f );
 	}
 
-	[Fact]
-	public void ShadowOffTheTrackDropsStraightUnderItsObject()
+	// A box with a shadow, 2 above the ground at (10, 20), told it is off the track
+	static GameObject ShadowedBoxOffTheTrack( bool _night )
 	{
-		new GameObject( "RenderSettings" ).AddComponent<RenderSettings>();
+		new GameObject( "RenderSettings" ).AddComponent<RenderSettings>().m_night = _night;
 		GameObject box = new GameObject( "Box" );
 		box.transform.position = new Vector3( 10.0f, 2.0f, 20.0f );
 		Shadow shadow = box.AddComponent<Shadow>();
@@ -196,6 +196,13 @@ public class VisualsTests : GameTest
 
 		shadow.SetTrackData( null, 0.0f, null, 0 );
 		Frames( 1 );
+		return box;
+	}
+
+	[Fact]
+	public void ShadowOffTheTrackDropsStraightUnderItsObject()
+	{
+		GameObject box = ShadowedBoxOffTheTrack( false );
 
 		Vector3[] quad = Vertices( Object.FindObjectOfType<ShadowManager>() ).Take( 4 ).ToArray();
 		foreach ( Vector3 corner in quad )
@@ -215,14 +222,7 @@ public class VisualsTests : GameTest
 		try
 		{
 			Shadow.s_enableNightShadows = true;
-			new GameObject( "RenderSettings" ).AddComponent<RenderSettings>().m_night = true;
-			GameObject box = new GameObject( "Box" );
-			box.transform.position = new Vector3( 10.0f, 2.0f, 20.0f );
-			Shadow shadow = box.AddComponent<Shadow>();
-			Frames( 1 );
-
-			shadow.SetTrackData( null, 0.0f, null, 0 );
-			Frames( 1 );
+			ShadowedBoxOffTheTrack( true );
 
 			Mesh mesh = Object.FindObjectOfType<ShadowManager>().GetComponent<MeshFilter>().sharedMesh;
 			Vector3[] quads = mesh.vertices.Take( 8 ).ToArray();
