@@ -69,6 +69,7 @@ public class FleeManager : MonoBehaviour
 		// A dead vehicle is marked finished at the moment it died.
 		m_raceManager.SetVehicleFinishedNow(vehicleIndex, true);
 		m_deathOrder[vehicleIndex] = m_numDead++;
+		bool raceComplete = false;
 		
 		// Human racers take the lowest indexes, so losing every human ends the race.
 		if (vehicleIndex < m_raceManager.NumHumans)
@@ -77,6 +78,7 @@ public class FleeManager : MonoBehaviour
 			if (m_numHumansLeft == 0)
 			{
 				RaceComplete();	
+				raceComplete = true;
 			}
 		}
 		
@@ -86,7 +88,10 @@ public class FleeManager : MonoBehaviour
 			if (m_numVehiclesLeft == 1)
 			{
 				BroadcastMessage("FleeManager_StopPursuit");
-				RaceComplete();
+				if (!raceComplete)
+				{
+					RaceComplete();
+				}
 				
 				for (int i = 0; i < m_raceManager.NumRacers; ++i)
 				{
@@ -103,7 +108,10 @@ public class FleeManager : MonoBehaviour
 			// Otherwise the race ends only when every vehicle is dead.
 			if (m_numVehiclesLeft == 0)
 			{
-				RaceComplete();
+				if (!raceComplete)
+				{
+					RaceComplete();
+				}
 				BroadcastMessage("FleeManager_Cruise");
 			}
 		}
