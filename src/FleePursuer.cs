@@ -185,10 +185,10 @@ public class FleePursuer
             // LerpNoClamp is not used but Mathf.Lerp clamps it to the final speed. The table needs
             // at least two entries.
             index0 = System.Math.Min(index0, data.m_normalisedSpeeds.Length - 2);
-            float index1 = segmentDistance - index0;
+            float fraction = segmentDistance - index0;
             float speed0 = data.m_normalisedSpeeds[index0];
             float speed1 = data.m_normalisedSpeeds[index0 + 1];
-            schedSpeedScale = Mathf.Lerp(speed0, speed1, index1);
+            schedSpeedScale = Mathf.Lerp(speed0, speed1, fraction);
             // With the default 0.5 scale and 0.5 offset, normalised speeds 0 to 1 map to a
             // multiplier of 0.5 to 1.
             schedSpeedScale = schedSpeedScale * m_speedScheduleScale + m_speedScheduleOffset;
@@ -314,16 +314,15 @@ public class FleePursuer
         float minDistance = float.MaxValue;
         float lurchDistance = 0.0f;
         Vehicle lurchVehicle = null;
-        bool aiVehicle = false;
+        bool humanAlive = false;
         for (int i = 0; m_raceManager != null && i < m_raceManager.NumRacers; ++i)
         {
             PhysicsVehicle vehicle = m_raceManager.GetVehicle(i) as PhysicsVehicle;
             if (vehicle != null && !vehicle.IsDead)
             {
                 bool human = i < m_raceManager.NumHumans;
-                // This flag is set from human racers despite its name. The boredom catch-up below
-                // applies only when at least one human is alive.
-                aiVehicle |= human;
+                // The boredom catch-up below applies only when at least one human is alive.
+                humanAlive |= human;
 
                 float distance = TrackUtils.ForwardDistance(m_traverser.Location, vehicle.Location);
                 if (!float.IsNaN(distance))
@@ -367,7 +366,7 @@ public class FleePursuer
         // These overrides push to catch-up speed from any state except StoppedPursuit: the pursuer
         // is near the leader from behind, or every human is beyond the boredom distance.
         if (lurchHeadDistance < m_chomperPushDistanceThreshold ||
-            (aiVehicle && minDistanceHuman > m_boredomDistanceThreshold))
+            (humanAlive && minDistanceHuman > m_boredomDistanceThreshold))
         {
             if (m_state == State.CoolDown)
             {
@@ -431,17 +430,17 @@ public class FleePursuer
         // the carried tiers. After 20 s at 10 s per tier that is 2 tiers, so the base is
         // m_coolDownSpeed plus 2.
         float totalTierTime = (m_timeInState / m_survivalCatchupTierTime) + m_accumulatedSurvivalTier;
-        float distanceAbove = totalTierTime * m_survivalCatchupTierSpeed;
-        float speed = m_coolDownSpeed + distanceAbove;
+        float speedAbove = totalTierTime * m_survivalCatchupTierSpeed;
+        float speed = m_coolDownSpeed + speedAbove;
         if (m_speed < speed)
         {
             TendToSpeed(speed);
         }
         else
         {
-            // Once at base speed, acceleration aims for a closing speed of distanceAbove on the
+            // Once at base speed, acceleration aims for a closing speed of speedAbove on the
             // nearest racer.
-            float speedError = distanceAbove - _relativeSpeed;
+            float speedError = speedAbove - _relativeSpeed;
             float acceleration = speedError / m_reactionTime;
             TendToAcceleration(acceleration);
         }
@@ -459,8 +458,8 @@ public class FleePursuer
 
     void TendToSpeed(float _speed)
     {
-        float a = _speed - m_speed;
-        float acceleration = a / m_reactionTime;
+        float speedError = _speed - m_speed;
+        float acceleration = speedError / m_reactionTime;
         TendToAcceleration(acceleration);
     }
 
