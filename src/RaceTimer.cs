@@ -168,8 +168,8 @@ public class RaceTimer : MonoBehaviour {
         float fullMinutes = time * ( 1.0f / 60.0f ); // no. of seconds in minute
         float minutes = Mathf.Floor( fullMinutes );
         float partMinutes = ( fullMinutes - minutes ) * 6.0f;
-        float tensMinutes = Mathf.Floor( partMinutes );
-        float partTens = ( partMinutes - tensMinutes ) * 10.0f;
+        float tens = Mathf.Floor( partMinutes );
+        float partTens = ( partMinutes - tens ) * 10.0f;
         float seconds = Mathf.Floor( partTens );
         float partSeconds = ( partTens - seconds ) * 10.0f;
         float tenths = Mathf.Floor( partSeconds );
@@ -180,7 +180,7 @@ public class RaceTimer : MonoBehaviour {
         // Digits are only set when m_visuals is assigned.
         if ( m_visuals != null ) {
             m_minutes.Set( (int)minutes, _immediate );
-            m_tens.Set( (int)tensMinutes, _immediate );
+            m_tens.Set( (int)tens, _immediate );
             m_seconds.Set( (int)seconds, _immediate );
             m_tenths.Set( (int)tenths, _immediate );
         }
