@@ -1705,9 +1705,9 @@ public class RaceManager : MonoBehaviour
     {
         if (m_instantiatedObjects != null)
         {
-            foreach (GameObject m_instantiatedObject in m_instantiatedObjects)
+            foreach (GameObject instantiatedObject in m_instantiatedObjects)
             {
-                Destroy(m_instantiatedObject);
+                Destroy(instantiatedObject);
             }
             m_instantiatedObjects = null;
         }
