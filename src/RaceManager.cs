@@ -1332,13 +1332,13 @@ public class RaceManager : MonoBehaviour
 
         for (int i = 0; i != m_vehiclesInRaceOrder.Length; i++)
         {
-            VehicleInfo race = m_vehiclesInRaceOrder[i];
-            int index = race.Vehicle.PlayerIndex;
-            int colour = race.Vehicle.ColourIndex;
+            VehicleInfo racer = m_vehiclesInRaceOrder[i];
+            int index = racer.Vehicle.PlayerIndex;
+            int colour = racer.Vehicle.ColourIndex;
 
-            if (race.LapJustCompleted)
+            if (racer.LapJustCompleted)
             {
-                race.LapJustCompleted = false;
+                racer.LapJustCompleted = false;
 
                 PositionPopup lapPopup = m_lapPopups[index];
                 if (lapPopup != null)
@@ -1347,26 +1347,26 @@ public class RaceManager : MonoBehaviour
                     RaceEvent.PointsType awardsPoints = m_currentRace.AwardPointsType;
                     if (awardsPoints == RaceEvent.PointsType.Position)
                     {
-                        if (race.LapsRemaining == 0)
+                        if (racer.LapsRemaining == 0)
                         {
                             lapString = m_popup_Finished;
                         }
-                        else if (race.LapsRemaining == 1)
+                        else if (racer.LapsRemaining == 1)
                         {
                             lapString = m_popup_FinalLap;
                         }
                         else
                         {
-                            lapString = string.Format("{0} {1}/{2}", m_popup_Lap, 1 + NumLaps - race.LapsRemaining, NumLaps);
+                            lapString = string.Format("{0} {1}/{2}", m_popup_Lap, 1 + NumLaps - racer.LapsRemaining, NumLaps);
                         }
                     }
                     else if (awardsPoints == RaceEvent.PointsType.BestLap)
                     {
-                        lapString = string.Format("{0:0.00}s", race.BestLapTime);
+                        lapString = string.Format("{0:0.00}s", racer.BestLapTime);
                     }
                     else if (awardsPoints == RaceEvent.PointsType.TotalTime)
                     {
-                        lapString = string.Format("{0:0.00}s", race.TimeForCompletedLaps);
+                        lapString = string.Format("{0:0.00}s", racer.TimeForCompletedLaps);
                     }
 
                     if (lapString != null)
@@ -1381,26 +1381,26 @@ public class RaceManager : MonoBehaviour
                     positionPopup.Popup(m_positionStrings[i]);
                 }
 
-                if (race.IsFinished == false)
+                if (racer.IsFinished == false)
                 {
                     // Once anyone has finished, every racer crossing the line is finished too,
                     // even with laps to go, so later racers place in the order they cross.
-                    if ((race.LapsRemaining == 0) || (m_raceState != RaceState.Running))
+                    if ((racer.LapsRemaining == 0) || (m_raceState != RaceState.Running))
                     {
                         if (m_raceState == RaceState.Running)
                         {
                             m_raceState = RaceState.RunningFinishing;
                         }
 
-                        race.FinishNow(false);
+                        racer.FinishNow(false);
 
                         // A finisher's total time is raised to at least that of everyone ahead, so
                         // times on the results never go down with position.
                         for (int pi = 0; pi != i; pi++)
                         {
-                            if (race.TimeForCompletedLaps < m_vehiclesInRaceOrder[pi].TimeForCompletedLaps)
+                            if (racer.TimeForCompletedLaps < m_vehiclesInRaceOrder[pi].TimeForCompletedLaps)
                             {
-                                race.TimeForCompletedLaps = m_vehiclesInRaceOrder[pi].TimeForCompletedLaps;
+                                racer.TimeForCompletedLaps = m_vehiclesInRaceOrder[pi].TimeForCompletedLaps;
                             }
                         }
 
@@ -1408,8 +1408,8 @@ public class RaceManager : MonoBehaviour
                         {
                             // The leader shows total time and -1 laps behind. Everyone else shows
                             // their gap to the leader.
-                            int lapsBehind = (i == 0) ? -1 : race.LapsRemaining - m_vehiclesInRaceOrder[0].LapsRemaining;
-                            float raceTime = (i == 0) ? race.TimeForCompletedLaps : race.TimeForCompletedLaps - m_vehiclesInRaceOrder[0].TimeForCompletedLaps;
+                            int lapsBehind = (i == 0) ? -1 : racer.LapsRemaining - m_vehiclesInRaceOrder[0].LapsRemaining;
+                            float raceTime = (i == 0) ? racer.TimeForCompletedLaps : racer.TimeForCompletedLaps - m_vehiclesInRaceOrder[0].TimeForCompletedLaps;
 
                             int points = RaceCampaign.GetPointsForPosition(i + 1);
                             if (m_tournamentScores != null)
@@ -1431,7 +1431,7 @@ public class RaceManager : MonoBehaviour
                             string name = CurrentRace.GetPlayerName(colour);
                             if (name.Length == 0)
                             {
-                                if (race.IsHuman)
+                                if (racer.IsHuman)
                                 {
                                     // The Game Center alias is used only in single-human races.
                                     if (m_numHumans == 1 && GameCenterBinding.isPlayerAuthenticated())
@@ -1445,18 +1445,18 @@ public class RaceManager : MonoBehaviour
                                 }
                                 else
                                 {
-                                    name = PlayerNames.GetName(colour, race.AIDifficulty);
+                                    name = PlayerNames.GetName(colour, racer.AIDifficulty);
                                 }
                             }
 
-                            OnAddRaceResult(i + 1, name, index, colour, lapsBehind, raceTime, race.BestLapTime, points);
+                            OnAddRaceResult(i + 1, name, index, colour, lapsBehind, raceTime, racer.BestLapTime, points);
                         }
                     }
                 }
             }
 
-            humansCompleted &= (!race.IsHuman || race.IsFinished);
-            allcompleted &= race.IsFinished;
+            humansCompleted &= (!racer.IsHuman || racer.IsFinished);
+            allcompleted &= racer.IsFinished;
         }
 
         // With humans in the race, the end sequence starts once every human has finished. With no
