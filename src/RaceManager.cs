@@ -239,10 +239,10 @@ public class RaceManager : MonoBehaviour
                 gp.Play(_race.m_playerData[Vehicle.ColourIndex].m_ghostData);
             }
 
-            GhostRecorder git = Vehicle.GetComponent<GhostRecorder>();
-            if (git != null)
+            GhostRecorder recorder = Vehicle.GetComponent<GhostRecorder>();
+            if (recorder != null)
             {
-                git.BeginRecord();
+                recorder.BeginRecord();
             }
         }
         public void FinishNow(bool _addRemainingTime)
@@ -277,15 +277,15 @@ public class RaceManager : MonoBehaviour
                     m_timeForIncompletedLaps = Vehicle.CurrentLapTime;
                 }
 
-                GhostRecorder git = Vehicle.GetComponent<GhostRecorder>();
-                if (git != null)
+                GhostRecorder recorder = Vehicle.GetComponent<GhostRecorder>();
+                if (recorder != null)
                 {
                     PhysicsVehicle pv = Vehicle as PhysicsVehicle;
                     if (pv != null)
                     {
                         pv.HandbrakeOn = true;
                     }
-                    git.EndRecordIn(c_ghostAdditionalRecordTime);
+                    recorder.EndRecordIn(c_ghostAdditionalRecordTime);
                 }
             }
         }
@@ -330,11 +330,11 @@ public class RaceManager : MonoBehaviour
         {
             get
             {
-                GhostRecorder git = Vehicle.GetComponent<GhostRecorder>();
-                if (git != null)
+                GhostRecorder recorder = Vehicle.GetComponent<GhostRecorder>();
+                if (recorder != null)
                 {
-                    git.EndRecord();
-                    return git.ToByteArray();
+                    recorder.EndRecord();
+                    return recorder.ToByteArray();
                 }
                 return null;
             }
