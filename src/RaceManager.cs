@@ -164,13 +164,13 @@ public class RaceManager : MonoBehaviour
             Vehicle lvehicle = left.Vehicle;
             Vehicle rvehicle = right.Vehicle;
 
-            int ldelta = lvehicle.LastWaypoint;
-            int rdelta = rvehicle.LastWaypoint;
+            int lwaypoint = lvehicle.LastWaypoint;
+            int rwaypoint = rvehicle.LastWaypoint;
             // A higher LastWaypoint sorts first. With waypoints 7 and 5 this returns -2 for the
             // left racer.
-            if (ldelta != rdelta)
+            if (lwaypoint != rwaypoint)
             {
-                return (rdelta - ldelta);
+                return (rwaypoint - lwaypoint);
             }
 
             // Distance along the spline is compared only when both racers are on the same spline.
@@ -182,16 +182,16 @@ public class RaceManager : MonoBehaviour
                 TrackSpline rspline = rvehicle.CurrentTrackSpline;
                 if (lspline == rspline)
                 {
-                    float lt = lspline.ReParamTtoS(lvehicle.CurrentT);
-                    float rt = rspline.ReParamTtoS(rvehicle.CurrentT);
+                    float ls = lspline.ReParamTtoS(lvehicle.CurrentT);
+                    float rs = rspline.ReParamTtoS(rvehicle.CurrentT);
 
                     const float epsilon = 2.0f;
 
-                    if (lt > rt + epsilon)
+                    if (ls > rs + epsilon)
                     {
                         return -1;
                     }
-                    if (rt > lt + epsilon)
+                    if (rs > ls + epsilon)
                     {
                         return +1;
                     }
