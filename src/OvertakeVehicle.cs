@@ -15,7 +15,7 @@ public class OvertakeVehicle : MonoBehaviour
 
 		//Set up the visuals.
 		GameObject visualsPrefab = (GameObject)Resources.Load(VehicleFactory.c_visualsPrefabPaths[_playerIndex]);
-		GameObject visuals = (GameObject)Instantiate((UnityEngine.Object)visualsPrefab); 
+		GameObject visuals = (GameObject)Instantiate(visualsPrefab); 
 		
 		// The visuals are attached at the vehicle's origin with no local rotation.
 		visuals.transform.parent = m_vehicle.transform;
