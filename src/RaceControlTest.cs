@@ -19,7 +19,7 @@ public class RaceControlTest : MonoBehaviour
 		if (m_testEvent != null)
 		{
 			// See if there is already a RaceControl
-			GameObject raceControlGO = GameObject.FindGameObjectWithTag("RaceControl") as GameObject;
+			GameObject raceControlGO = GameObject.FindGameObjectWithTag("RaceControl");
 
 			if (raceControlGO == null)
 			{
