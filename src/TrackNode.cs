@@ -56,9 +56,7 @@ public class TrackNode
 			}
 			else
 			{
-				// The cast is needed because the bitwise complement of a flag value is an int
-				// here.
-				flags = (Flags)(flags & ~Flags.CatmulRom);
+				flags = flags & ~Flags.CatmulRom;
 			}
 		}
 	}
