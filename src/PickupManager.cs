@@ -157,7 +157,7 @@ public class PickupManager : MonoBehaviour
 	
 	//Pickups have been collected by the player.
 	//"Slow down and take the cash" says the announcer.
-	void OnCollected(Pickup _object)
+	void OnCollected(Pickup _pickup)
 	{
 		if (m_raceActive && m_raceManager != null)
 		{
@@ -201,11 +201,11 @@ public class PickupManager : MonoBehaviour
 		        m_raceManager.RaceComplete();
 				m_raceActive = false;
 
-				_object.SendMessage("PlayCollectedFinal");
+				_pickup.SendMessage("PlayCollectedFinal");
 			}
 			else
 			{
-				_object.SendMessage("PlayCollected");
+				_pickup.SendMessage("PlayCollected");
 			}
 		}
 	}
