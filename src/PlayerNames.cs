@@ -47,14 +47,14 @@ public static class PlayerNames
 		Int32 numDifficulties = difficulties.Length;
 		// Initialise arrays with correct dims.
 		s_aiNames = new string[numDifficulties, 4];
-		for (int c_difficultyIndex = 0 ; c_difficultyIndex < numDifficulties ; ++c_difficultyIndex)
+		for (int difficultyIndex = 0 ; difficultyIndex < numDifficulties ; ++difficultyIndex)
 		{
 			// For each player.
 			for (int i = 0 ; i < 4 ; ++i)
 			{
 				// The key is the enum name followed by the index.
-				s_aiNames[c_difficultyIndex, i] = Localisation.Strings.GetString("ID_PlayerName_" +
-		                                                                     difficulties[c_difficultyIndex] +
+				s_aiNames[difficultyIndex, i] = Localisation.Strings.GetString("ID_PlayerName_" +
+		                                                                     difficulties[difficultyIndex] +
 		                                                                     i);
 			}
 		}
