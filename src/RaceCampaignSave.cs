@@ -510,27 +510,27 @@ public class RaceCampaignSave : MonoBehaviour
         /// </summary>
         public void Load(SerialiseNode _node, bool _additive)
         {
-            foreach(var tourData in _node.Children)
+            foreach(var raceNode in _node.Children)
             {
-                if(tourData.Tag == RaceCampaignSave.c_raceDataTagName)
+                if(raceNode.Tag == RaceCampaignSave.c_raceDataTagName)
                 {
-                    string name = tourData.Properties[RaceCampaignSave.c_namePropertyName];
+                    string name = raceNode.Properties[RaceCampaignSave.c_namePropertyName];
                     RaceEventSaveData raceData;
                     if(m_raceSaves.TryGetValue(name, out raceData))
                     {
                         if(_additive)
                         {
-                            raceData.LoadPropertiesAdditive(tourData.ReadProperties);
+                            raceData.LoadPropertiesAdditive(raceNode.ReadProperties);
                         }
                         else
                         {
-                            raceData.SerialiseProperties(tourData.ReadProperties);
+                            raceData.SerialiseProperties(raceNode.ReadProperties);
                         }
                     }
                 }
                 else
                 {
-                    Debug.LogError(string.Format("RCSave: Unknown tag '{0}'", tourData.Tag));
+                    Debug.LogError(string.Format("RCSave: Unknown tag '{0}'", raceNode.Tag));
                 }
             }
         }
