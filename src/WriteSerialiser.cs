@@ -12,12 +12,12 @@ public class WriteSerialiser : IDisposable, ISerialiser
 	/// still in step with the writer. Changing either value breaks reading of data written before
 	/// the change.
 	/// </summary>
-	private const uint SENTINAL = 3236803774u;
+	private const uint SENTINAL = SerialiseUtils.c_sentinalValue;
 	/// <summary>
 	/// Marker written once by EndOfSerialise after everything else. It must stay distinct from
 	/// SENTINAL.
 	/// </summary>
-	private const uint EOF      = 3305041933u;
+	private const uint EOF      = SerialiseUtils.c_endSentinalValue;
 
 	/// <summary>
 	/// Writes properties to the stream.
