@@ -102,7 +102,7 @@ public class GhostRecorder : MonoBehaviour
 
         bitfields.grapplePointIndex = (gp != null ? gp.Index : -1);
         bitfields.trackSplineIndex  = GhostSerialisation.ToTrackSplineIndex(m_vehicle.CurrentTrackSpline, m_vehicle.CurrentTrackHub);
-        bitfields.waypoint          = (int)m_vehicle.LastWaypoint;
+        bitfields.waypoint          = m_vehicle.LastWaypoint;
         bitfields.onLapEvent        = m_onLapEvent;
         bitfields.onBoostEvent      = m_onBoostEvent;
 
