@@ -124,11 +124,11 @@ public class PipeGUI_FreeplayPlayerSelection : MonoBehaviour
 			{
 				if (m_playerButtons[i].StateNum == PipeGUI_FreeplayPlayerSelectButton.State.Human)
 				{
-					humanPlayerMask |= (1 << (i & 31));
+					humanPlayerMask |= (1 << i);
 				}
 				else if (m_playerButtons[i].StateNum == PipeGUI_FreeplayPlayerSelectButton.State.AI)
 				{
-					aiPlayerMask |= (1 << (i & 31));
+					aiPlayerMask |= (1 << i);
 				}
 			}
 			
