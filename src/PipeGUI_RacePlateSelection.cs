@@ -106,7 +106,7 @@ public class PipeGUI_RacePlateSelection : MonoBehaviour
 			return;
 		}
 		
-		for (int index = 0; index < (int)m_plates.Length; ++index)
+		for (int index = 0; index < m_plates.Length; ++index)
 		{
 			PipeGUI_TrackPlateWidget widget = m_plates[index];
 			
