@@ -88,7 +88,7 @@ public class PipeGUI_AsyncTrackWidget : MonoBehaviour
 		}
 
 		// enable/disable the pulse on the race
-		PipeGUI_Pulse[] pulses = base.GetComponentsInChildren<PipeGUI_Pulse>();
+		PipeGUI_Pulse[] pulses = GetComponentsInChildren<PipeGUI_Pulse>();
 		if(pulses != null)
 		{
 			foreach(PipeGUI_Pulse p in pulses)
