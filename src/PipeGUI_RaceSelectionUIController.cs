@@ -118,7 +118,7 @@ public class PipeGUI_RaceSelectionUIController : MonoBehaviour
 		{
 			IUIListObject listItem = scrollList.CreateItem(m_listItemPrefab);
             
-			PipeGUI_RacePlateSelection selection = ((IUIObject)listItem).gameObject.GetComponent<PipeGUI_RacePlateSelection>();
+			PipeGUI_RacePlateSelection selection = listItem.gameObject.GetComponent<PipeGUI_RacePlateSelection>();
 			
 			if (selection != null)
 			{
@@ -152,7 +152,7 @@ public class PipeGUI_RaceSelectionUIController : MonoBehaviour
 
     private IEnumerator PlayFanfareImpl(RaceCampaignSave.RaceTourSaveData _saveData, BusyIcon _busyIcon, RaceTour _unlockedTour)
     {
-        PipeGUI_RacePlateSelection widget = ((IUIObject)m_scrollList.SnappedItem).gameObject.GetComponent<PipeGUI_RacePlateSelection>();
+        PipeGUI_RacePlateSelection widget = m_scrollList.SnappedItem.gameObject.GetComponent<PipeGUI_RacePlateSelection>();
 
         // The fanfare runs only when the snapped page shows the saved tour. Scrolling is locked
         // until it ends.
@@ -167,7 +167,7 @@ public class PipeGUI_RaceSelectionUIController : MonoBehaviour
 	
 	private void OnItemSnapped(IUIListObject _item)
 	{
-		PipeGUI_RacePlateSelection select = ((IUIObject)_item).gameObject.GetComponent<PipeGUI_RacePlateSelection>();
+		PipeGUI_RacePlateSelection select = _item.gameObject.GetComponent<PipeGUI_RacePlateSelection>();
 		
 		if (m_tourName != null)
 		{
