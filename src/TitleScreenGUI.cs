@@ -33,8 +33,7 @@ public class TitleScreenGUI : MonoBehaviour
 			raceControl = (GameObject) GameObject.Instantiate(m_raceControlPrefab);
 		}
 		
-		GameManager gameManager = raceControl.GetComponent<GameManager>();
-		m_gameManager = gameManager;
+		m_gameManager = raceControl.GetComponent<GameManager>();
 		
 		m_turnBasedMatchManager = raceControl.GetComponent<TurnBasedMatchManager>();
 		
