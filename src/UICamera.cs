@@ -23,19 +23,18 @@ public class UICamera : MonoBehaviour
 			
 			if (cameras != null)
 			{
-				int numRenderTextures = 0;
+				int numScreenCameras = 0;
 				for (int i = 0; i < cameras.Length; ++i)
 				{
-					// Counts tagged cameras drawing straight to the screen, despite the variable
-					// name.
+					// Counts tagged cameras drawing straight to the screen.
 					if (cameras[i].camera.targetTexture == null)
 					{
-						++numRenderTextures;		
+						++numScreenCameras;		
 					}
 				}
 				
 				//disable clearing if multiple cameras on same layer
-				if (numRenderTextures > 1)
+				if (numScreenCameras > 1)
 				{
 					// Clearing here would wipe what the other on-screen camera has already drawn.
 					camera.clearFlags = CameraClearFlags.Nothing;
