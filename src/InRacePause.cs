@@ -177,14 +177,14 @@ public class InRacePause : MonoBehaviour
     IEnumerator DelayedRaceControlBroadcast(string _methodName)
     {
         // The wait counts game-level delta time, so it advances while the game is paused.
-        float startTime = 0.0f;
+        float elapsedTime = 0.0f;
         
         if(TimeEx.IsAvailable)
         {
-            while(startTime < m_delayFromPause)
+            while(elapsedTime < m_delayFromPause)
             {
                 yield return null;
-                startTime += TimeEx.DeltaTime(PauseLevel.Game);
+                elapsedTime += TimeEx.DeltaTime(PauseLevel.Game);
             }
         }
 

@@ -278,11 +278,11 @@ public class PipeGUI_ShareResult : MonoBehaviour
     {
         if (TimeEx.IsAvailable)
         {
-            float startTime = 0;
-            while (startTime < _seconds)
+            float elapsedTime = 0;
+            while (elapsedTime < _seconds)
             {
                 yield return null; 
-                startTime += TimeEx.DeltaTime(PauseLevel.Game);
+                elapsedTime += TimeEx.DeltaTime(PauseLevel.Game);
             }
         }
         else
