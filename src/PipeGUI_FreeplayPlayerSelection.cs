@@ -64,7 +64,7 @@ public class PipeGUI_FreeplayPlayerSelection : MonoBehaviour
 	{
 		// The stored toggle state is cast straight to AIDifficulty in OnNextSelected, so the
 		// toggle order must match that enum.
-		m_aiDifficultyButton.SetToggleState(Settings.GetInt(s_freeplayAIDifficulty, 1));		//1 == AIDifficulty.Normal
+		m_aiDifficultyButton.SetToggleState(Settings.GetInt(s_freeplayAIDifficulty, (int)AIDifficulty.Medium));
 		RefreshAIText();
 	}
 
