@@ -22,7 +22,7 @@ public class PipeGUI_NameTimeLapPoints : MonoBehaviour {
 		{
 			if (m_text != null)
 			{
-				// A negative lapsesBehind means this racer finished on the lead lap, so the
+				// A negative _lapsBehind means this racer finished on the lead lap, so the
 				// absolute time is shown. Zero shows a "+" gap, and above zero shows laps down.
 				// For example, 83.5 seconds shows as "1:23.500".
 				if (_lapsBehind < 0)
