@@ -315,7 +315,6 @@ namespace UnityEngine
 			}
 		}
 
-		// Calls a per-frame message on every started, enabled behaviour of an active object.
 		// The project's script execution order: scripts with a lower number run their per-frame
 		// messages first; the rest keep the order they were created in.
 		internal static readonly Dictionary<Type, int> s_executionOrder = new Dictionary<Type, int>();
