@@ -69,8 +69,8 @@ namespace UnityEngine
 		static GameObject CloneHierarchy( GameObject _source, Transform _parent, Dictionary<object, object> _map )
 		{
 			GameObject copy = new GameObject( _source.name );
-			map( _map, _source, copy );
-			map( _map, _source.transform, copy.transform );
+			Map( _map, _source, copy );
+			Map( _map, _source.transform, copy.transform );
 			copy.tag = _source.tag;
 			copy.layer = _source.layer;
 			copy.m_activeSelf = _source.m_activeSelf;
@@ -95,7 +95,7 @@ namespace UnityEngine
 					( (Behaviour)cc ).m_enabled = b.m_enabled;
 				}
 				copy.m_components.Add( cc );
-				map( _map, c, cc );
+				Map( _map, c, cc );
 				Engine.OnComponentAdded( cc );
 			}
 			foreach ( Transform child in _source.transform.m_children )
@@ -105,7 +105,7 @@ namespace UnityEngine
 			return copy;
 		}
 
-		static void map( Dictionary<object, object> _map, object _from, object _to )
+		static void Map( Dictionary<object, object> _map, object _from, object _to )
 		{
 			_map[_from] = _to;
 		}
