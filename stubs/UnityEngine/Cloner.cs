@@ -190,8 +190,7 @@ namespace UnityEngine
 			{
 				return _value;
 			}
-			Object obj = _value as Object;
-			if ( obj != null || _value is Object )
+			if ( _value is Object )
 			{
 				object mapped;
 				return _map.TryGetValue( _value, out mapped ) ? mapped : _value;
