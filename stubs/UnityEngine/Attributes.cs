@@ -85,8 +85,7 @@ namespace UnityEngine
 
 		public static int NameToLayer( string _layerName )
 		{
-			int index = Array.IndexOf( EngineHost.LayerNames, _layerName );
-			return index;
+			return Array.IndexOf( EngineHost.LayerNames, _layerName );
 		}
 
 		public static string LayerToName( int _layer )
