@@ -103,7 +103,7 @@ namespace Example
 
 		static void RaceControlPrefab( GameObject _loadScreen )
 		{
-			RaceCampaign[] saved = System.Array.ConvertAll( c_savedCampaigns, Campaign );
+			RaceCampaign[] saved = System.Array.ConvertAll( s_savedCampaigns, Campaign );
 
 			GameObject raceControl = EngineHost.NewPrefab( c_raceControlPrefab );
 			raceControl.tag = "RaceControl";

@@ -22,7 +22,7 @@ namespace Example
 		public const string c_turnBasedCampaign = "Campaigns/TurnBased";
 
 		// The campaigns with a save of their own (what resetting the game empties)
-		public static readonly string[] c_savedCampaigns = { c_singlePlayerCampaign, c_bonusCampaign, c_demoCampaign };
+		public static readonly string[] s_savedCampaigns = { c_singlePlayerCampaign, c_bonusCampaign, c_demoCampaign };
 
 		static readonly string[] s_awardNames = { "Bronze", "Silver", "Gold" };
 
@@ -102,7 +102,7 @@ namespace Example
 			GameObject root = new GameObject( "OptionsScreen" );
 			PipeGUI_OptionsScreen options = root.AddComponent<PipeGUI_OptionsScreen>();
 			root.audio.clip = Sound( "VolumeSample" );
-			options.m_campaigns = System.Array.ConvertAll( c_savedCampaigns, Campaign );
+			options.m_campaigns = System.Array.ConvertAll( s_savedCampaigns, Campaign );
 
 			// The yes/no dialog holds back the screen's (GUI) layer, so its buttons are on the
 			// dialogs' layer (Popup)
@@ -135,7 +135,7 @@ namespace Example
 			UiCamera( false );
 			GameObject root = new GameObject( "OptionsScreenDebug" );
 			TitleOptionsGUI options = root.AddComponent<TitleOptionsGUI>();
-			options.m_campaigns = System.Array.ConvertAll( c_savedCampaigns, Campaign );
+			options.m_campaigns = System.Array.ConvertAll( s_savedCampaigns, Campaign );
 
 			// The vehicle radio buttons: one per type, and one whose text field names any other
 			GameObject vehicles = UiObject( "UIControllerVehicleSelect", root );

@@ -35,7 +35,7 @@ public class FlowTests : GameTest
 	static SaveManager NewSaveManager()
 	{
 		GameObject prefab = EngineHost.NewPrefab( "Tests/SaveManager" );
-		prefab.AddComponent<SaveManager>().m_campaigns = Array.ConvertAll( Stage.c_savedCampaigns, Stage.Campaign );
+		prefab.AddComponent<SaveManager>().m_campaigns = Array.ConvertAll( Stage.s_savedCampaigns, Stage.Campaign );
 		return ( (GameObject)UnityEngine.Object.Instantiate( prefab ) ).GetComponent<SaveManager>();
 	}
 
