@@ -278,14 +278,14 @@ public class ParticleSys : MonoBehaviour
 		{
 			// Without animation, each particle's colour is written once into its four vertices
 			// here; they follow the particle when it is moved into a dead particle's slot.
-			uint IDX = (uint)(idx * 4);
-			m_colours[IDX] = _colour;
-			++IDX;
-			m_colours[IDX] = _colour;
-			++IDX;
-			m_colours[IDX] = _colour;
-			++IDX;
-			m_colours[IDX] = _colour;
+			uint vertexIdx = (uint)(idx * 4);
+			m_colours[vertexIdx] = _colour;
+			++vertexIdx;
+			m_colours[vertexIdx] = _colour;
+			++vertexIdx;
+			m_colours[vertexIdx] = _colour;
+			++vertexIdx;
+			m_colours[vertexIdx] = _colour;
 			m_coloursUpdated = true;
 		}
 		
@@ -664,10 +664,10 @@ public class ParticleSys : MonoBehaviour
 		{
 			// uv animation
 			float frame = 1.0f - m_particles[i].m_energy * m_particles[i].m_startEnergyRecip;
-			int album = Mathf.FloorToInt(frame * m_frameScale);
-			album %= m_numFrames;
-			int ix = album % m_numFramesX;
-			int iy = album / m_numFramesX;
+			int frameIndex = Mathf.FloorToInt(frame * m_frameScale);
+			frameIndex %= m_numFrames;
+			int ix = frameIndex % m_numFramesX;
+			int iy = frameIndex / m_numFramesX;
 			float uvX1 = ix * m_numFramesXRecip;
 			// V starts at 1 so that row 0 is the top row of the texture sheet.
 			float uvY1 = 1.0f - iy * m_numFramesYRecip;
