@@ -268,10 +268,10 @@ public class VehicleVisuals : MonoBehaviour
 				}
 				m_trailShadowColour *= 0.7f;
 				
-				const float _trailShadowUVSize = 0.90625f;
+				const float c_trailShadowUVSize = 0.90625f;
 				// A vertically centred UV strip: with height 0.90625 the bottom is (1-0.90625)/2 =
 				// 0.046875.
-				Rect trailUVRect = new Rect(0.0f, (1.0f-_trailShadowUVSize)*0.5f, 0.2266f, _trailShadowUVSize);
+				Rect trailUVRect = new Rect(0.0f, (1.0f-c_trailShadowUVSize)*0.5f, 0.2266f, c_trailShadowUVSize);
 				m_trailShadow = TrailMesh.Create(m_transform.position, trailUVRect, m_trailShadowColour, m_trailSegmentCount);
 				m_trailShadow.renderer.sharedMaterial = (Material)Resources.Load("Materials/TrailGrappleShadow");
 				
@@ -338,16 +338,14 @@ public class VehicleVisuals : MonoBehaviour
 			if (headlight0 != null)
 			{
 				headlight0.transform.parent = this.transform;
-				// The volume and spray constants are reused as plain numbers here (0.3 up, 1.2
-				// forward), so changing either constant also moves the headlights.
-				headlight0.transform.localPosition = new Vector3(-0.5f, c_nonHumanVolumeScale, c_snowSprayAlphaScale);
+				headlight0.transform.localPosition = new Vector3(-0.5f, 0.3f, 1.2f);
 				headlight0.transform.localRotation = Quaternion.identity;
 			}
 			GameObject headlight1 = UnityEngine.Object.Instantiate(m_headlightPrefab) as GameObject;
 			if (headlight1 != null)
 			{
 				headlight1.transform.parent = this.transform;
-				headlight1.transform.localPosition = new Vector3(0.5f, c_nonHumanVolumeScale, c_snowSprayAlphaScale);
+				headlight1.transform.localPosition = new Vector3(0.5f, 0.3f, 1.2f);
 				headlight1.transform.localRotation = Quaternion.identity;
 			}
 		}
@@ -847,7 +845,7 @@ public class VehicleVisuals : MonoBehaviour
 			float oilSlickTime = m_vehicle.OilSlickTime;
 			float curOilSlickAlpha = Mathf.Clamp01(oilSlickTime);
 			// OilSlickTime at or below 0 gives alpha 0, which ends the mark this frame.
-			bool c = (curOilSlickAlpha == 0.0f);
+			bool endMark = (curOilSlickAlpha == 0.0f);
 			if (!m_currentOilSlickMark.IsActive)
 			{
 				// The first point is transparent so the mark fades in from nothing.
@@ -858,11 +856,11 @@ public class VehicleVisuals : MonoBehaviour
 				bool needsNew = m_currentOilSlickMark.NextPoint(skidMarkPos, skidMarkForward*c_skidMarkWidth, c_skidMarkSegmentSize, new Color(0.0f, 0.0f, 0.0f, curOilSlickAlpha));
 				if (needsNew)
 				{
-					c = true;
+					endMark = true;
 				}
 			}
 			
-			if (c)
+			if (endMark)
 			{
 				m_currentOilSlickMark.End(c_skidMarkFadeTime);
 				m_currentOilSlickMark = null;
@@ -997,10 +995,10 @@ public class VehicleVisuals : MonoBehaviour
 			vehicleVelocity *= 0.75f;
 			for(int i = 0; i < 1; ++i)
 			{
-				float lerp = i / (float)1;
+				float lerp = i / 1.0f;
 				
 				Vector3 position = vehiclePosition;
-				position += UnityEngine.Random.insideUnitSphere * c_skidMarkUpOffset;
+				position += UnityEngine.Random.insideUnitSphere * 0.05f;
 				position += vehicleVelocity * (lerp * deltaTime);
 				
 				Vector3 velocity = UnityEngine.Random.insideUnitSphere;
@@ -1079,8 +1077,7 @@ public class VehicleVisuals : MonoBehaviour
 				}
 				if (major)
 				{
-					// The skid-mark width 0.4 is reused here as a velocity scale for sparks.
-					Vector3 emitVelocity2 = (_collision.rigidbody.velocity + _rigidbodyVelocity)*c_skidMarkWidth;
+					Vector3 emitVelocity2 = (_collision.rigidbody.velocity + _rigidbodyVelocity)*0.4f;
 					float emitCircleAngle = MathUtils.AngleOnXZ(contact.normal);
 					m_sparksParticleEmitter.Emit(contact.point, emitVelocity2, 3.0f, 0.35f, new Color(1.0f, 1.0f, 1.0f, 0.75f), emitCircleAngle, 0.0f);
 				}
@@ -1195,7 +1192,7 @@ public class VehicleVisuals : MonoBehaviour
 		if (trackMag > c_minSpeed)
 		{
 			Vector3 particlePosition = _trackPoint;
-			Vector3 particleVelocity = trackVelocity*c_skidMarkUpOffset;
+			Vector3 particleVelocity = trackVelocity*0.05f;
 			
 			float alpha = (trackMag-c_minSpeed)/(c_maxSpeed-c_minSpeed);
 			alpha = Mathf.Min(alpha, 1.0f);
@@ -1205,9 +1202,8 @@ public class VehicleVisuals : MonoBehaviour
 			float posMagPos = Vector3.Dot(_position, _trackNormal);
 			float posMagOffset = posMagPos-tracMagPos;
 			float blendWidth = _trackWidth*0.2f;
-			// The skid-mark width 0.4 serves as a ratio here, so half width is 0.4 times track
-			// width. Alpha grows from the blend edge at 0.2 width to 0.4 width.
-			float halfTrackWidth = _trackWidth*c_skidMarkWidth;
+			// Alpha grows from the blend edge at 0.2 width to 0.4 width.
+			float halfTrackWidth = _trackWidth*0.4f;
 			
 			TrackEdgeType particleEdgeType;
 			if (posMagOffset < -blendWidth)
@@ -1439,8 +1435,8 @@ public class VehicleVisuals : MonoBehaviour
 		for (int i = 0; i < 10; i++)
 		{
 			// The incoming velocity is multiplied by zero, so the blast is radial only at speed
-			// 12.5 to 15. The fade-rate constant 2.5 is reused as the random range.
-			Vector2 vel2d = _vel2*0.0f + RandomTables.OnUnitCircle * (RandomTables.Value * c_snowSprayFadeRate + 12.5f);
+			// 12.5 to 15.
+			Vector2 vel2d = _vel2*0.0f + RandomTables.OnUnitCircle * (RandomTables.Value * 2.5f + 12.5f);
 			Vector3 vel = new Vector3(vel2d.x, 2.0f, vel2d.y);
 			
 			Vector3 emitPos = pos;
@@ -1472,7 +1468,7 @@ public class VehicleVisuals : MonoBehaviour
 			}
 			// Alpha 0 gives scale 1 and an all-zero colour; alpha 1 gives scale 0.3 and 0.7 times
 			// the inverted colour, matching Init.
-			float scale = Mathf.Lerp(1.0f, c_nonHumanVolumeScale, _alpha);
+			float scale = Mathf.Lerp(1.0f, 0.3f, _alpha);
 			m_trailShadowColour *= (1.0f-scale);
 		}
 	}
