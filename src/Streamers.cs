@@ -209,17 +209,17 @@ public class Streamers : MonoBehaviour
 
 		// Build indices
 		uint numQuadsPerStreamer		= (uint)( m_numParticlesPerStreamer - 1 );
-		// Despite the name, this is the vertex count for all streamers: two per particle.
-		uint numVerticesPerStreamer		= (uint)( m_numStreamers * m_numParticlesPerStreamer * 2 );
+		// The vertex count for all streamers: two per particle.
+		uint numVertices				= (uint)( m_numStreamers * m_numParticlesPerStreamer * 2 );
 		uint numQuads					= (uint)m_numStreamers * numQuadsPerStreamer;
 		
 		m_numIndices = numQuads * 6;
 
 		m_mesh		= new BypassMesh();
-		m_vertices	= new Vector3[ numVerticesPerStreamer ];
-		m_normals	= new Vector3[ numVerticesPerStreamer ];
+		m_vertices	= new Vector3[ numVertices ];
+		m_normals	= new Vector3[ numVertices ];
 
-		Vector2[] uv = new Vector2[ numVerticesPerStreamer ];
+		Vector2[] uv = new Vector2[ numVertices ];
 		
 		uint uvIndex = 0;
 		for ( int i = 0; i < m_streamers.Length; ++i )
@@ -240,7 +240,7 @@ public class Streamers : MonoBehaviour
 
 		m_mesh.uv = uv;
 
-		ColourRGBA32[] colours = new ColourRGBA32[ numVerticesPerStreamer ];
+		ColourRGBA32[] colours = new ColourRGBA32[ numVertices ];
 
 		uvIndex = 0;
 		for ( int i = 0; i < m_streamers.Length; ++i )
@@ -366,7 +366,7 @@ public class Streamers : MonoBehaviour
 		Vector3 wind				= m_wind * deltaTime;
 		Vector3 windNormalized		= m_wind.normalized;
 
-		float fixedDelta				= 1.0f / deltaTime;
+		float invDeltaTime				= 1.0f / deltaTime;
 		// The results go into the old buffer, which is then swapped in. The previous state
 		// survives in the other buffer for render interpolation.
 		StreamerStructs.StreamerParticle[] old	= m_particlesOld;
@@ -434,7 +434,7 @@ public class Streamers : MonoBehaviour
 						Vector3 deltaTailPos = ( tailPos - newTailPos );
 						// Velocity is rebuilt from the correction alone, so the constrained
 						// particle loses its integrated motion for this step.
-						tailVelocity = deltaTailPos * fixedDelta;
+						tailVelocity = deltaTailPos * invDeltaTime;
 					}
 					
 					// Each normal eases toward its leader's normal, so the head's spin travels
