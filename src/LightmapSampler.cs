@@ -59,7 +59,7 @@ public class LightmapSampler : MonoBehaviour
 		{
 			Material[] materials = renderer.sharedMaterials;
 
-			bool hasClothMaterial = false;
+			bool hasLightmapMaterial = false;
 
 			for (int it = 0; it != materials.Length; ++it)
 			{
@@ -85,11 +85,11 @@ public class LightmapSampler : MonoBehaviour
 					}
 
 					materials[it] = clone;
-					hasClothMaterial = true;
+					hasLightmapMaterial = true;
 				}
 			}
 
-			if (hasClothMaterial)
+			if (hasLightmapMaterial)
 			{
 				// Object-space parameters need a single reference transform.
 				m_rendererTransform = renderer.transform;
@@ -213,25 +213,25 @@ public class LightmapSampler : MonoBehaviour
 		// A negative lightmap index means the lighting has no baked lightmap.
 		if (m_lightmapTextures != null && lightmapIndex >= 0 && lightmapIndex < m_lightmapTextures.Length)
 		{
-			float _u = (0.5f / _width) * trackUVScaleOffset.x * lightmapTilingOffset.x;
+			float scale = (0.5f / _width) * trackUVScaleOffset.x * lightmapTilingOffset.x;
 			// Track U at the centre line (offset 0.5) is scaled into the tile of the lightmap
 			// atlas.
-			float _v = (0.5f * trackUVScaleOffset.x + trackUVScaleOffset.z) * lightmapTilingOffset.x + lightmapTilingOffset.z;
+			float offset = (0.5f * trackUVScaleOffset.x + trackUVScaleOffset.z) * lightmapTilingOffset.x + lightmapTilingOffset.z;
 
-			m_row1.x = _normal.x * _u;
-			m_row1.y = _normal.y * _u;
-			m_row1.z = _normal.z * _u;
+			m_row1.x = _normal.x * scale;
+			m_row1.y = _normal.y * scale;
+			m_row1.z = _normal.z * scale;
 			// The constant term subtracts the projection of the spline point, so the row is
 			// measured relative to _point.
-			m_row1.w = _v - _u * Vector3.Dot(_normal, _point);
+			m_row1.w = offset - scale * Vector3.Dot(_normal, _point);
 
-			_u = lengthRecip * trackUVScaleOffset.y * lightmapTilingOffset.y;
-			_v = (distanceV * trackUVScaleOffset.y + trackUVScaleOffset.w) * lightmapTilingOffset.y + lightmapTilingOffset.w;
+			scale = lengthRecip * trackUVScaleOffset.y * lightmapTilingOffset.y;
+			offset = (distanceV * trackUVScaleOffset.y + trackUVScaleOffset.w) * lightmapTilingOffset.y + lightmapTilingOffset.w;
 
-			m_row2.x = _tangent.x * _u;
-			m_row2.y = _tangent.y * _u;
-			m_row2.z = _tangent.z * _u;
-			m_row2.w = _v - _u * Vector3.Dot(_tangent, _point);
+			m_row2.x = _tangent.x * scale;
+			m_row2.y = _tangent.y * scale;
+			m_row2.z = _tangent.z * scale;
+			m_row2.w = offset - scale * Vector3.Dot(_tangent, _point);
 
 			// The texture is only rebound when the lightmap changes; the matrix is updated every
 			// call.
