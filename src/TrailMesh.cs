@@ -42,8 +42,8 @@ public class TrailMesh : LineMeshBase
 	
 	public void UpdateHeadSpatial( DynamicCamera _camera, Vector3 _point, Vector3 _halfWidth, PackedColour _colour, float _segmentSize )
 	{
-		Vector3 dir					= m_position;
-		Vector3 offset				= _point - dir;
+		Vector3 lastPosition		= m_position;
+		Vector3 offset				= _point - lastPosition;
 		float length				= offset.magnitude;
 
 		float offsetCorrection;
@@ -60,7 +60,7 @@ public class TrailMesh : LineMeshBase
 			for (int i = startIndex; i <= iterCount; i++)
 			{
 				float ratio			= i * _segmentSize * invLength;
-				AddParticle(dir + offset * ratio, _halfWidth, _colour);
+				AddParticle(lastPosition + offset * ratio, _halfWidth, _colour);
 			}
 
 			// The leftover part of a segment, which slides the UVs so the texture does not jump
@@ -91,8 +91,8 @@ public class TrailMesh : LineMeshBase
 		// collapsed and only the head is tracked while the object stays inactive.
 		if (m_noWidthThreshold <= m_pointCount)
 		{
-			Vector3 dir					= m_position;
-			Vector3 offset				= _point - dir;
+			Vector3 lastPosition		= m_position;
+			Vector3 offset				= _point - lastPosition;
 			float length				= offset.magnitude;
 
 			float offsetCorrection;
@@ -107,7 +107,7 @@ public class TrailMesh : LineMeshBase
 				for (int i = startIndex; i <= iterCount; i++)
 				{
 					float ratio				= i * _segmentSize * invLength;
-					AddParticleNoWidth(dir + offset * ratio, _colour);
+					AddParticleNoWidth(lastPosition + offset * ratio, _colour);
 				}
 
 				offsetCorrection		= numSegments - iterCount;
@@ -144,13 +144,13 @@ public class TrailMesh : LineMeshBase
 
 	public void UpdateHeadTemporal( DynamicCamera _camera, Vector3 _point, Vector3 _halfWidth, PackedColour _colour, float _segmentTime, float _deltaTime )
 	{
-		Vector3 dir					= m_position;
+		Vector3 lastPosition		= m_position;
 		m_time						+= _deltaTime;
 
 		float offsetCorrection;
 		if (m_time > _segmentTime)
 		{
-			Vector3 offset			= _point - dir;
+			Vector3 offset			= _point - lastPosition;
 			float invTime			= 1.0f / m_time;
 			float numSegments		= m_time / _segmentTime;
 
@@ -160,7 +160,7 @@ public class TrailMesh : LineMeshBase
 			for (int i = startIndex; i <= iterCount; i++)
 			{
 				float ratio			= i * _segmentTime * invTime;
-				AddParticle(dir + offset * ratio, _halfWidth, _colour);
+				AddParticle(lastPosition + offset * ratio, _halfWidth, _colour);
 			}
 
 			// Keeps the leftover time so that segment timing carries over between calls.
@@ -189,13 +189,13 @@ public class TrailMesh : LineMeshBase
 	{
 		if (m_noWidthThreshold <= m_pointCount)
 		{
-			Vector3 dir					= m_position;
+			Vector3 lastPosition		= m_position;
 			m_time						+= _deltaTime;
 
 			float offsetCorrection;
 			if (m_time > _segmentTime)
 			{
-				Vector3 offset			= _point - dir;
+				Vector3 offset			= _point - lastPosition;
 				float invTime			= 1.0f / m_time;
 				float numSegments		= m_time / _segmentTime;
 
@@ -205,7 +205,7 @@ public class TrailMesh : LineMeshBase
 				for (int i = startIndex; i <= iterCount; i++)
 				{
 					float ratio				= i * _segmentTime * invTime;
-					AddParticleNoWidth(dir + offset * ratio, _colour);
+					AddParticleNoWidth(lastPosition + offset * ratio, _colour);
 				}
 
 				m_time					-= iterCount * _segmentTime;
