@@ -789,12 +789,12 @@ public class DynamicCamera : MainCamera
     
     private int ClipPolygonToCameraFrustumToLS(out Vector3[] o_clipped, Vector3[] _vertices)
     {
-        int Edge = _vertices.Length;
+        int numVertices = _vertices.Length;
         
         Vector3[]   buffer0 = m_clipBuffer0;
         Vector3[]   buffer1 = m_clipBuffer1;
         
-        for (int i = 0; i != Edge; ++i)
+        for (int i = 0; i != numVertices; ++i)
         {
             // Translates to camera-local before clipping so plane normals through the origin can
             // be used directly.
@@ -805,14 +805,14 @@ public class DynamicCamera : MainCamera
         // 4 corners after 4 planes stay within the buffers.
         for (int plane = 0; plane != m_cameraPlanes.Length; ++plane)
         {
-            Edge = ClipPolygonToPlane(buffer1, buffer0, Edge, m_cameraPlanes[plane]);
+            numVertices = ClipPolygonToPlane(buffer1, buffer0, numVertices, m_cameraPlanes[plane]);
             Vector3[]   t = buffer0;
             buffer0 = buffer1;
             buffer1 = t;
         }
         
         o_clipped = buffer0;
-        return Edge;
+        return numVertices;
     }
     
     private int ClipPolygonToPlane(Vector3[] o_clipped, Vector3[] _vertices, int _numVertices, Vector3 _normal, float _dist = 0f)
