@@ -157,8 +157,8 @@ public class GrappleSteamRenderer : MonoBehaviour
 					// Example: at t = 0.075 of 0.15, frame = floor(0.5 * 16) = 8, giving column 0
 					// and row 2. t stays below c_maxTime here, so the frame never reaches 16.
 					int frameIndex = Mathf.FloorToInt((m_data[it].m_time / c_maxTime) * c_numFramesF);
-					int fx = frameIndex % 4;
-					int fy = frameIndex / 4;
+					int fx = frameIndex % c_numFramesX;
+					int fy = frameIndex / c_numFramesX;
 
 					float u0 = (float) fx * c_numFramesXRecip;
 					// V is measured down from the top of the sheet. The X reciprocal is reused for
