@@ -101,15 +101,15 @@ public class LightShaft : MonoBehaviour
             {
                 // calc side brightness
                 float texW = (float)j / (float)divCross;
-                float tmp = Mathf.Abs( texW - 0.5f ) * 2.0f;
-                tmp = Mathf.Pow( 2.718f, -falloff1 * (tmp * tmp) );
+                float sideBrightness = Mathf.Abs( texW - 0.5f ) * 2.0f;
+                sideBrightness = Mathf.Pow( 2.718f, -falloff1 * (sideBrightness * sideBrightness) );
 
                 // Side columns are black for the same reason across the width.
                 if( j == 0 || j == divCross )
-                    tmp = 0.0f;
+                    sideBrightness = 0.0f;
 
                 vVertices[vertOffset] = (vWidthDir * (m_width * (texW - 0.5f))) + (vEmitDir * (m_length * texL));
-                cVertices[vertOffset++] = colour * (tmp * totalAxisBrightness);
+                cVertices[vertOffset++] = colour * (sideBrightness * totalAxisBrightness);
             }
         }
 
