@@ -1134,7 +1134,7 @@ public class DynamicCamera : MainCamera
             m_minRightBorder = 0f;
 
             m_cachedFov = 0f;
-            int humanCount = (int)m_touchInputManager.NumHumans;
+            int humanCount = m_touchInputManager.NumHumans;
             if (humanCount > 1)
             {
                 TouchInputManager.CornerMask allHumansMask = TouchInputManager.CornerMask.None;
