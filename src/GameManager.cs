@@ -567,9 +567,9 @@ public class GameManager : MonoBehaviour
 		{
 			if(Settings.PlayerColour != aiColour)
 			{
-				// The & 31 keeps the shift count inside an int's 32 bits. If more than 31 AIs were
-				// ever requested, colours would wrap and set bits again that are already set.
-				aiMask |= (1 << (aiColour & 31));
+				// If more than 31 AIs were ever requested, the shift count would wrap and set bits
+				// again that are already set.
+				aiMask |= (1 << aiColour);
 				--numAIs;
 			}
 			

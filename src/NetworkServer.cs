@@ -20,10 +20,9 @@ public class NetworkServer : MonoBehaviour
     {
         int playerIndex;
 
-        // Takes the lowest free slot, so indices freed by disconnects are reused; the & 31 keeps
-        // the shift within an int.
+        // Takes the lowest free slot, so indices freed by disconnects are reused.
         playerIndex                     = BitUtils.LowestZeroBitIndex(m_playerMask);
-        m_playerMask                   |= (1 << (playerIndex & 31));
+        m_playerMask                   |= (1 << playerIndex);
 
         Player player;
 
@@ -49,7 +48,7 @@ public class NetworkServer : MonoBehaviour
             {
                 Network.RemoveRPCs(m_players[count].clientViewID);
 
-                m_playerMask       &= ~(1 << (m_players[count].index & 31));
+                m_playerMask       &= ~(1 << m_players[count].index);
 
                 m_players.RemoveAt(count);
             }           
