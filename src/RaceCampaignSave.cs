@@ -332,8 +332,7 @@ public class RaceCampaignSave : MonoBehaviour
         {
             get
             {
-                int score = RaceCampaign.GetPointsForPosition(BestPosition);
-                return score;
+                return RaceCampaign.GetPointsForPosition(BestPosition);
             }
         }
 
